@@ -526,7 +526,7 @@ namespace DeliveryPlus.Core
                 {
                     _scannerService.InitializeScanner(Settings.ScannerConnectionAddress);
                 }
-                else if (enabled && CurrentScannerState == ScanerState.Unavailable)
+                else if (enabled && CurrentScannerState == ScanerState.NotAvailable)
                 {
                     ResetScanner();
                 }

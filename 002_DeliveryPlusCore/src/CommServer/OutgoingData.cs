@@ -177,7 +177,7 @@ namespace DeliveryPlus.Core.CommServer
                                         // and completed stops also get an End record. These are
                                         // rebuilt from the stop's times on each send and are never
                                         // marked as sent.
-                                        if (stop.CurrentStopStatus != StopStatus.Waiting)
+                                        if (stop.CurrentStopStatus != StopStatus.Undelivered)
                                         {
                                             ExportData.Add("StopStatus");
                                             ExportData.Add(string.Join("\t", stop.StopNumber, stop.Route, stop.ShipDate.ToString("MM/dd/yyyy"), "Start",
@@ -493,7 +493,7 @@ namespace DeliveryPlus.Core.CommServer
                         // sent. Otherwise it stays OnTruck, but SentDate is still set to now.
                         var unsent = (await DeliveryPlusDB.GetStopsForDelivery(delivery.Company, delivery.ShipDate, delivery.Route)).ToList().FindIndex(x => x.CurrentStopStatus != StopStatus.DeliveryCompleted);
                         currDlv.IsSent = unsent < 0;
-                        currDlv.DeliveryStatus = unsent < 0 ? DeliveryStatus.Sent : DeliveryStatus.OnTruck;
+                        currDlv.DeliveryStatus = unsent < 0 ? DeliveryStatus.Sent : DeliveryStatus.PartialSent;
                         currDlv.SentDate = DateTime.Now;
                         await DeliveryPlusDB.SaveItemAsync(currDlv, false);
                     }

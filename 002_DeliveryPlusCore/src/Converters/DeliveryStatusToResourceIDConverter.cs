@@ -1,7 +1,6 @@
 using DeliveryPlus.Core.DBServices.Models;
 using DeliveryPlus.Core.Enums;
 using DeliveryPlus.Core.Services;
-using DeliveryPlus.Core.Utilities;
 using MvvmCross;
 using MvvmCross.Converters;
 using System;

@@ -1,5 +1,3 @@
-using DeliveryPlus.Core.Models;
-using DeliveryPlus.Core.Utilities;
 using MvvmCross.Converters;
 using System;
 

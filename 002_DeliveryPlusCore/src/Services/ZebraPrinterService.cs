@@ -101,9 +101,9 @@ namespace DeliveryPlus.Core.Services
         {
             IConnection printerConn = null;
             PrinterOpenStatus retVal = null;
-            // An empty address or a None type is treated as "no printer chosen" rather than as an
+            // An empty address or a NoConnection type is treated as "no printer chosen" rather than as an
             // error, so it is shown in gray.
-            if (String.IsNullOrEmpty(address) || connectionType == PrinterConnTypes.None)
+            if (String.IsNullOrEmpty(address) || connectionType == PrinterConnTypes.NoConnection)
             {
                 retVal = new PrinterOpenStatus() { StatusText = "No printer selected", ConnectionText = String.Empty, PrinterConnection = null, ErrorStatus = PrinterErrorType.NoPrinter };
                 if(statusUpdateCallback != null)

@@ -1,5 +1,4 @@
 using DeliveryPlus.Core.Abstractions;
-using DeliveryPlus.Core.Models;
 using DeliveryPlus.Core.Services;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
@@ -10,7 +9,6 @@ using Plugin.Geolocator;
 using System.Threading.Tasks;
 using DeliveryPlus.Core.DBServices;
 using DeliveryPlus.Core.DBServices.Models;
-using DeliveryPlus.Core.AuthorizeService;
 using DeliveryPlus.Core.Enums;
 
 namespace DeliveryPlus.Core.ViewModels

@@ -152,7 +152,7 @@ namespace DeliveryPlus.Core.ViewModels
 						"OK");
 				}
 				else if ((CurrentDelivery.DeliveryStatus != DeliveryPlus.Core.Enums.DeliveryStatus.Downloaded)
-					&& (CurrentDelivery.DeliveryStatus != DeliveryPlus.Core.Enums.DeliveryStatus.Planned))
+					&& (CurrentDelivery.DeliveryStatus != DeliveryPlus.Core.Enums.DeliveryStatus.Placeholder))
 				{
 					var yn = await App.DisplayAlertAsync(string.Empty,
 						string.Format("Delivery has {0}. Download may destroy delivery information.  Download it anyway?",

@@ -174,7 +174,7 @@ namespace DeliveryPlus.Core.ViewModels
 			// A null result means the selection was cancelled and the saved printer stays as it
 			// is.
 			var vm = await _navigationService.Navigate<PrinterSelectionViewModel, PrinterSelectionViewModel.Parameters,
-														PrinterSelectionViewModel.Parameters>();
+														PrinterSelectionViewModel.Parameters>(null);
 			if (vm != null)
 			{
 				Settings.PrinterConnectionType = vm.PrinterConnectionType;
@@ -301,7 +301,7 @@ namespace DeliveryPlus.Core.ViewModels
 		private async void SelectBluetoothScanner()
 		{
 			var vm = await _navigationService.Navigate<ScannerSelectionViewModel, ScannerSelectionViewModel.Parameters,
-													ScannerSelectionViewModel.Parameters>();
+													ScannerSelectionViewModel.Parameters>(null);
 
 			if (vm != null)
 			{

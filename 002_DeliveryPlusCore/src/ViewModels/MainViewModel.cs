@@ -15,7 +15,6 @@ using MvvmCross.Base;
 
 using Java.IO;
 
-using DeliveryPlus.Core.Extensions;
 using DeliveryPlus.Core.Enums;
 using DeliveryPlus.Core.Helpers;
 using DeliveryPlus.Core.Services;
@@ -973,7 +972,7 @@ namespace DeliveryPlus.Core.ViewModels
 				{
 					await App.DisplayAlertAsync(string.Empty, "Delivery has been partially sent.  Download not allowed.", "OK");
 				}
-				else if(!(Delivery.DeliveryStatus == DeliveryStatus.Downloaded || Delivery.DeliveryStatus == DeliveryStatus.New))
+				else if(!(Delivery.DeliveryStatus == DeliveryStatus.Downloaded || Delivery.DeliveryStatus == DeliveryStatus.Placeholder))
 				{
 					DialogButton? result = await App.DisplayAlertAsync(string.Empty, 
 						string.Format ("Delivery has {0}. Download may destroy delivery information.  Download it anyway?",

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using DeliveryPlus.Core.CommServer;
 using DeliveryPlus.Core.DBServices;
 using DeliveryPlus.Core.DBServices.Models;
-using DeliveryPlus.Core.Dialogs;
 using DeliveryPlus.Core.Enums;
 using DeliveryPlus.Core.Services;
 using MvvmCross.Commands;

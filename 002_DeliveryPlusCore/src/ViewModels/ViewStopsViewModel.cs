@@ -390,7 +390,7 @@ namespace DeliveryPlus.Core.ViewModels
 
             // Start time and status are recorded only on the first start; restarting a started or
             // completed stop keeps its original start.
-            if (stop.CurrentStopStatus == StopStatus.NotStarted && stop.DeliveryStartTime == DateTime.MinValue)
+            if (stop.CurrentStopStatus == StopStatus.Undelivered && stop.DeliveryStartTime == DateTime.MinValue)
             {
                 try
                 {

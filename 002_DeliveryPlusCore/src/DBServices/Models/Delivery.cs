@@ -206,9 +206,9 @@ namespace DeliveryPlus.Core.DBServices.Models
                         stopSent = true;
                 }
 
-                // Order: no stop started gives Loaded; otherwise any stop sent gives InTransit,
-                // all ended gives Delivered, else Started.
-                DeliveryStatus = stopStarted ? stopSent ? DeliveryStatus.InTransit : allCompleted ? DeliveryStatus.Delivered : DeliveryStatus.Started : DeliveryStatus.Loaded;
+                // Order: no stop started gives Downloaded; otherwise any stop sent gives PartialSent,
+                // all ended gives DeliveryComplete, else InProcess.
+                DeliveryStatus = stopStarted ? stopSent ? DeliveryStatus.PartialSent : allCompleted ? DeliveryStatus.DeliveryComplete : DeliveryStatus.InProcess : DeliveryStatus.Downloaded;
             }
             else
             {

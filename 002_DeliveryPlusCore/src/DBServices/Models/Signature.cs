@@ -1,5 +1,4 @@
 using DeliveryPlus.Core.DBServices.Models;
-using DeliveryPlus.Core.Models.Check;
 using SQLite;
 using System;
 

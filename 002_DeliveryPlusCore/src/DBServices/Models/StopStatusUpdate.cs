@@ -1,4 +1,3 @@
-using DeliveryPlus.Core.Utilities;
 using SQLite;
 using System;
 

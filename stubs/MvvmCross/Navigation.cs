@@ -1,0 +1,154 @@
+// Stand-in for MvvmCross 6.x navigation: builds the view model through IoC, runs its
+// lifecycle (Start, Prepare(param) only for the parameter forms, Initialize), asks the
+// presenter to show its view, and completes a result navigation when Close hands the result
+// back (or with the default when the view is destroyed first).
+using System;
+using System.Threading.Tasks;
+using MvvmCross.IoC;
+using MvvmCross.Presenters;
+using MvvmCross.ViewModels;
+
+namespace MvvmCross.Navigation
+{
+    public interface IMvxNavigationService
+    {
+        Task Navigate<TViewModel>() where TViewModel : IMvxViewModel;
+        Task Navigate<TViewModel, TParameter>(TParameter param) where TViewModel : IMvxViewModel<TParameter>;
+        Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param) where TViewModel : IMvxViewModel<TParameter, TResult>;
+        Task<bool> Close(IMvxViewModel viewModel);
+        Task<bool> Close<TResult>(IMvxViewModelResult<TResult> viewModel, TResult result);
+    }
+
+    public class MvxNavigationService : IMvxNavigationService
+    {
+        private IMvxViewPresenter Presenter => Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
+
+        public async Task Navigate<TViewModel>() where TViewModel : IMvxViewModel
+        {
+            var vm = Load<TViewModel>();
+            await Show(vm);
+        }
+
+        public async Task Navigate<TViewModel, TParameter>(TParameter param) where TViewModel : IMvxViewModel<TParameter>
+        {
+            var vm = Load<TViewModel>();
+            vm.Prepare(param);
+            await Show(vm);
+        }
+
+        public async Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param) where TViewModel : IMvxViewModel<TParameter, TResult>
+        {
+            var vm = Load<TViewModel>();
+            var closed = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            vm.CloseCompletionSource = closed;
+            vm.Prepare(param);
+            await Show(vm);
+            try
+            {
+                return (TResult)await closed.Task;
+            }
+            catch (TaskCanceledException)
+            {
+                return default(TResult);
+            }
+        }
+
+        public Task<bool> Close(IMvxViewModel viewModel) => Presenter.Close(viewModel);
+
+        public async Task<bool> Close<TResult>(IMvxViewModelResult<TResult> viewModel, TResult result)
+        {
+            var closed = viewModel.CloseCompletionSource;
+            viewModel.CloseCompletionSource = null;
+            var done = await Presenter.Close(viewModel);
+            closed?.TrySetResult(result);
+            return done;
+        }
+
+        private static TViewModel Load<TViewModel>() where TViewModel : IMvxViewModel
+        {
+            var vm = (TViewModel)Mvx.IoCProvider.IoCConstruct(typeof(TViewModel));
+            vm.Start();
+            vm.Prepare();
+            return vm;
+        }
+
+        /// <summary>Initialize starts before the view shows; its failure is swallowed as MvxNotifyTask does.</summary>
+        private async Task Show(IMvxViewModel vm)
+        {
+            var init = RunInitialize(vm);
+            await Presenter.Show(vm);
+            await init;
+        }
+
+        private static async Task RunInitialize(IMvxViewModel vm)
+        {
+            try
+            {
+                await vm.Initialize();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("Initialize of " + vm.GetType().Name + " failed: " + e.Message);
+            }
+        }
+    }
+}
+
+namespace MvvmCross.Presenters
+{
+    public interface IMvxViewPresenter
+    {
+        Task<bool> Show(IMvxViewModel viewModel);
+        Task<bool> Close(IMvxViewModel viewModel);
+    }
+
+    /// <summary>
+    /// A presenter without screens: a stack of view models whose view lifecycle it runs, as a
+    /// view would (created, appearing, appeared; then disappearing, disappeared, destroyed).
+    /// </summary>
+    public class MvxViewModelStackPresenter : IMvxViewPresenter
+    {
+        private readonly System.Collections.Generic.List<IMvxViewModel> _stack = new System.Collections.Generic.List<IMvxViewModel>();
+
+        public IMvxViewModel Top
+        {
+            get { lock (_stack) return _stack.Count > 0 ? _stack[_stack.Count - 1] : null; }
+        }
+
+        public Task<bool> Show(IMvxViewModel viewModel)
+        {
+            var previous = Top;
+            if (previous != null)
+            {
+                previous.ViewDisappearing();
+                previous.ViewDisappeared();
+            }
+            lock (_stack) _stack.Add(viewModel);
+            viewModel.ViewCreated();
+            viewModel.ViewAppearing();
+            viewModel.ViewAppeared();
+            return Task.FromResult(true);
+        }
+
+        public Task<bool> Close(IMvxViewModel viewModel)
+        {
+            bool wasTop;
+            lock (_stack)
+            {
+                if (!_stack.Contains(viewModel)) return Task.FromResult(false);
+                wasTop = Top == viewModel;
+                _stack.Remove(viewModel);
+            }
+            viewModel.ViewDisappearing();
+            viewModel.ViewDisappeared();
+            viewModel.ViewDestroy(true);
+            var next = Top;
+            if (wasTop && next != null)
+            {
+                next.ViewAppearing();
+                next.ViewAppeared();
+            }
+            return Task.FromResult(true);
+        }
+    }
+}
