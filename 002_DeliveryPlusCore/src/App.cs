@@ -498,12 +498,13 @@ namespace DeliveryPlus.Core
         }
 
         /// <summary>
-        /// If VoiceInputReceived has no subscribers, the null-conditional yields a null task and
-        /// awaiting it throws inside this async void handler.
+        /// With no VoiceInputReceived subscriber the phrase is dropped.
         /// </summary>
         private async void OnSpeechReceived(object sender, List<string> results)
         {
-            await VoiceInputReceived?.Invoke(results);
+            var received = VoiceInputReceived?.Invoke(results);
+            if (received != null)
+                await received;
         }
 
         public static void WarningBeep()

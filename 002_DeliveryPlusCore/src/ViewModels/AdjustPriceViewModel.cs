@@ -461,7 +461,7 @@ namespace DeliveryPlus.Core.ViewModels
         public static async Task<IEmailMessage> BuildEmail(DeliveryDocumentDetail dtlLine, Stop Stop)
         {
             EmailMessageBuilder email = null;
-            Reason rsn = await DeliveryPlusDB.GetReason(dtlLine.Reason);
+            Reason rsn = await DeliveryPlusDB.GetReason(dtlLine.AdjustReason);
             string bodyText;
 
             if (!dtlLine.IsAdjustmentTypeOut)
@@ -552,6 +552,7 @@ namespace DeliveryPlus.Core.ViewModels
                                 {
                                     CrossMessaging.Current.EmailMessenger.SendEmail(emailContents);
                                     emailSent = true;
+                                    IsEmailSent = true;
                                     // Second save with EmailSending set, so the sent flag is
                                     // written even though no field changed since the first save.
                                     await ValidateAndSave(true);
@@ -610,6 +611,7 @@ namespace DeliveryPlus.Core.ViewModels
                     (string.IsNullOrEmpty(Settings.AdjustmentEmail) && emailControl != null) ? emailControl.sValue :
                     Settings.AdjustmentEmail;
                 PhotoFilename = DetailLine.PhotoFilename;
+                IsEmailSent = DetailLine.IsAdjustmentEmailSent;
             }
             if (reasonList == null)
                 reasonList = new List<Reason>();

@@ -650,7 +650,7 @@ namespace DeliveryPlus.Core.ViewModels
             {
                 // This is zero unless the idle deadline is in the future, no location scan is
                 // pending and a timeout is configured. Zero is shown as an empty string.
-                int idleTimeRemainingSeconds = ((_maxScanDTTM > DateTime.Now) && (!IsLocationScanRequired) && (_maxScannerIdleTime > 0)) ? Math.Max((_maxScanDTTM - DateTime.Now).Seconds, 0) : 0;
+                int idleTimeRemainingSeconds = ((_maxScanDTTM > DateTime.Now) && (!IsLocationScanRequired) && (_maxScannerIdleTime > 0)) ? Math.Max((int)(_maxScanDTTM - DateTime.Now).TotalSeconds, 0) : 0;
                 if (idleTimeRemainingSeconds <= 0)
                 {
                     return "";

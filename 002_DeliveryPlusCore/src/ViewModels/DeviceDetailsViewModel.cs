@@ -109,10 +109,17 @@ namespace DeliveryPlus.Core.ViewModels
 			_printerConnectionStatus = string.Empty;
 			_isScannerSelectAvaialble = false;
 
-			// Both handlers are attached for the life of this object; the finalizer detaches only
-			// the scanner state handler.
+			// The scan handler is detached when the view is destroyed; the finalizer detaches the
+			// scanner state handler.
 			App.ScannerStateChanged += App_ScannerStateChanged;
 			App.BarcodeScanned += App_BarcodeScanned;
+		}
+
+		public override void ViewDestroy(bool viewFinishing = true)
+		{
+			if (viewFinishing)
+				App.BarcodeScanned -= App_BarcodeScanned;
+			base.ViewDestroy(viewFinishing);
 		}
 
 		/// <summary>

@@ -367,10 +367,11 @@ namespace DeliveryPlus.Core.ViewModels
         /// </summary>
         async void PrintReceipt()
         {
-            // IsPrinting is checked here but not set to true in this method. It is only cleared on
-            // completion.
+            // IsPrinting is set here and cleared on completion, so a second tap while printing is
+            // ignored.
             if (!IsPrinting)
             {
+                IsPrinting = true;
                 // Waits for the view to render the signature. This hangs if no view handles the
                 // interaction.
                 var sigImage = await GetSignatureBitmap();
@@ -380,6 +381,10 @@ namespace DeliveryPlus.Core.ViewModels
                     ZebraPrinterService.Current.PrintReceiptAsync(Stop, sigImage, DeliveryPlus.Core.Helpers.Settings.PrinterConnectionAddress,
                           DeliveryPlus.Core.Helpers.Settings.PrinterConnectionSettings, DeliveryPlus.Core.Helpers.Settings.PrinterConnectionType,
                           OnPrinterStatusUpdate, OnReceiptPrintComplete);
+                }
+                else
+                {
+                    IsPrinting = false;
                 }
             }
         }

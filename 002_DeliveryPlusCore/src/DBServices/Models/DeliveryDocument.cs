@@ -390,7 +390,7 @@ namespace DeliveryPlus.Core.DBServices.Models
         [Ignore]
         public string DocumentBalanceDetails => TotalDeliveredAmount.ToString("C") + System.Environment.NewLine
                                                + AdjustmentAmount.ToString("C") + System.Environment.NewLine
-                                               + DeliveredMerchAmount.ToString("C");
+                                               + AmountDue.ToString("C");
 
         /// <summary>
         /// formatted column for driver screen
