@@ -16,36 +16,15 @@ namespace DeliveryPlus.Tests
     {
         private static readonly string Today = DateTime.Today.ToString("MM/dd/yyyy");
 
-        private static int ClosedPort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        private static Task StartAt(int port, string systemID = "DPTEST") => Device.Start(() =>
-        {
-            Settings.PrivacyPolicyAccepted = true;
-            Settings.SystemID = systemID;
-            Settings.InternalIP = "127.0.0.1";
-            Settings.InternalPort = port;
-        });
-
         private static Task<CommandResult> Run(string command)
             => ActiveCommandRepository.RunCommand(ActiveCommandRepository.CreateCommand(command));
 
         [Fact]
-        public async Task ACommandThatCannotConnectReportsItsError()
+        public async Task ACommandThatCannotStartReportsItsError()
         {
-            await StartAt(ClosedPort());
+            await Device.StartPointedAt(Device.ClosedPort(), string.Empty);
             var result = await Run("SelectRoute NONE XX " + Today);
             Assert.Equal(ServerCommandError.Failed, result.ErrorCode);
-            Assert.Equal("Failed to establish a connection", result.Message);
-
-            Settings.SystemID = string.Empty;
-            result = await Run("SelectRoute NONE XX " + Today);
             Assert.Equal("You must set the System ID on setup screen.", result.Message);
 
             result = await Run("Unheard NONE XX " + Today);
@@ -59,7 +38,7 @@ namespace DeliveryPlus.Tests
             silent.Start();
             try
             {
-                await StartAt(((IPEndPoint)silent.LocalEndpoint).Port);
+                await Device.StartPointedAt(((IPEndPoint)silent.LocalEndpoint).Port);
                 var running = false;
                 Action<object, bool> watch = (s, on) => running |= on;
                 ActiveCommandRepository.CommStatusChanged += watch;
@@ -71,7 +50,7 @@ namespace DeliveryPlus.Tests
                 ActiveCommandRepository.CommStatusChanged -= watch;
                 Assert.Equal(ServerCommandError.Canceled, canceled.ErrorCode);
 
-                Settings.InternalPort = ClosedPort();
+                Settings.InternalPort = Device.ClosedPort();
                 var next = await Run("Load R1 XX " + Today);
                 Assert.Equal(ServerCommandError.Failed, next.ErrorCode);
                 Assert.Equal("Failed to establish a connection", next.Message);
@@ -89,7 +68,7 @@ namespace DeliveryPlus.Tests
             listener.Start();
             try
             {
-                await StartAt(((IPEndPoint)listener.LocalEndpoint).Port);
+                await Device.StartPointedAt(((IPEndPoint)listener.LocalEndpoint).Port);
                 var result = await Run("SendRteData NONE XX " + Today);
                 Assert.Equal(ServerCommandStatus.Successfull, result.CommandStatus);
                 Assert.False(listener.Pending());
@@ -103,7 +82,7 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task DownloadedRecordsAreStoredUnderTheirRouteAndStop()
         {
-            await StartAt(ClosedPort());
+            await Device.StartPointedAt(Device.ClosedPort());
             var date = DateTime.Today;
             Assert.Equal(1, await DeliveryPlusDB.AddRecordToDatabase("Route", string.Join("\t", "R7", "DEL", "D1", "T9", "", "2", "XX", Today)));
             var route = await DeliveryPlusDB.GetDelivery("XX", "R7", date);

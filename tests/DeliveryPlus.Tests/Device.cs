@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using AndroidStub;
 using DeliveryPlus.Core;
 using DeliveryPlus.Core.DBServices;
+using DeliveryPlus.Core.Helpers;
 using DeliveryPlus.Core.Services;
 using MvvmCross;
 using MvvmCross.Core;
@@ -48,6 +49,24 @@ namespace DeliveryPlus.Tests
             setup.Initialize();
             await DeliveryPlusDB.ClearAllTables();
             await setup.StartAsync();
+        }
+
+        /// <summary>A start with the privacy policy accepted and the server settings pointing at 127.0.0.1:port.</summary>
+        public static Task StartPointedAt(int port, string systemID = "DPTEST") => Start(() =>
+        {
+            Settings.PrivacyPolicyAccepted = true;
+            Settings.SystemID = systemID;
+            Settings.InternalIP = "127.0.0.1";
+            Settings.InternalPort = port;
+        });
+
+        public static int ClosedPort()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
 
         public static async Task Until(Func<bool> condition, int seconds = 10)
