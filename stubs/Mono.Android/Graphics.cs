@@ -19,6 +19,13 @@ namespace Android.Graphics
             Pixels = new int[width * height];
         }
 
+        public static Bitmap CreateBitmap(Bitmap src)
+        {
+            var copy = new Bitmap(src.Width, src.Height);
+            Array.Copy(src.Pixels, copy.Pixels, src.Pixels.Length);
+            return copy;
+        }
+
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
             var dst = new Bitmap(dstWidth, dstHeight);

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Java.IO
 {
-    public class File
+    public partial class File
     {
         public File(string pathname)
         {

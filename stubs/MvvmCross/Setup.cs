@@ -15,6 +15,7 @@ namespace MvvmCross.Core
             MvxIoCProvider.Initialize();
             Mvx.IoCProvider.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService());
             Mvx.IoCProvider.RegisterSingleton<IMvxViewPresenter>(CreateViewPresenter());
+            InitializePlatformServices();
             InitializeFirstChance();
             var app = CreateApp();
             Mvx.IoCProvider.RegisterSingleton<IMvxApplication>(app);
@@ -25,6 +26,7 @@ namespace MvvmCross.Core
         /// <summary>Shows the first screen through the app's start.</summary>
         public Task StartAsync(object hint = null) => Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(hint);
 
+        protected virtual void InitializePlatformServices() { }
         protected virtual void InitializeFirstChance() { }
         protected virtual void InitializeLastChance() { }
         protected virtual IMvxViewPresenter CreateViewPresenter() => new MvxViewModelStackPresenter();

@@ -1,5 +1,5 @@
-// Stand-in for the Zebra LinkOS printer SDK. The printers nearby are the lines of printers.txt
-// in the device folder ("BT<TAB>address<TAB>name" or "TCP<TAB>address<TAB>name"); a connection
+// Stand-in for the Zebra LinkOS printer SDK. The printers nearby, which discovery finds, are the
+// lines of printers.txt in the device folder ("BT", "TCP" or "USB", address, name); a connection
 // opens only to one of them, and everything a printer is sent is appended to its own file in
 // the device folder's printers folder.
 using System;
@@ -53,6 +53,38 @@ namespace LinkOS.Plugin.Abstractions
         IZebraPrinter GetInstance(IConnection connection);
     }
 
+    public interface IDiscoveredPrinter
+    {
+        string Address { get; }
+    }
+
+    public interface IDiscoveredPrinterBluetooth : IDiscoveredPrinter
+    {
+        string FriendlyName { get; }
+    }
+
+    public interface IDiscoveryHandler
+    {
+        void FoundPrinter(IDiscoveredPrinter discoveredPrinter);
+        void DiscoveryFinished();
+        void DiscoveryError(string message);
+    }
+
+    public interface IBluetoothDiscoverer
+    {
+        void FindPrinters(object context, IDiscoveryHandler handler);
+    }
+
+    public interface INetworkDiscoverer
+    {
+        void FindPrinters(IDiscoveryHandler handler);
+    }
+
+    public interface IUsbDiscoverer
+    {
+        void FindPrinters(object context, IDiscoveryHandler handler);
+    }
+
     public class ConnectionException : Exception
     {
         public ConnectionException(string message) : base(message) { }
@@ -69,6 +101,66 @@ namespace LinkOS.Plugin
     public static class ZebraPrinterFactory
     {
         public static IZebraPrinterFactory Current { get; } = new FilePrinterFactory();
+    }
+
+    public static class BluetoothDiscoverer
+    {
+        public static IBluetoothDiscoverer Current { get; } = new NearbyDiscoverer("BT");
+    }
+
+    public static class NetworkDiscoverer
+    {
+        public static INetworkDiscoverer Current { get; } = new NearbyDiscoverer("TCP");
+    }
+
+    public static class UsbDiscoverer
+    {
+        public static IUsbDiscoverer Current { get; } = new NearbyDiscoverer("USB");
+    }
+
+    /// <summary>Finds, on another thread, the nearby printers of one kind.</summary>
+    internal class NearbyDiscoverer : IBluetoothDiscoverer, INetworkDiscoverer, IUsbDiscoverer
+    {
+        private readonly string _kind;
+
+        public NearbyDiscoverer(string kind)
+        {
+            _kind = kind;
+        }
+
+        public void FindPrinters(object context, IDiscoveryHandler handler) => FindPrinters(handler);
+
+        public void FindPrinters(IDiscoveryHandler handler)
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                foreach (var p in NearbyPrinters.All.Where(p => p.Kind == _kind))
+                    handler.FoundPrinter(_kind == "BT" ? new DiscoveredBluetoothPrinter(p.Address, p.Name) : new DiscoveredPrinter(p.Address));
+                handler.DiscoveryFinished();
+            });
+        }
+    }
+
+    internal class DiscoveredPrinter : IDiscoveredPrinter
+    {
+        public DiscoveredPrinter(string address)
+        {
+            Address = address;
+        }
+
+        public string Address { get; }
+        public override string ToString() => Address;
+    }
+
+    internal class DiscoveredBluetoothPrinter : DiscoveredPrinter, IDiscoveredPrinterBluetooth
+    {
+        public DiscoveredBluetoothPrinter(string address, string name) : base(address)
+        {
+            FriendlyName = name;
+        }
+
+        public string FriendlyName { get; }
+        public override string ToString() => FriendlyName + " (" + Address + ")";
     }
 
     /// <summary>The printers nearby, from printers.txt in the device folder.</summary>

@@ -64,7 +64,7 @@ namespace DeliveryPlus.Droid.Services
         {
             get
             {
-                return (Current == null) ? ScanerState.UnInitialized : Current.CurrentScannerStatus;
+                return (Current == null) ? ScanerState.NotAvailable : Current.CurrentScannerStatus;
             }
         }
 
@@ -81,7 +81,7 @@ namespace DeliveryPlus.Droid.Services
             get
             {
                 // Having no scanner at all is reported as DeviceBroken.
-                return (Current==null) ? ScannerType.DeviceBroken : Current.AttachedScannerType;
+                return (Current==null) ? ScannerType.None : Current.AttachedScannerType;
             }
         }
 

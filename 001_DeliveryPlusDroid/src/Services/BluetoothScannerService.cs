@@ -50,7 +50,7 @@ namespace DeliveryPlus.Droid.Services
                 ScannerStateChanged?.Invoke(value);
             }
         }
-        ScanerState _currentScannerStatus = ScanerState.Critical;
+        ScanerState _currentScannerStatus = ScanerState.NotAvailable;
 
         //=========================================================
         //- ScannerStateChanged -
@@ -193,7 +193,7 @@ namespace DeliveryPlus.Droid.Services
                     }
                     else
                     {
-                        CurrentScannerStatus = SelectedDevice == null? ScanerState.Critical: ScanerState.Ready;
+                        CurrentScannerStatus = SelectedDevice == null? ScanerState.NotAvailable: ScanerState.Off;
                     }
                 }
             }
@@ -231,7 +231,7 @@ namespace DeliveryPlus.Droid.Services
             }
             else
             {
-                CurrentScannerStatus = ScanerState.Critical;
+                CurrentScannerStatus = ScanerState.NotAvailable;
             }
 		}
 
@@ -280,7 +280,7 @@ namespace DeliveryPlus.Droid.Services
         //=========================================================
         //- AttachedScannerType -
         //=========================================================
-        public ScannerType AttachedScannerType => ScannerType.ZebraRFID;
+        public ScannerType AttachedScannerType => ScannerType.Bluetooth;
 
         //=========================================================
         //- BluetoothScannerService -
@@ -288,7 +288,7 @@ namespace DeliveryPlus.Droid.Services
         public BluetoothScannerService()
         {
             SelectedDevice = null;
-            CurrentScannerStatus = ScanerState.Critical;
+            CurrentScannerStatus = ScanerState.NotAvailable;
             isConnecting = false;
 	        RequestedScanState = false;
             CurrentSocket = null;
@@ -364,7 +364,7 @@ namespace DeliveryPlus.Droid.Services
 				catch (IOException ex)
 				{
 					System.Console.WriteLine("Create Socket Failed " + ex.Message);
-                    CurrentScannerStatus = ScanerState.Critical;
+                    CurrentScannerStatus = ScanerState.NotAvailable;
 	                CurrentSocket = null;
 				}
 
@@ -378,7 +378,7 @@ namespace DeliveryPlus.Droid.Services
 							CurrentSocket.Connect();
 							if (CurrentSocket.IsConnected)
 							{
-								CurrentScannerStatus = ScanerState.Connected;
+								CurrentScannerStatus = ScanerState.On;
 
 								if (RequestedScanState == true)
 								{
@@ -394,7 +394,7 @@ namespace DeliveryPlus.Droid.Services
 					catch (IOException ex)
 					{
                         System.Console.WriteLine("Connect Async Failed " + ex.Message);
-                        CurrentScannerStatus = ScanerState.Critical;
+                        CurrentScannerStatus = ScanerState.NotAvailable;
 					}
 				}
 
@@ -409,7 +409,7 @@ namespace DeliveryPlus.Droid.Services
             if (CurrentSocket != null && CurrentSocket.IsConnected)
             {
 	            IsReading = true;
-                CurrentScannerStatus = ScanerState.Connected;
+                CurrentScannerStatus = ScanerState.On;
 
                 try
                 {
@@ -431,15 +431,15 @@ namespace DeliveryPlus.Droid.Services
                             ReadLineBuffer = await _reader.ReadLineAsync();
                             if (string.IsNullOrWhiteSpace(ReadLineBuffer) == false)
                             {
-                                CurrentScannerStatus = ScanerState.Scanning;
+                                CurrentScannerStatus = ScanerState.Busy;
 
                                 await DeliveryPlus.Core.App.ProcessBarcode(ReadLineBuffer);
 
                                 // Returns to Connected only if nothing changed the state while the
                                 // barcode was processed.
-                                if (CurrentScannerStatus == ScanerState.Scanning)
+                                if (CurrentScannerStatus == ScanerState.Busy)
                                 {
-                                    CurrentScannerStatus = ScanerState.Connected;
+                                    CurrentScannerStatus = ScanerState.On;
                                 }
                             }
                             else
@@ -473,7 +473,7 @@ namespace DeliveryPlus.Droid.Services
 
                 // Ready when a device and socket remain, so a later enable can resume; otherwise
                 // Critical.
-                CurrentScannerStatus = SelectedDevice !=null && CurrentSocket != null ? ScanerState.Ready : ScanerState.Critical;
+                CurrentScannerStatus = SelectedDevice !=null && CurrentSocket != null ? ScanerState.Off : ScanerState.NotAvailable;
 	            IsReading = false;
             }
         }

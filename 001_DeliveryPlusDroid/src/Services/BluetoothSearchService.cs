@@ -55,7 +55,7 @@ namespace DeliveryPlus.Droid.Services
         private static BluetoothPairingState ToBluetoothPairingState(Bond bondState)
         {
             // Bond states other than the three handled map to Failed.
-            BluetoothPairingState retState = BluetoothPairingState.Failed;
+            BluetoothPairingState retState = BluetoothPairingState.Unknown;
 
             switch (bondState)
             {
@@ -66,7 +66,7 @@ namespace DeliveryPlus.Droid.Services
 					retState = BluetoothPairingState.Pairing;
 						break;
 				case Bond.None:
-	                retState = BluetoothPairingState.Unpaired;
+	                retState = BluetoothPairingState.NotPaired;
 						break;
             }
             
@@ -146,13 +146,13 @@ namespace DeliveryPlus.Droid.Services
         {
             BluetoothDevice selDevice = FindDevice(deviceAddress);
 
-            BluetoothDeviceData retDevice = new BluetoothDeviceData() {Name = string.Empty,Address=deviceAddress,PairingStatus = BluetoothPairingState.Failed};
+            BluetoothDeviceData retDevice = new BluetoothDeviceData() {Name = string.Empty,Address=deviceAddress,PairingStatus = BluetoothPairingState.Unknown};
 
             if (selDevice != null)
             {
                 if(selDevice.BondState != Bond.Bonded)
                 {
-                    BluetoothError?.Invoke(this, "Pairing to device @ " + deviceAddress, BluetoothErrorType.Warning);
+                    BluetoothError?.Invoke(this, "Pairing to device @ " + deviceAddress, BluetoothErrorType.Information);
                     // CreateBond only starts pairing; the result comes later as an
                     // ActionBondStateChanged broadcast raised from OnReceive.
                     selDevice.CreateBond();
@@ -166,7 +166,7 @@ namespace DeliveryPlus.Droid.Services
             }
             else
             {
-                BluetoothError?.Invoke(this, "Failed to find device @ " + deviceAddress, BluetoothErrorType.Unpaired);
+                BluetoothError?.Invoke(this, "Failed to find device @ " + deviceAddress, BluetoothErrorType.NoDevice);
                 BluetoothPairingStatusChanged?.Invoke(this, retDevice);
             }
         }
@@ -175,14 +175,14 @@ namespace DeliveryPlus.Droid.Services
         {
             BluetoothDevice selDevice = FindDevice(deviceAddress);
             BluetoothDeviceData retDevice = new BluetoothDeviceData() {Address = deviceAddress,Name =string.Empty };
-            BluetoothStatus retStatus = new BluetoothStatus() {StatusText = string.Empty,ConnectionText =string.Empty,IsConnected=false,TextColor= BluetoothStatus.StatusTextColor(BluetoothErrorType.Disconnected)};
+            BluetoothStatus retStatus = new BluetoothStatus() {StatusText = string.Empty,ConnectionText =string.Empty,IsConnected=false,TextColor= BluetoothStatus.StatusTextColor(BluetoothErrorType.Initializing)};
             
             if ( selDevice != null)
 			{
 				BluetoothAdapter.DefaultAdapter.CancelDiscovery();
 
 				retDevice.Name = selDevice.Name;
-				BluetoothError?.Invoke(this, "Device Found, Initializing ...", BluetoothErrorType.Disconnected);
+				BluetoothError?.Invoke(this, "Device Found, Initializing ...", BluetoothErrorType.Initializing);
 
 				try
 				{
@@ -211,36 +211,36 @@ namespace DeliveryPlus.Droid.Services
 	                    {
 							try
 							{
-								BluetoothError?.Invoke(this, "Attempting to connect ...", BluetoothErrorType.Warning);
+								BluetoothError?.Invoke(this, "Attempting to connect ...", BluetoothErrorType.Information);
 
 								// A test connect only: the socket is closed in every case, and the
 								// outcome is reported through BluetoothConnection.
 								await testSocket.ConnectAsync();
 								if (testSocket.IsConnected)
 								{
-									BluetoothError?.Invoke(this, "Connected", BluetoothErrorType.Notification);
+									BluetoothError?.Invoke(this, "Connected", BluetoothErrorType.Success);
 									retStatus.ConnectionText = "Connected";
 									retStatus.StatusText = "Connection Successfull.";
 									retStatus.IsConnected = true;
-									retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Notification);
+									retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Success);
 									testSocket.Close();
 								}
 								else
 								{
-									BluetoothError?.Invoke(this, "Conneciton Failed", BluetoothErrorType.Notification);
+									BluetoothError?.Invoke(this, "Conneciton Failed", BluetoothErrorType.Success);
 									retStatus.ConnectionText = "Not Connected";
 									retStatus.StatusText = "Connection Failed.";
 									retStatus.IsConnected = false;
-									retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Message);
+									retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Error);
 								}
 							}
 							catch(Exception ex)
 							{
-								BluetoothError?.Invoke(this, "Conneciton Failed", BluetoothErrorType.Notification);
+								BluetoothError?.Invoke(this, "Conneciton Failed", BluetoothErrorType.Success);
 								retStatus.ConnectionText = ex.Message;
 								retStatus.StatusText = "Connection Failed.";
 								retStatus.IsConnected = false;
-								retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Message);
+								retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Error);
 							}
 							finally
 	    					{
@@ -249,33 +249,33 @@ namespace DeliveryPlus.Droid.Services
 	                    }
 	                    else
 	                    {
-	                        BluetoothError?.Invoke(this, "Device Does Not Allow Connections", BluetoothErrorType.Message);
+	                        BluetoothError?.Invoke(this, "Device Does Not Allow Connections", BluetoothErrorType.Error);
 							retStatus.ConnectionText = "Device Does Not Allow Connections";
 	                        retStatus.StatusText = "Failed to create socket";
-	                        retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Message);
+	                        retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Error);
 	                    }
 					}
 					else
 					{
-						BluetoothError?.Invoke(this, "Device Does Not Allow Connections", BluetoothErrorType.Message);
+						BluetoothError?.Invoke(this, "Device Does Not Allow Connections", BluetoothErrorType.Error);
 						retStatus.ConnectionText = "Device Does Not Allow Connections";
 						retStatus.StatusText = "Failed to retrieve UUID's";
-						retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Message);
+						retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Error);
 					}
 				}
 				catch(Exception ex)
 				{
-					BluetoothError?.Invoke(this, "Exception : " + ex.Message, BluetoothErrorType.Message);
+					BluetoothError?.Invoke(this, "Exception : " + ex.Message, BluetoothErrorType.Error);
 					retStatus.ConnectionText = ex.Message;
 					retStatus.StatusText = "Failed to open socket";
-					retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Message);
+					retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Error);
 				}
 			}
 			else
 	        {
-				BluetoothError?.Invoke(this, "Failed to find device @ " + deviceAddress, BluetoothErrorType.Unpaired);
+				BluetoothError?.Invoke(this, "Failed to find device @ " + deviceAddress, BluetoothErrorType.NoDevice);
 				retStatus.StatusText = "Failed to find device @ :" + deviceAddress;
-	            retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Message);
+	            retStatus.TextColor = BluetoothStatus.StatusTextColor(BluetoothErrorType.Error);
 	        }
             // Raised on every path, with retStatus showing success or the reason for failure.
             BluetoothConnection?.Invoke(this, retDevice, retStatus);

@@ -55,7 +55,7 @@ namespace DeliveryPlus.Droid.Services
             }
         }
 
-        DeliveryPlus.Core.Services.ListenStatus _currentListenStatus = DeliveryPlus.Core.Services.ListenStatus.NotAvailable;
+        DeliveryPlus.Core.Services.ListenStatus _currentListenStatus = DeliveryPlus.Core.Services.ListenStatus.NoMicrophone;
 
         /// <summary>
         /// Besides raising PropertyChanged, asks the options menu to be rebuilt when the
@@ -106,11 +106,11 @@ namespace DeliveryPlus.Droid.Services
                 // Stopped here.
                 if (MicrophoneAvailable)
                 {
-                    CurrentListenStatus = Core.Services.ListenStatus.Stopped;
+                    CurrentListenStatus = Core.Services.ListenStatus.NotListening;
                 }
                 else
                 {
-                    CurrentListenStatus = Core.Services.ListenStatus.NotAvailable;
+                    CurrentListenStatus = Core.Services.ListenStatus.NoMicrophone;
                 }
                 StartListener = false;
             }
@@ -235,7 +235,7 @@ namespace DeliveryPlus.Droid.Services
                 _speechRecognizer.Cancel();
             }
             Listening = false;
-            CurrentListenStatus = Core.Services.ListenStatus.Stopped;
+            CurrentListenStatus = Core.Services.ListenStatus.NotListening;
         }
 
         #region IRecognitionListener
@@ -243,7 +243,7 @@ namespace DeliveryPlus.Droid.Services
 
         public void OnBeginningOfSpeech()
         {
-            CurrentListenStatus = Core.Services.ListenStatus.Hearing;
+            CurrentListenStatus = Core.Services.ListenStatus.Listening;
         }
 
         public void OnBufferReceived(byte[] buffer)
@@ -275,15 +275,15 @@ namespace DeliveryPlus.Droid.Services
                 switch (error)
                 {
                     case SpeechRecognizerError.SpeechTimeout:
-                        CurrentListenStatus = Core.Services.ListenStatus.NetworkError;
+                        CurrentListenStatus = Core.Services.ListenStatus.Timeout;
                         restartListener = true;
                         break;
                     case SpeechRecognizerError.NoMatch:
                         restartListener = true;
-                        CurrentListenStatus = Core.Services.ListenStatus.TemporaryMicrophoneError;
+                        CurrentListenStatus = Core.Services.ListenStatus.Unknown;
                         break;
                     case SpeechRecognizerError.Audio:
-                        CurrentListenStatus = Core.Services.ListenStatus.AudioError;
+                        CurrentListenStatus = Core.Services.ListenStatus.AudioBad;
                         restartListener = true;
                         forceDispose = true;
                         break;
@@ -291,7 +291,7 @@ namespace DeliveryPlus.Droid.Services
                     case SpeechRecognizerError.Network:
                     case SpeechRecognizerError.Server:
                     case SpeechRecognizerError.RecognizerBusy:
-                        CurrentListenStatus = Core.Services.ListenStatus.MicrophoneError;
+                        CurrentListenStatus = Core.Services.ListenStatus.Unknown;
                         restartListener = true;
                         forceDispose = true;
                         break;

@@ -41,14 +41,14 @@ namespace DeliveryPlus.Droid.Services
                     .SetCancelable(false)
                     .SetPositiveButton(OKButtonText, (EventHandler<DialogClickEventArgs>)((s, args) =>
                     {
-                        tcs.SetResult(DialogButton.OK);
+                        tcs.SetResult(DialogButton.OKButton);
                     }));
 
                 if (!String.IsNullOrEmpty(CancelButtonText))
                 {
                     builder.SetNegativeButton(CancelButtonText, (EventHandler<DialogClickEventArgs>)((s, args) =>
                     {
-                        tcs.SetResult(DialogButton.CANCEL);
+                        tcs.SetResult(DialogButton.CancelButton);
                     }));
                 }
 
@@ -56,7 +56,7 @@ namespace DeliveryPlus.Droid.Services
                 {
                     builder.SetNeutralButton(Button3Text, (EventHandler<DialogClickEventArgs>)((s, args) =>
                     {
-                        tcs.SetResult(DialogButton.BUTTON3);
+                        tcs.SetResult(DialogButton.Button3);
                     }));
                 }
 

@@ -15,7 +15,7 @@ namespace DeliveryPlus.Droid.Services
 
             switch (value)
             {
-                case DeliveryStatus.Unassigned:
+                case DeliveryStatus.Placeholder:
                     resId = Resource.Drawable.download;
                     break;
 
@@ -36,7 +36,7 @@ namespace DeliveryPlus.Droid.Services
 
             switch (value)
             {
-                case DeliveryStatus.Unassigned:
+                case DeliveryStatus.Placeholder:
                     path = "download";
                     break;
 

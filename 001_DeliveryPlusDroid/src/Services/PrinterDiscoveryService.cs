@@ -19,23 +19,23 @@ namespace DeliveryPlus.Droid.Services
 
             switch (connectionType)
             {
-                case PrinterConnTypes.BlueTooth:
+                case PrinterConnTypes.Bluetooth:
                     BluetoothDiscoverer.Current.FindPrinters(Application.Context, discoveryCallbackObj);                        
                     break;
 
-                case PrinterConnTypes.Network:
+                case PrinterConnTypes.IP:
                     NetworkDiscoverer.Current.FindPrinters(discoveryCallbackObj);
                     break;
 
                 // Simulator discovery uses the USB discoverer.
-                case PrinterConnTypes.Simulator:
+                case PrinterConnTypes.USB:
                     UsbDiscoverer.Current.FindPrinters(Application.Context, discoveryCallbackObj);
                     break;
 
                 // Unknown types still raise completion, with an empty list, so callers waiting for
                 // the end of discovery are not left hanging.
                 default:
-                    printerDiscoveryErrorCallback?.Invoke(this, "Unsupported connection type.", PrinterErrorType.Connect);
+                    printerDiscoveryErrorCallback?.Invoke(this, "Unsupported connection type.", PrinterErrorType.Error);
                     printerDiscoveryCompleteCallback?.Invoke(this, connectionType, new List<PrinterInfo>());
                     break;
             }
@@ -68,7 +68,7 @@ namespace DeliveryPlus.Droid.Services
             if (PrinterDiscoveryError != null)
             {
                 // Every discovery error is reported as a Connect error.
-                PrinterDiscoveryError(this,message, PrinterErrorType.Connect);
+                PrinterDiscoveryError(this,message, PrinterErrorType.Error);
             }
         }
 

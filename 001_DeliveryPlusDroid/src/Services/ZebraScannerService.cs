@@ -29,11 +29,11 @@ namespace DeliveryPlus.Droid.Services
         /// </summary>
         bool _scannerMarkedEnabled = false;
         ScannerInfo _defaultScanner;
-        private DeliveryPlus.Core.Services.ScanerState _currentScannerStatus = ScanerState.NotPresent;
+        private DeliveryPlus.Core.Services.ScanerState _currentScannerStatus = ScanerState.NotAvailable;
  
         public event Core.ScanerStateChangedCallback ScannerStateChanged;
 
-        public Core.Services.ScannerType AttachedScannerType => ScannerType.Zebra;
+        public Core.Services.ScannerType AttachedScannerType => ScannerType.InternalZebra;
 
 
 
@@ -110,11 +110,11 @@ namespace DeliveryPlus.Droid.Services
                 EMDKResults results = EMDKManager.GetEMDKManager(Android.App.Application.Context, this);
                 if (results != null && results.StatusCode == EMDKResults.STATUS_CODE.Success)
                 {
-                    CurrentScannerStatus = ScanerState.Initialized;
+                    CurrentScannerStatus = ScanerState.Off;
                 }
                 else
                 {
-                    CurrentScannerStatus = ScanerState.NotPresent;
+                    CurrentScannerStatus = ScanerState.NotAvailable;
                 }
                 // IsInitialized becomes true even when EMDK reports failure; only
                 // CurrentScannerStatus tells the two apart.
@@ -122,7 +122,7 @@ namespace DeliveryPlus.Droid.Services
             }
             catch (Exception ex)
             {
-                CurrentScannerStatus = ScanerState.NotPresent;
+                CurrentScannerStatus = ScanerState.NotAvailable;
             }
 
         }
@@ -155,11 +155,11 @@ namespace DeliveryPlus.Droid.Services
                 try
                 {
                     scanner.CancelRead();
-                    CurrentScannerStatus = ScanerState.Initialized;
+                    CurrentScannerStatus = ScanerState.Off;
                 }
                 catch (Symbol.XamarinEMDK.Barcode.ScannerException ex)
                 {
-                    CurrentScannerStatus = ScanerState.NotPresent;
+                    CurrentScannerStatus = ScanerState.NotAvailable;
                     System.Console.WriteLine(ex.StackTrace);
                 }
             }
@@ -225,17 +225,17 @@ namespace DeliveryPlus.Droid.Services
                                 {
                                     scanner.Read();
                                 }
-                                CurrentScannerStatus = DeliveryPlus.Core.Services.ScanerState.Enabled;
+                                CurrentScannerStatus = DeliveryPlus.Core.Services.ScanerState.On;
                             }
                             else
                             {
-                                CurrentScannerStatus = DeliveryPlus.Core.Services.ScanerState.Initialized;
+                                CurrentScannerStatus = DeliveryPlus.Core.Services.ScanerState.Off;
                             }
                         }
                     }
                     catch (Symbol.XamarinEMDK.Barcode.ScannerException ex)
                     {
-                        CurrentScannerStatus = ScanerState.NotPresent;
+                        CurrentScannerStatus = ScanerState.NotAvailable;
                         System.Console.WriteLine(ex.StackTrace);
                     }
 
@@ -243,7 +243,7 @@ namespace DeliveryPlus.Droid.Services
             }
             catch (Exception ex)
             {
-                CurrentScannerStatus = ScanerState.NotPresent;
+                CurrentScannerStatus = ScanerState.NotAvailable;
                 System.Console.WriteLine(ex.Message);
                 System.Console.WriteLine(ex.StackTrace);
             }
@@ -267,7 +267,7 @@ namespace DeliveryPlus.Droid.Services
                 }
                 catch (Exception ex)
                 {
-                    CurrentScannerStatus = ScanerState.NotPresent;
+                    CurrentScannerStatus = ScanerState.NotAvailable;
                     System.Console.WriteLine("Exception: " + ex.StackTrace);
                 }
             }
@@ -296,7 +296,7 @@ namespace DeliveryPlus.Droid.Services
                 }
             }
             catch { }
-            CurrentScannerStatus = ScanerState.NotPresent;
+            CurrentScannerStatus = ScanerState.NotAvailable;
             IsInitialized = false;
         }
 
@@ -329,13 +329,13 @@ namespace DeliveryPlus.Droid.Services
                 {
                     await Core.DBServices.DeliveryPlusDB.AddToCommLogAsync(Guid.Empty, "ZebraScanner.OnOpenend", "Exception : " + ex.Message);
 
-                    CurrentScannerStatus = ScanerState.Initialized;
+                    CurrentScannerStatus = ScanerState.Off;
                     System.Console.WriteLine("Exception:" + ex.StackTrace);
                 }
             }
             else
             {
-                CurrentScannerStatus = ScanerState.NotPresent;
+                CurrentScannerStatus = ScanerState.NotAvailable;
                 this.IsInitialized = false;
             }
         }
@@ -405,13 +405,13 @@ namespace DeliveryPlus.Droid.Services
                         }
                         catch (Symbol.XamarinEMDK.Barcode.ScannerException ex)
                         {
-                            CurrentScannerStatus = ScanerState.Initialized;
+                            CurrentScannerStatus = ScanerState.Off;
                             System.Console.WriteLine(ex.StackTrace);
                         }
                     }
                     else
                     {
-                        CurrentScannerStatus = ScanerState.Initialized;
+                        CurrentScannerStatus = ScanerState.Off;
                     }
                 }
             }
@@ -448,7 +448,7 @@ namespace DeliveryPlus.Droid.Services
                     System.Console.WriteLine(ex.StackTrace);
                 }
                 scanner = null;
-                CurrentScannerStatus = DeliveryPlus.Core.Services.ScanerState.Initialized;
+                CurrentScannerStatus = DeliveryPlus.Core.Services.ScanerState.Off;
             }
 
         }
@@ -484,7 +484,7 @@ namespace DeliveryPlus.Droid.Services
                             if (_scannerMarkedEnabled )
                             {
                                 scanner.Read();
-                                CurrentScannerStatus = Core.Services.ScanerState.Enabled; 
+                                CurrentScannerStatus = Core.Services.ScanerState.On; 
                             }
                         }
                     }
@@ -506,11 +506,11 @@ namespace DeliveryPlus.Droid.Services
             }
             if (state == StatusData.ScannerStates.Disabled)
             {
-                CurrentScannerStatus = ScanerState.Initialized;
+                CurrentScannerStatus = ScanerState.Off;
             }
             if (state == StatusData.ScannerStates.Error)
             {
-                CurrentScannerStatus = ScanerState.Initialized;
+                CurrentScannerStatus = ScanerState.Off;
             }
         }
 
@@ -522,7 +522,7 @@ namespace DeliveryPlus.Droid.Services
             ScanDataCollection scanDataCollection = e.P0;
             if ((scanDataCollection != null) && (scanDataCollection.Result == ScannerResults.Success))
             {
-                CurrentScannerStatus = ScanerState.Reading;
+                CurrentScannerStatus = ScanerState.Busy;
                 var scanData = scanDataCollection.GetScanData();
                 foreach (var data in scanData)
                 {
@@ -538,9 +538,9 @@ namespace DeliveryPlus.Droid.Services
                 }
                 // Returns to Enabled only if no other state change happened while the barcodes
                 // were processed.
-                if (CurrentScannerStatus == ScanerState.Reading)
+                if (CurrentScannerStatus == ScanerState.Busy)
                 {
-                    CurrentScannerStatus = Core.Services.ScanerState.Enabled;
+                    CurrentScannerStatus = Core.Services.ScanerState.On;
                 }
             }
         }

@@ -12,7 +12,7 @@ namespace DeliveryPlus.Droid.Views
             // layout is inflated.
             base.OnCreate(savedInstanceState);
 
-            SetContentView(Resource.Layout.ReminderLayout);
+            SetContentView(Resource.Layout.StretchReminder);
         }
     }
 }

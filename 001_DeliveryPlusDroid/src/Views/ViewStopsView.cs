@@ -22,13 +22,13 @@ namespace DeliveryPlus.Droid.Views
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            SetContentView(Resource.Layout.ViewStopsLayout);
+            SetContentView(Resource.Layout.ViewStops);
 
 			MvxFluentBindingDescriptionSet<ViewStopsView, ViewStopsViewModel> set = this.CreateBindingSet<ViewStopsView, ViewStopsViewModel>();
 			set.Bind(this).For(view => view.GetCommandInteraction).To(viewModel => viewModel.GetCommandInteraction).OneWay();
 			set.Apply();
 
-			ListView viewForContent = FindViewById<ListView>(Resource.Id.ViewStopsViewListBox);
+			ListView viewForContent = FindViewById<ListView>(Resource.Id.lvStops);
         }
 
 		protected override async void OnCommandRequested (object sender, MvxValueEventArgs<GetCommandQuestion> e)
