@@ -115,11 +115,12 @@ namespace Android.Content.PM
 
     public class PackageManager
     {
-        /// <summary>The version is the app's assembly version.</summary>
+        /// <summary>The version is the versionName of the app's Properties/AndroidManifest.xml.</summary>
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            var version = Android.App.Application.Context?.GetType().Assembly.GetName().Version;
-            return new PackageInfo { VersionName = version == null ? "1.0" : version.ToString(3) };
+            var manifest = Path.Combine(Path.GetDirectoryName(AndroidStub.Resources.AppAssembly.Location), "Properties", "AndroidManifest.xml");
+            var version = System.Xml.Linq.XDocument.Load(manifest).Root.Attributes().First(a => a.Name.LocalName == "versionName").Value;
+            return new PackageInfo { VersionName = version };
         }
     }
 }

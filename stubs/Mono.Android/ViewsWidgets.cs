@@ -285,6 +285,12 @@ namespace Android.Widget
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
+    public class ImageButton : ImageView
+    {
+        public ImageButton(Context context) : base(context) { }
+        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
@@ -384,7 +390,8 @@ namespace AndroidStub
         {
             var type = elementName.Contains('.')
                 ? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(elementName)).FirstOrDefault(t => t != null)
-                : typeof(View).Assembly.GetType("Android.Widget." + elementName) ?? typeof(View).Assembly.GetType("Android.Views." + elementName);
+                : typeof(View).Assembly.GetType("Android.Widget." + elementName) ?? typeof(View).Assembly.GetType("Android.Views." + elementName)
+                  ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetExportedTypes()).FirstOrDefault(t => t.Name == elementName && typeof(View).IsAssignableFrom(t));
             if (type == null)
                 type = elementName.EndsWith("ListView") ? typeof(Android.Widget.ListView) : elementName.EndsWith("Layout") ? typeof(Android.Widget.LinearLayout) : typeof(View);
             return (View)Activator.CreateInstance(type, context, attrs);

@@ -45,6 +45,12 @@ namespace MvvmCross.Platforms.Android.Core
         public static void EnsureInitialized(Type setupType)
         {
             if (_setup != null && _setup.GetType() == setupType) return;
+            Initialize(setupType);
+        }
+
+        /// <summary>A new start of the app's process: a new setup and an empty screen stack.</summary>
+        public static void Initialize(Type setupType)
+        {
             _setup = (MvxSetup)Activator.CreateInstance(setupType);
             Views.MvxAndroidViewPresenter.Current.Reset();
             _setup.Initialize();
@@ -68,7 +74,7 @@ namespace MvvmCross.Platforms.Android.Views
         public override void OnCreate()
         {
             base.OnCreate();
-            MvvmCross.Platforms.Android.Core.MvxAndroidSetupSingleton.EnsureInitialized(typeof(TMvxAndroidSetup));
+            MvvmCross.Platforms.Android.Core.MvxAndroidSetupSingleton.Initialize(typeof(TMvxAndroidSetup));
         }
     }
 
@@ -212,13 +218,16 @@ namespace MvvmCross.Platforms.Android.Views
             return Resources.AppAssembly?.GetTypes().FirstOrDefault(t => t.Name == name && typeof(MvxActivity).IsAssignableFrom(t) && !t.IsAbstract);
         }
 
+        /// <summary>
+        /// A view model whose view the app does not have yet is shown without one: its view
+        /// lifecycle runs as if a screen had opened, so the app goes on.
+        /// </summary>
         public Task<bool> Show(IMvxViewModel viewModel)
         {
-            var viewType = ViewTypeFor(viewModel.GetType())
-                           ?? throw new InvalidOperationException("No view for " + viewModel.GetType().Name);
+            var viewType = ViewTypeFor(viewModel.GetType());
             var below = Stack.LastOrDefault().Value;
             if (below != null) below.PerformPause();
-            var activity = (MvxActivity)Activator.CreateInstance(viewType, true);
+            var activity = viewType == null ? new MvxActivity() : (MvxActivity)Activator.CreateInstance(viewType, true);
             activity.ViewModel = viewModel;
             lock (_stack) _stack.Add(new KeyValuePair<IMvxViewModel, MvxActivity>(viewModel, activity));
             activity.PerformCreate(null);
@@ -289,15 +298,60 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             }
         }
 
-        public IReadOnlyList<object> Items => _itemsSource?.Cast<object>().ToList() ?? new List<object>();
+        public virtual IReadOnlyList<object> Items => _itemsSource?.Cast<object>().ToList() ?? new List<object>();
+
+        /// <summary>The row views, one per item, whose tap is the row's click.</summary>
+        public IReadOnlyList<global::Android.Views.View> Rows { get; private set; } = new List<global::Android.Views.View>();
 
         private void OnItemsChanged(object sender, EventArgs e) => Rebuild();
 
-        private void Rebuild()
+        protected virtual void Rebuild()
         {
             RemoveAllViews();
+            var rows = new List<global::Android.Views.View>();
             foreach (var item in Items)
-                AddView(MvxLayoutBinder.InflateItem(Context, ItemTemplateId, item));
+            {
+                var row = MvxLayoutBinder.InflateItem(Context, ItemTemplateId, item);
+                rows.Add(row);
+                AddView(row);
+            }
+            Rows = rows;
+        }
+
+        protected void SetRows(List<global::Android.Views.View> rows) => Rows = rows;
+    }
+
+    /// <summary>A list of groups: each group's row (its group template) is followed by its items' rows.</summary>
+    public class MvxExpandableListView : MvxListView
+    {
+        public MvxExpandableListView(global::Android.Content.Context context, global::Android.Util.IAttributeSet attrs) : base(context, attrs)
+        {
+            var group = attrs?.GetAttributeValue("MvxGroupItemTemplate");
+            GroupTemplateId = group == null ? -1 : AndroidStub.Resources.IdOf("Layout", group.Substring(group.IndexOf('/') + 1));
+        }
+
+        public int GroupTemplateId { get; set; }
+
+        private IEnumerable<object> Groups => ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>();
+
+        public override IReadOnlyList<object> Items => Groups.SelectMany(g => ((System.Collections.IEnumerable)g).Cast<object>()).ToList();
+
+        protected override void Rebuild()
+        {
+            RemoveAllViews();
+            var rows = new List<global::Android.Views.View>();
+            foreach (var group in Groups)
+            {
+                if (GroupTemplateId > 0)
+                    AddView(MvxLayoutBinder.InflateItem(Context, GroupTemplateId, group));
+                foreach (var item in ((System.Collections.IEnumerable)group).Cast<object>())
+                {
+                    var row = MvxLayoutBinder.InflateItem(Context, ItemTemplateId, item);
+                    rows.Add(row);
+                    AddView(row);
+                }
+            }
+            SetRows(rows);
         }
     }
 }

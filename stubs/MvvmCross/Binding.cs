@@ -186,13 +186,23 @@ namespace MvvmCross.Binding.BindingContext
                 if (value == null) break;
                 value = value.GetType().GetProperty(part)?.GetValue(value);
             }
-            return _converter == null ? value : _converter.Convert(value, typeof(object), _converterParameter, CultureInfo.CurrentCulture);
+            if (_converter == null) return value;
+            try
+            {
+                return _converter.Convert(value, typeof(object), _converterParameter, CultureInfo.CurrentCulture);
+            }
+            catch (Exception)
+            {
+                // A value the converter can't take leaves the target unset, as MvvmCross does.
+                return null;
+            }
         }
 
         private void Update()
         {
             foreach (var w in _watched) w.PropertyChanged -= OnSourceChanged;
             _watched.Clear();
+            if (_source == null) return;
             object value = _source;
             foreach (var part in _path)
             {

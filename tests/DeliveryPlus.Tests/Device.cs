@@ -4,14 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
+using AndroidHost;
 using AndroidStub;
-using DeliveryPlus.Core;
 using DeliveryPlus.Core.DBServices;
 using DeliveryPlus.Core.Helpers;
 using DeliveryPlus.Core.Services;
-using MvvmCross;
-using MvvmCross.Core;
-using MvvmCross.Presenters;
+using MvvmCross.Platforms.Android.Views;
 using MvvmCross.ViewModels;
 using Xunit;
 
@@ -20,45 +19,56 @@ using Xunit;
 namespace DeliveryPlus.Tests
 {
     /// <summary>
-    /// The test's phone: its own device folder for this run, the app started through Setup,
-    /// and a dialog service that records each alert and answers from a queue (OK by default).
+    /// The test's phone: its own device folder for this run, the app started by the Android host
+    /// stand-in as a user's launcher starts it, and a user who answers each alert with its first
+    /// button (or the answers queued) and remembers what it said.
     /// </summary>
     public static class Device
     {
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "deliveryplus-tests-" + Guid.NewGuid().ToString("N"));
-        public static readonly ScriptedDialogs Dialogs = new ScriptedDialogs();
+        public static readonly Dialogs Dialogs = new Dialogs();
+        private static bool _started;
 
         static Device()
         {
             Environment.SetEnvironmentVariable("ANDROID_STUB_DIR", Folder);
             System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("en-US");
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            Screen.Changed += Dialogs.OnScreenChanged;
         }
 
-        public static MvxViewModelStackPresenter Presenter => (MvxViewModelStackPresenter)Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
+        public static Phone Phone { get; private set; }
 
-        public static IMvxViewModel Top => Presenter.Top;
+        public static IMvxViewModel Top => MvxAndroidViewPresenter.Current.TopViewModel;
 
         /// <summary>A fresh start of the app on a device with no settings and an empty database.</summary>
         public static async Task Start(Action before = null)
         {
             File.Delete(Path.Combine(DeviceStorage.Root, "settings.txt"));
+            if (_started)
+                await DeliveryPlusDB.ClearAllTables();
+            _started = true;
             before?.Invoke();
             Dialogs.Clear();
-            var setup = new TestSetup();
-            setup.Initialize();
-            await DeliveryPlusDB.ClearAllTables();
-            await setup.StartAsync();
+            Phone = new Phone(TextWriter.Null);
+            await Task.Run(() => Phone.Launch());
         }
 
         /// <summary>A start with the privacy policy accepted and the server settings pointing at 127.0.0.1:port.</summary>
         public static Task StartPointedAt(int port, string systemID = "DPTEST") => Start(() =>
         {
-            Settings.PrivacyPolicyAccepted = true;
+            AcceptedPrivacyPolicy();
             Settings.SystemID = systemID;
             Settings.InternalIP = "127.0.0.1";
             Settings.InternalPort = port;
         });
+
+        /// <summary>The policy accepted for this version of the app (its manifest's versionName).</summary>
+        public static void AcceptedPrivacyPolicy()
+        {
+            Settings.PrivacyPolicyAccepted = true;
+            Settings.PrivacyPolicyVersion = "1.0";
+        }
 
         public static int ClosedPort()
         {
@@ -67,6 +77,13 @@ namespace DeliveryPlus.Tests
             var port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
+        }
+
+        /// <summary>One action on the screen, as the host takes it, and the screen after it.</summary>
+        public static string Do(string action)
+        {
+            Phone.Do(action);
+            return Phone.Render();
         }
 
         public static async Task Until(Func<bool> condition, int seconds = 10)
@@ -78,26 +95,17 @@ namespace DeliveryPlus.Tests
                 await Task.Delay(20);
             }
         }
-
-        private class TestSetup : MvxSetup<App>
-        {
-            protected override void InitializeFirstChance()
-            {
-                Mvx.IoCProvider.RegisterSingleton<IDialogService>(Dialogs);
-                Mvx.IoCProvider.RegisterSingleton<IFileService>(new DeviceFiles());
-            }
-        }
     }
 
-    public class ScriptedDialogs : IDialogService
+    public class Dialogs
     {
         public readonly List<string> Shown = new List<string>();
-        public readonly Queue<DialogButton?> Answers = new Queue<DialogButton?>();
+        public readonly Queue<DialogButton> Answers = new Queue<DialogButton>();
 
         public void Clear()
         {
             lock (Shown) Shown.Clear();
-            Answers.Clear();
+            lock (Answers) Answers.Clear();
         }
 
         public bool Saw(string text)
@@ -105,37 +113,21 @@ namespace DeliveryPlus.Tests
             lock (Shown) return Shown.Any(s => s.Contains(text));
         }
 
-        public Task<DialogButton?> DisplayAlertAsync(string Title, string Message, string Button1Text, string Button2Text, string Button3Text)
+        internal void OnScreenChanged(object sender, EventArgs e)
         {
-            lock (Shown) Shown.Add(Title + ": " + Message);
-            return Task.FromResult(Answers.Count > 0 ? Answers.Dequeue() : DialogButton.OKButton);
+            if (sender is string toast)
+            {
+                lock (Shown) Shown.Add(toast);
+                return;
+            }
+            var alert = sender as AlertDialog;
+            bool open;
+            lock (Screen.Dialogs) open = Screen.Dialogs.Contains(alert);
+            if (alert == null || !open) return;
+            lock (Shown) Shown.Add(alert.Title + ": " + alert.Message);
+            DialogButton answer;
+            lock (Answers) answer = Answers.Count > 0 ? Answers.Dequeue() : DialogButton.OKButton;
+            Task.Run(() => alert.Choose(alert.Buttons[Math.Min((int)answer, alert.Buttons.Count - 1)].Key));
         }
-
-        public void WarningBeep() { }
-        public void ShortBeep() { }
-
-        public Task ShowToastAsync(string Message)
-        {
-            lock (Shown) Shown.Add(Message);
-            return Task.CompletedTask;
-        }
-    }
-
-    internal class DeviceFiles : IFileService
-    {
-        public string GetPhotoDir() => DeviceStorage.Folder("Pictures");
-        public string GetLocalFilePath(string fileName) => Path.Combine(DeviceStorage.Root, fileName);
-        public List<FilenameInfo> GetAllFilesInDirectory(string dirName) => new List<FilenameInfo>();
-        public string SaveScreenshot(string fileName) => null;
-
-        public async Task<string> SaveTextAsync(string filename, string[] text)
-        {
-            var path = GetLocalFilePath(filename);
-            await File.WriteAllLinesAsync(path, text);
-            return path;
-        }
-
-        public Task<bool> CopyFile(string sourceFile, string destinationFile, bool placeInPublicDir = true) => Task.FromResult(false);
-        public void OpenURL(string urlstring) { }
     }
 }
