@@ -80,6 +80,12 @@ namespace AndroidHost
         /// <summary>The screen as text; with newToasts, the toasts shown since the last time are added.</summary>
         public string Render(bool newToasts = false)
         {
+            lock (MvvmCross.Binding.BindingContext.MvxBinding.UiThread)
+                return RenderOnUiThread(newToasts);
+        }
+
+        private string RenderOnUiThread(bool newToasts)
+        {
             var text = new StringBuilder();
             var top = Top;
             if (top != null)

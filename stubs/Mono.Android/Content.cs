@@ -98,6 +98,12 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
+        public DialogClickEventArgs(int which = -1)
+        {
+            Which = which;
+        }
+
+        public int Which { get; }
     }
 
     public interface IDialogInterface
@@ -416,7 +422,7 @@ namespace Android.App
         {
             var button = Buttons.First(b => string.Equals(b.Key, text, StringComparison.OrdinalIgnoreCase));
             Dismiss();
-            button.Value?.Invoke(this, new DialogClickEventArgs());
+            button.Value?.Invoke(this, new DialogClickEventArgs(Buttons.IndexOf(button)));
         }
 
         public class Builder
@@ -433,6 +439,17 @@ namespace Android.App
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(0, text, handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(1, text, handler);
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(_dialog.Buttons.Count, text, handler);
+
+            /// <summary>A list to choose from; the handler hears which item was chosen.</summary>
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
+            {
+                for (var i = 0; i < items.Length; i++)
+                {
+                    var which = i;
+                    _dialog.Buttons.Add(new KeyValuePair<string, EventHandler<DialogClickEventArgs>>(items[i], (s, e) => handler(s, new DialogClickEventArgs(which))));
+                }
+                return this;
+            }
 
             private Builder Add(int position, string text, EventHandler<DialogClickEventArgs> handler)
             {

@@ -284,6 +284,29 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         public int ItemTemplateId { get; set; }
         public System.Windows.Input.ICommand ItemClick { get; set; }
 
+        private int _selectedIndex = -1;
+
+        /// <summary>The row last tapped; a two-way binding hands it to the view model.</summary>
+        public int SelectedIndex
+        {
+            get => _selectedIndex;
+            set
+            {
+                if (_selectedIndex == value) return;
+                _selectedIndex = value;
+                SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler SelectedIndexChanged;
+
+        protected void OnRowClick(int index)
+        {
+            SelectedIndex = index;
+            var item = Items[index];
+            if (ItemClick != null && ItemClick.CanExecute(item)) ItemClick.Execute(item);
+        }
+
         private System.Collections.IEnumerable _itemsSource;
 
         public System.Collections.IEnumerable ItemsSource
@@ -312,6 +335,8 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             foreach (var item in Items)
             {
                 var row = MvxLayoutBinder.InflateItem(Context, ItemTemplateId, item);
+                var index = rows.Count;
+                row.Click += (s, e) => OnRowClick(index);
                 rows.Add(row);
                 AddView(row);
             }
@@ -347,11 +372,74 @@ namespace MvvmCross.Platforms.Android.Binding.Views
                 foreach (var item in ((System.Collections.IEnumerable)group).Cast<object>())
                 {
                     var row = MvxLayoutBinder.InflateItem(Context, ItemTemplateId, item);
+                    var index = rows.Count;
+                    row.Click += (s, e) => OnRowClick(index);
                     rows.Add(row);
                     AddView(row);
                 }
             }
             SetRows(rows);
+        }
+    }
+
+    /// <summary>
+    /// A drop-down: it shows the selected item, and a tap opens the list of items to choose
+    /// from; the choice is its SelectedItem and SelectedIndex, handed back by two-way bindings.
+    /// </summary>
+    public class MvxSpinner : global::Android.Widget.TextView
+    {
+        public MvxSpinner(global::Android.Content.Context context, global::Android.Util.IAttributeSet attrs) : base(context, attrs)
+        {
+            ItemTemplateId = MvxLayoutBinder.TemplateId(attrs);
+            Click += (s, e) => Open();
+        }
+
+        public int ItemTemplateId { get; set; }
+
+        private System.Collections.IEnumerable _itemsSource;
+        private int _selectedIndex = -1;
+
+        public System.Collections.IEnumerable ItemsSource
+        {
+            get => _itemsSource;
+            set
+            {
+                _itemsSource = value;
+                ShowSelection();
+            }
+        }
+
+        public IReadOnlyList<object> Items => _itemsSource?.Cast<object>().ToList() ?? new List<object>();
+
+        public int SelectedIndex
+        {
+            get => _selectedIndex;
+            set
+            {
+                if (_selectedIndex == value) return;
+                _selectedIndex = value;
+                ShowSelection();
+                SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public object SelectedItem
+        {
+            get => SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
+            set => SelectedIndex = Items.ToList().IndexOf(value);
+        }
+
+        public event EventHandler SelectedIndexChanged;
+
+        private string TextOf(object item) => ItemTemplateId > 0 ? MvxLayoutBinder.TextOf(MvxLayoutBinder.InflateItem(Context, ItemTemplateId, item)) : item?.ToString();
+
+        private void ShowSelection() => Text = SelectedItem == null ? "(choose)" : TextOf(SelectedItem);
+
+        private void Open()
+        {
+            new global::Android.App.AlertDialog.Builder(Context)
+                .SetItems(Items.Select(TextOf).ToArray(), (s, e) => SelectedIndex = e.Which)
+                .Create().Show();
         }
     }
 }

@@ -198,7 +198,18 @@ namespace MvvmCross.Binding.BindingContext
             }
         }
 
+        /// <summary>
+        /// Views change one at a time, as on Android's one UI thread: every binding update (and
+        /// whoever reads the views) holds this lock.
+        /// </summary>
+        public static readonly object UiThread = new object();
+
         private void Update()
+        {
+            lock (UiThread) UpdateOnUiThread();
+        }
+
+        private void UpdateOnUiThread()
         {
             foreach (var w in _watched) w.PropertyChanged -= OnSourceChanged;
             _watched.Clear();

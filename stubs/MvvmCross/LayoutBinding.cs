@@ -3,6 +3,7 @@
 // the view model, a converter is the core's XxxConverter for "Xxx", and a list's
 // local:MvxItemTemplate is inflated per item with the item as its data context.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
@@ -26,8 +27,11 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             return value == null ? -1 : AndroidStub.Resources.IdOf("Layout", value.Substring(value.IndexOf('/') + 1));
         }
 
+        /// <summary>A row of the item template bound to the item; without a template, the item's text.</summary>
         public static View InflateItem(global::Android.Content.Context context, int templateId, object item)
         {
+            if (templateId <= 0)
+                return new TextView(context) { Text = item?.ToString() ?? string.Empty, Tag = item };
             var view = new LayoutInflater(context).Inflate(templateId, null);
             var itemContext = new MvxBindingContext();
             BindTree(view, itemContext);
@@ -36,15 +40,20 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             return view;
         }
 
+        /// <summary>The texts a row shows, joined.</summary>
+        public static string TextOf(View view) => string.Join(" ", new[] { view }.Concat(view.Descendants())
+            .Where(v => v.Visibility == ViewStates.Visible).OfType<TextView>().Select(t => t.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
+
+        /// <summary>Binds the layout's widgets; a list's rows are left to their items.</summary>
         public static void BindTree(View root, MvxBindingContext context)
         {
-            foreach (var view in new[] { root }.Concat(root.Descendants()))
-            {
-                var spec = view.Attributes?.GetAttributeValue("MvxBind");
-                if (string.IsNullOrWhiteSpace(spec)) continue;
+            var children = root is MvxListView ? new List<View>() : root.Children.ToList();
+            var spec = root.Attributes?.GetAttributeValue("MvxBind");
+            if (!string.IsNullOrWhiteSpace(spec))
                 foreach (var one in spec.Split(';').Where(s => !string.IsNullOrWhiteSpace(s)))
-                    context.Add(Parse(view, one.Trim()));
-            }
+                    context.Add(Parse(root, one.Trim()));
+            foreach (var child in children)
+                BindTree(child, context);
         }
 
         /// <summary>"Target Path[, Mode=TwoWay][, Converter=Name][, ConverterParameter=Value]".</summary>
@@ -57,12 +66,17 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             var converterName = Option("Converter");
             var converter = converterName == null ? null : FindConverter(converterName);
             var target = head[0];
-            var twoWay = Option("Mode") != "OneWay" && ((target == "Text" && view is EditText) || (target == "Checked" && view is CompoundButton));
+            var twoWay = Option("Mode") != "OneWay" && ((target == "Text" && view is EditText) || (target == "Checked" && view is CompoundButton)
+                || ((target == "SelectedIndex" || target == "SelectedItem") && (view is MvxSpinner || view is MvxListView)));
             var binding = new MvxBinding(view, target, head.Length > 1 ? head[1] : ".", converter, Option("ConverterParameter"), twoWay);
             if (twoWay && view is EditText edit)
                 edit.TextChanged += (s, e) => binding.SetSourceValue(edit.Text);
             if (twoWay && view is CompoundButton check)
                 check.CheckedChange += (s, e) => binding.SetSourceValue(check.Checked);
+            if (twoWay && view is MvxSpinner spinner)
+                spinner.SelectedIndexChanged += (s, e) => binding.SetSourceValue(target == "SelectedItem" ? spinner.SelectedItem : (object)spinner.SelectedIndex);
+            if (twoWay && view is MvxListView list)
+                list.SelectedIndexChanged += (s, e) => binding.SetSourceValue(list.SelectedIndex);
             return binding;
         }
 
@@ -71,7 +85,7 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
             {
                 try { return a.GetTypes(); } catch { return new Type[0]; }
-            }).FirstOrDefault(t => t.Name == name + "ValueConverter" || t.Name == name + "Converter");
+            }).FirstOrDefault(t => (t.Name == name + "ValueConverter" || t.Name == name + "Converter") && typeof(IMvxValueConverter).IsAssignableFrom(t) && !t.IsAbstract);
             return type == null ? null : Activator.CreateInstance(type) as IMvxValueConverter;
         }
 

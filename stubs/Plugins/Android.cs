@@ -2,6 +2,7 @@
 // for is granted), Plugin.CurrentActivity (the activity last resumed) and the SignaturePad
 // control (a pad that takes strokes and draws them into an image).
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Util;
@@ -71,10 +72,54 @@ namespace Plugin.CurrentActivity
 
 namespace Xamarin.Controls
 {
+    /// <summary>A pad that keeps the strokes drawn on it and draws them into an image.</summary>
     public class SignaturePadView : Android.Widget.LinearLayout
     {
+        private readonly List<System.Drawing.PointF[]> _strokes = new List<System.Drawing.PointF[]>();
+
         public SignaturePadView(Context context) : base(context) { }
         public SignaturePadView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public SignaturePadView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs) { }
+
+        public event System.EventHandler StrokeCompleted;
+
+        public bool IsBlank => _strokes.Count == 0;
+
+        public System.Drawing.PointF[][] Strokes => _strokes.ToArray();
+
+        /// <summary>A stroke of the finger across the pad.</summary>
+        public void AddStroke(System.Drawing.PointF[] stroke)
+        {
+            if (!OnFilterTouchEventForSecurity(null) || OnTouchEvent(null)) return;
+            _strokes.Add(stroke);
+            StrokeCompleted?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        public void LoadStrokes(System.Drawing.PointF[][] strokes)
+        {
+            _strokes.Clear();
+            _strokes.AddRange(strokes);
+        }
+
+        public void Clear() => _strokes.Clear();
+
+        /// <summary>The strokes drawn in black on white, scaled into the size asked.</summary>
+        public Android.Graphics.Bitmap GetImage(System.Drawing.Size size)
+        {
+            var image = new Android.Graphics.Bitmap(size.Width, size.Height);
+            for (var i = 0; i < image.Pixels.Length; i++) image.Pixels[i] = -1;
+            var all = _strokes.SelectMany(s => s).ToList();
+            if (all.Count == 0) return image;
+            float maxX = System.Math.Max(1, all.Max(p => p.X)), maxY = System.Math.Max(1, all.Max(p => p.Y));
+            foreach (var stroke in _strokes)
+                for (var i = 1; i < stroke.Length; i++)
+                    for (var t = 0f; t <= 1f; t += 0.01f)
+                    {
+                        var x = (int)((stroke[i - 1].X + (stroke[i].X - stroke[i - 1].X) * t) * (size.Width - 1) / maxX);
+                        var y = (int)((stroke[i - 1].Y + (stroke[i].Y - stroke[i - 1].Y) * t) * (size.Height - 1) / maxY);
+                        image.Pixels[y * size.Width + x] = unchecked((int)0xFF000000);
+                    }
+            return image;
+        }
     }
 }
