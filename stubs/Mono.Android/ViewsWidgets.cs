@@ -49,7 +49,7 @@ namespace Android.Views
 
         public event EventHandler Click;
 
-        public void PerformClick()
+        public virtual void PerformClick()
         {
             if (Enabled) Click?.Invoke(this, EventArgs.Empty);
         }
@@ -265,6 +265,14 @@ namespace Android.Widget
         }
 
         public event EventHandler CheckedChange;
+
+        /// <summary>A tap toggles the check, then reports the click.</summary>
+        public override void PerformClick()
+        {
+            if (!Enabled) return;
+            Checked = !Checked;
+            base.PerformClick();
+        }
     }
 
     public class CheckBox : CompoundButton
