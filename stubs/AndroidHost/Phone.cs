@@ -55,8 +55,11 @@ namespace AndroidHost
 
         public MvxActivity Top => MvxAndroidViewPresenter.Current.Stack.LastOrDefault().Value;
 
-        /// <summary>Waits until the screen has stopped changing, as a user waits before the next touch.</summary>
-        public void Settle(int quietMs = 400, int maxMs = 20000)
+        /// <summary>
+        /// Waits until the screen has stopped changing and shows no busy indicator, as a user
+        /// waits before the next touch.
+        /// </summary>
+        public void Settle(int quietMs = 600, int maxMs = 60000)
         {
             var last = Render();
             var quietSince = DateTime.Now;
@@ -65,7 +68,7 @@ namespace AndroidHost
             {
                 Thread.Sleep(50);
                 var now = Render();
-                if (now != last)
+                if (now != last || now.Contains("(busy)"))
                 {
                     last = now;
                     quietSince = DateTime.Now;
@@ -145,6 +148,9 @@ namespace AndroidHost
                     return;
                 case TextView label:
                     if (label.Text.Length > 0 || id.Length > 0) text.AppendLine(indent + id + label.Text);
+                    return;
+                case ProgressBar _:
+                    text.AppendLine(indent + id + "(busy)");
                     return;
                 case ImageButton image:
                     text.AppendLine(indent + id + "(" + (image.Attributes?.GetAttributeValue("contentDescription") ?? "image") + ")" + disabled);

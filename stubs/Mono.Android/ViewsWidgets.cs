@@ -293,6 +293,12 @@ namespace Android.Widget
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
+    public class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context) { }
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
     public class ImageButton : ImageView
     {
         public ImageButton(Context context) : base(context) { }

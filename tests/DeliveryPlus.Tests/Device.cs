@@ -50,8 +50,24 @@ namespace DeliveryPlus.Tests
             _started = true;
             before?.Invoke();
             Dialogs.Clear();
+            NewProcess();
             Phone = new Phone(TextWriter.Null);
             await Task.Run(() => Phone.Launch());
+        }
+
+        /// <summary>
+        /// The app starts in a new process on a phone: the statics that the last start left in
+        /// App (its services and the screens subscribed to its events) go, as the old process did.
+        /// </summary>
+        private static void NewProcess()
+        {
+            foreach (var field in typeof(DeliveryPlus.Core.App).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+            {
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType) || (!field.IsInitOnly && field.FieldType.IsInterface))
+                    field.SetValue(null, null);
+            }
+            DeliveryPlus.Core.BarcodeList.ClearAllBarcodes();
+            lock (Screen.Dialogs) Screen.Dialogs.Clear();
         }
 
         /// <summary>A start with the privacy policy accepted and the server settings pointing at 127.0.0.1:port.</summary>
@@ -63,11 +79,13 @@ namespace DeliveryPlus.Tests
             Settings.InternalPort = port;
         });
 
-        /// <summary>The policy accepted for this version of the app (its manifest's versionName).</summary>
+        /// <summary>The policy accepted, with camera and microphone allowed, for this version of the app (its manifest's versionName).</summary>
         public static void AcceptedPrivacyPolicy()
         {
             Settings.PrivacyPolicyAccepted = true;
             Settings.PrivacyPolicyVersion = "1.0";
+            Settings.AllowCamera = true;
+            Settings.AllowMicrophone = true;
         }
 
         public static int ClosedPort()
@@ -79,11 +97,30 @@ namespace DeliveryPlus.Tests
             return port;
         }
 
-        /// <summary>One action on the screen, as the host takes it, and the screen after it.</summary>
-        public static string Do(string action)
+        /// <summary>Actions on the screen, as the host takes them, and the screen after the last.</summary>
+        public static string Do(params string[] actions)
         {
-            Phone.Do(action);
+            foreach (var action in actions)
+                Phone.Do(action);
             return Phone.Render();
+        }
+
+        /// <summary>Actions on the screen, then a wait until the text shows (a screen, a dialog); the screen then.</summary>
+        public static async Task<string> Reach(string expected, params string[] actions)
+        {
+            Do(actions);
+            var end = DateTime.Now.AddSeconds(15);
+            string screen;
+            while (!(screen = Phone.Render()).Contains(expected) && DateTime.Now < end)
+                await Task.Delay(50);
+            Shows(expected, screen);
+            return screen;
+        }
+
+        /// <summary>Fails with the whole screen when the text is not on it.</summary>
+        public static void Shows(string expected, string screen)
+        {
+            Assert.True(screen.Contains(expected), "Expected \"" + expected + "\" on the screen:\n" + screen + "\ndialogs: " + string.Join(" / ", Dialogs.Shown));
         }
 
         public static async Task Until(Func<bool> condition, int seconds = 10)
@@ -123,7 +160,8 @@ namespace DeliveryPlus.Tests
             var alert = sender as AlertDialog;
             bool open;
             lock (Screen.Dialogs) open = Screen.Dialogs.Contains(alert);
-            if (alert == null || !open) return;
+            // A drop-down's list of choices has neither title nor message; the test chooses.
+            if (alert == null || !open || (alert.Title == null && alert.Message == null)) return;
             lock (Shown) Shown.Add(alert.Title + ": " + alert.Message);
             DialogButton answer;
             lock (Answers) answer = Answers.Count > 0 ? Answers.Dequeue() : DialogButton.OKButton;

@@ -26,7 +26,7 @@ namespace DeliveryPlus.Tests
             Assert.IsType<SpeechToTextService>(Mvx.IoCProvider.Resolve<ISpeechToTextService>());
             Assert.IsType<PrinterDiscoveryService>(Mvx.IoCProvider.Resolve<IPrinterDiscoveryService>());
             Assert.IsType<BluetoothSearchService>(Mvx.IoCProvider.Resolve<IBluetoothSearchService>());
-            Assert.Contains("== Privacy Policy ==", Device.Phone.Render());
+            Device.Shows("== Privacy Policy ==", Device.Phone.Render());
         }
 
         [Fact]
@@ -36,10 +36,8 @@ namespace DeliveryPlus.Tests
             Device.Do("check checkBoxPrivacyPolicyAccept");
             Device.Do("check switchCamera");
             Device.Do("check switchMicrophone");
-            var screen = Device.Do("tap btnAccept");
-
-            Assert.Contains("== Delivery Plus ==", screen);
-            Assert.Contains("[ibtnRefresh]", screen);
+            var screen = await Device.Reach("== Delivery Plus ==", "tap btnAccept");
+            Device.Shows("[ibtnRefresh]", screen);
             Assert.True(Settings.PrivacyPolicyAccepted);
         }
 
@@ -47,10 +45,10 @@ namespace DeliveryPlus.Tests
         public async Task ThePrivacyPolicyIsRefusedUntilItsBoxIsChecked()
         {
             await Device.Start();
-            var screen = Device.Do("tap btnAccept");
+            Device.Do("tap btnAccept");
 
-            Assert.True(Device.Dialogs.Saw("You must accept privacy policy"));
-            Assert.Contains("== Privacy Policy ==", screen);
+            await Device.Until(() => Device.Dialogs.Saw("You must accept privacy policy"));
+            Device.Shows("== Privacy Policy ==", Device.Phone.Render());
             Assert.False(Settings.PrivacyPolicyAccepted);
         }
 
@@ -63,19 +61,13 @@ namespace DeliveryPlus.Tests
                 Settings.AllowCamera = true;
                 Settings.AllowMicrophone = true;
             });
-            Assert.Contains("== Setup ==", Device.Do("tap ibtnSettings"));
-            Device.Do("type txtSystemID DPTEST");
-            Device.Do("type txtInternalIP 300.1.2.3");
-            Device.Do("type txtInternalPort 1951");
-            var screen = Device.Do("tap btnSaveSettings");
-            Assert.True(Device.Dialogs.Saw("Internal IP is Invalid"));
-            Assert.Contains("== Setup ==", screen);
+            await Device.Reach("== Setup ==", "tap ibtnSettings");
+            Device.Do("type txtSystemID DPTEST", "type txtInternalIP 300.1.2.3", "type txtInternalPort 1951", "tap btnSaveSettings");
+            await Device.Until(() => Device.Dialogs.Saw("Internal IP is Invalid"));
+            Device.Shows("== Setup ==", Device.Phone.Render());
             Assert.Equal(string.Empty, Settings.SystemID);
 
-            Device.Do("type txtInternalIP 127.0.0.1");
-            screen = Device.Do("tap btnSaveSettings");
-
-            Assert.Contains("== Delivery Plus ==", screen);
+            await Device.Reach("== Delivery Plus ==", "type txtInternalIP 127.0.0.1", "tap btnSaveSettings");
             Assert.Equal("DPTEST", Settings.SystemID);
             Assert.Equal("127.0.0.1", Settings.InternalIP);
             Assert.Equal(1951, Settings.InternalPort);

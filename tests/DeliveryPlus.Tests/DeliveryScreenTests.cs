@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DeliveryPlus.Core.DBServices;
+using DeliveryPlus.Core.DBServices.Models;
+using DeliveryPlus.Core.Enums;
+using Xunit;
+
+namespace DeliveryPlus.Tests
+{
+    /// <summary>The delivery screens on the host stand-in, from a downloaded route to a delivered stop.</summary>
+    public class DeliveryScreenTests : IDisposable
+    {
+        private readonly BackOfficeFixture _backOffice = new BackOfficeFixture();
+
+        public void Dispose() => _backOffice.Dispose();
+
+        /// <summary>Route R1 downloaded from the back office and its stop list open.</summary>
+        private async Task<string> StopList(Action before = null)
+        {
+            await Device.StartPointedAt(_backOffice.Server.Port);
+            before?.Invoke();
+            await Device.Reach("row 1: R2", "tap ibtnRefresh");
+            await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
+            await Device.Reach("[btnView] (View Stops)", "row lvDeliveries 0");
+            return await Device.Reach("== View Stops ==", "choose View Stops");
+        }
+
+        private async Task<string> DeliveringStopOne()
+        {
+            await StopList();
+            await Device.Reach("[btnBeginDeliery]", "row lvStops 0");
+            return await Device.Reach("== Deliver Stop ==", "choose Begin Delivery");
+        }
+
+        private static Task<Stop> StopOne() => DeliveryPlusDB.GetStop("XX", DateTime.Today, "R1", 1);
+
+        private static Task<DeliveryDocumentDetail> Line(int lineNumber) => DeliveryPlusDB.GetDeliveryDocumentDetail("XX", DateTime.Today, "R1", 1, "D11", lineNumber);
+
+        [Fact]
+        public async Task TheStartOfDayInspectionIsSavedAndSent()
+        {
+            await Device.StartPointedAt(_backOffice.Server.Port);
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableStartOfDayScreen\tB\tNo");
+            DeliveryPlus.Core.App.LoadControlFlags();
+            await Device.Reach("row 1: R2", "tap ibtnRefresh");
+            await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
+            await Device.Reach("[btnView] (View Stops)", "row lvDeliveries 0");
+            await Device.Reach("== Daily Status ==", "choose View Stops");
+
+            await Device.Reach("== View Stops ==", "check llAirSystem", "type etNotes Low air pressure", "tap btnOK");
+            var status = await DeliveryPlusDB.GetDailyStatus(DateTime.Today);
+            Assert.True(status.IsAirSystemOK);
+            Assert.False(status.IsTractorTiresOK);
+            Assert.Equal("Low air pressure", status.OtherComment);
+            await Device.Until(() => _backOffice.Uploads.Contains("DayStart"));
+        }
+
+        [Fact]
+        public async Task TheStopListShowsTheDownloadedRoutesStops()
+        {
+            var screen = await StopList();
+
+            Device.Shows("== View Stops ==", screen);
+            Device.Shows("row 0: 1 | C1 Store | Undelivered", screen);
+            Device.Shows("row 1: 2 | C2 Store | Undelivered", screen);
+        }
+
+        [Fact]
+        public async Task ScanningDeliversTheStopsLinesAndRefusesAnotherStopsBarcode()
+        {
+            await DeliveringStopOne();
+
+            var screen = await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+            Device.Shows("[tvItemDescr] Item 1\n", screen);
+            screen = await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
+            Device.Shows("[tvQtyDlv] 1\n", screen);
+
+            Device.Do("scan LBL121");
+            await Device.Until(() => Device.Dialogs.Saw("Scanned Barcode is from different stop."));
+            screen = Device.Phone.Render();
+            Device.Shows("[tvItemDescr] Item 2\n", screen);
+            Device.Shows("[tvQtyDlv] 1\n", screen);
+        }
+
+        [Fact]
+        public async Task ChoosingCatchWeightsRecordsTheWeightsDelivered()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
+            var screen = await Device.Reach("== Select Weights ==", "tap btnWeights");
+            Device.Shows("row 0: [x] 10.5", screen);
+
+            Device.Do("tap checkBox1 lvWeights 0", "tap btnDone");
+            await Device.Until(() => Device.Dialogs.Saw("Excpected 1 weights, but 0 selected."));
+
+            screen = await Device.Reach("== Deliver Stop ==", "tap checkBox1 lvWeights 0", "tap btnDone");
+            Device.Shows("1/10.5# selected", screen);
+            var weight = (await DeliveryPlusDB.GetWeightsForDelivery("XX", DateTime.Today, "R1")).Single();
+            Assert.True(weight.IsDelivered);
+        }
+
+        [Fact]
+        public async Task APriceAdjustmentSendsItsCreditEmailWithThePhoto()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("== Adjust Price ==", "tap btnPartialCredit");
+            await Device.Reach("-- dialog", "type editText1 1.25", "type editText2 1", "tap mvxSpinner1");
+            Device.Do("choose DMG Damaged", "check switch1", "tap imageButton1", "tap button1");
+
+            var outbox = Path.Combine(Device.Folder, "outbox");
+            Func<string> email = () => Directory.Exists(outbox) ? Directory.GetFiles(outbox).Select(File.ReadAllText).FirstOrDefault(f => f.Contains("credits@backoffice.test")) : null;
+            await Device.Until(() => email() != null);
+            Assert.Contains("Reason: DMG - Damaged", email());
+            Assert.Contains("CRD11-1.jpg", email());
+            Assert.DoesNotContain("(missing)", email());
+            await Device.Until(() => Line(1).Result.IsAdjustmentEmailSent);
+        }
+
+        [Fact]
+        public async Task AShortLineIsResolvedWithAReason()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+            var screen = await Device.Reach("== Outs ==", "tap btnDone");
+            Device.Shows("[btnDone] (Next) (disabled)", screen);
+
+            await Device.Reach("-- dialog", "tap mvxSpinner1 elvOutList 0");
+            await Device.Reach("[btnDone] (Next)\n", "choose SHT Short shipped");
+            await Device.Reach("== Sign Stop ==", "tap btnDone");
+
+            Assert.Equal("SHT", (await Line(2)).Reason);
+        }
+
+        [Fact]
+        public async Task TheInvoiceScanIsConfirmedBeforeSigning()
+        {
+            await DeliveringStopOne();
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "RequireInvoiceScan\tB\tYes");
+            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await Device.Reach("== Confirm Invoice Scan ==", "tap btnDone");
+
+            await Device.Reach("-- dialog", "tap mvxSpinner1 lvInv 0");
+            await Device.Reach("== Sign Stop ==", "choose NOLBL - Label missing", "tap btnDone");
+
+            Assert.Equal("NOLBL", (await DeliveryPlusDB.GetDeliveryDocument("XX", DateTime.Today, "R1", 1, "D11")).NoScanReason);
+        }
+
+        [Fact]
+        public async Task SigningSavesTheSignatureAndCompletesTheStop()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await Device.Reach("== Sign Stop ==", "tap btnDone");
+
+            Device.Do("type txtName Pat Doe", "tap btnDone");
+            await Device.Until(() => Device.Dialogs.Saw("Signature is required."));
+            Device.Shows("== Sign Stop ==", Device.Phone.Render());
+
+            await Device.Reach("== View Stops ==", "sign spvSignature", "tap btnDone");
+            var stop = await StopOne();
+            Assert.Equal(StopStatus.DeliveryCompleted, stop.CurrentStopStatus);
+            var signature = await DeliveryPlusDB.GetSignature(stop.SignatureID);
+            Assert.Equal("Pat Doe", signature.Name);
+            Assert.Contains(",", signature.SignatureData);
+            await Device.Until(() => _backOffice.Uploads.Contains("\tEnd\t"));
+        }
+
+        [Fact]
+        public async Task APaymentIsCollectedAndANegativeAmountRefused()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await Device.Reach("== Sign Stop ==", "tap btnDone");
+            await Device.Reach("== Collect Payment ==", "tap btnMakePayment");
+
+            Device.Do("type etCashAmt -5", "tap checkBox1 lvInv 0", "tap btnDone");
+            await Device.Until(() => Device.Dialogs.Saw("Payment amounts must be positive."));
+            Device.Shows("== Collect Payment ==", Device.Phone.Render());
+
+            await Device.Reach("== Sign Stop ==", "type etCashAmt 21.00", "tap btnDone");
+            var stop = await StopOne();
+            Assert.True(stop.IsPaymentPosted);
+            Assert.Equal(21.00, stop.TtlPayment);
+        }
+
+        [Fact]
+        public async Task TheReceiptIsPrintedWithTheSignature()
+        {
+            File.WriteAllText(Path.Combine(Device.Folder, "printers.txt"), "BT\t00:11:22:33:44:55\tTruck Printer\n");
+            await DeliveringStopOne();
+            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await Device.Reach("== Sign Stop ==", "tap btnDone");
+            await Device.Reach("== Printer Selection ==", "type txtName Pat Doe", "sign spvSignature", "tap btnPrint");
+            await Device.Reach("(Use This Printer)\n", "row mvxListView1 0");
+            await Device.Reach("== Print Receipt ==", "tap btnTest");
+
+            Device.Do("tap btnPrint");
+
+            var printed = Path.Combine(Device.Folder, "printers", "BT_00_11_22_33_44_55.prn");
+            await Device.Until(() => File.Exists(printed) && File.ReadAllText(printed).Contains("BEEP"), 30);
+            var receipt = File.ReadAllText(printed);
+            Assert.Contains("Delivery Confirmation", receipt);
+            Assert.Contains("D11", receipt);
+            Assert.Contains("[image 480x160 at 50,0 scaled 400x100]", receipt);
+        }
+    }
+}
