@@ -108,7 +108,8 @@ namespace DeliveryPlus.Tests
         /// <summary>Actions on the screen, then a wait until the text shows (a screen, a dialog); the screen then.</summary>
         public static async Task<string> Reach(string expected, params string[] actions)
         {
-            Do(actions);
+            if (actions.Length > 0)
+                Do(actions);
             var end = DateTime.Now.AddSeconds(15);
             string screen;
             while (!(screen = Phone.Render()).Contains(expected) && DateTime.Now < end)

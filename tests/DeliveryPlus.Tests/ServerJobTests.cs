@@ -68,32 +68,6 @@ namespace DeliveryPlus.Tests
         }
 
         [Fact]
-        public async Task SendingADeliveredRouteReachesTheBackOfficeAndMarksItSent()
-        {
-            var main = await MainWithRouteR1Downloaded();
-            foreach (var stop in await DeliveryPlusDB.GetStopsForDelivery("XX", DateTime.Today, "R1"))
-            {
-                stop.DeliveryStartTime = DateTime.Now.AddMinutes(-5);
-                stop.DeliveryEndTime = DateTime.Now;
-                stop.CurrentStopStatus = StopStatus.DeliveryCompleted;
-                await DeliveryPlusDB.SaveItemAsync(stop);
-            }
-
-            main.ShowSendDeliveryCommand.Execute(null);
-            await Device.Until(() => Device.Top is SendDeliveryViewModel);
-            var send = (SendDeliveryViewModel)Device.Top;
-            await Device.Until(() => send.DeliveryList != null && send.DeliveryList.Count > 0);
-            send.DeliveryList.Single(d => d.Route == "R1").SendRoute = true;
-            send.VerifyAndSendCommand.Execute(null);
-
-            await Device.Until(() => Device.Top is MainViewModel && File.Exists(_backOffice.UploadFile));
-            var upload = File.ReadAllText(_backOffice.UploadFile);
-            Assert.Contains("SendRteData R1 XX " + DateTime.Today.ToString("MM/dd/yyyy"), upload);
-            Assert.Contains(", OK)", upload);
-            await Device.Until(() => DeliveryPlusDB.GetDelivery("XX", "R1", DateTime.Today).Result.IsSent);
-        }
-
-        [Fact]
         public async Task ARefusedSystemIDIsShownToTheDriver()
         {
             await MainWithTheDaysRoutes("NOTLISTED");

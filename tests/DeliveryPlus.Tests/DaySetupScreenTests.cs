@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DeliveryPlus.Core;
+using DeliveryPlus.Core.DBServices;
+using DeliveryPlus.Core.DBServices.Models;
+using DeliveryPlus.Core.Enums;
+using DeliveryPlus.Core.Helpers;
+using DeliveryPlus.Core.ViewModels;
+using MvvmCross;
+using MvvmCross.Navigation;
+using Xunit;
+
+namespace DeliveryPlus.Tests
+{
+    /// <summary>The end-of-day and device screens on the host stand-in.</summary>
+    public class DaySetupScreenTests : IDisposable
+    {
+        private readonly BackOfficeFixture _backOffice = new BackOfficeFixture();
+
+        public void Dispose() => _backOffice.Dispose();
+
+        private async Task MainWithRouteR1()
+        {
+            await Device.StartPointedAt(_backOffice.Server.Port);
+            await Device.Reach("row 1: R2", "tap ibtnRefresh");
+            await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
+        }
+
+        private static string[] Outbox()
+        {
+            var outbox = Path.Combine(Device.Folder, "outbox");
+            return Directory.Exists(outbox) ? Directory.GetFiles(outbox).Select(File.ReadAllText).ToArray() : new string[0];
+        }
+
+        [Fact]
+        public async Task TheEndOfDayChecklistIsSavedOnlyWithItsSignature()
+        {
+            await MainWithRouteR1();
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableEndOfDayScreen\tB\tNo");
+            await Device.Reach("== End of Day Checklist ==", "tap ibtnUpload");
+
+            Device.Do("check llTrailerTires", "check llMechanical", "check llAirSystem", "tap btnDone");
+            await Device.Until(() => Device.Dialogs.Saw("Signature is required."));
+            Device.Shows("== End of Day Checklist ==", Device.Phone.Render());
+            Assert.Null(await DeliveryPlusDB.GetDailyStatus(DateTime.Today));
+
+            await Device.Reach("== Send Deliveries ==", "sign spvSignature", "tap btnDone");
+            var record = await DeliveryPlusDB.GetDailyStatus(DateTime.Today);
+            Assert.True(record.IsPaperworkTurnedIn);
+            Assert.True(record.IsVehicleFueled);
+            Assert.False(string.IsNullOrEmpty(record.SignatureData));
+        }
+
+        [Fact]
+        public async Task SendingTheDaysRoutesReachesTheBackOfficeAndMarksThemSent()
+        {
+            await MainWithRouteR1();
+            foreach (var stop in await DeliveryPlusDB.GetStopsForDelivery("XX", DateTime.Today, "R1"))
+            {
+                stop.DeliveryStartTime = DateTime.Now.AddMinutes(-5);
+                stop.DeliveryEndTime = DateTime.Now;
+                stop.CurrentStopStatus = StopStatus.DeliveryCompleted;
+                await DeliveryPlusDB.SaveItemAsync(stop);
+            }
+            await Device.Reach("row 0: R1", "tap ibtnUpload");
+            await Device.Reach("| Yes", "row lvSendDeliveries 0");
+
+            await Device.Reach("== Delivery Plus ==", "tap btnSendStop");
+
+            await Device.Until(() => _backOffice.Uploads.Contains("SendRteData R1 XX " + DateTime.Today.ToString("MM/dd/yyyy")));
+            Assert.Contains(", OK)", _backOffice.Uploads);
+            await Device.Until(() => DeliveryPlusDB.GetDelivery("XX", "R1", DateTime.Today).Result.IsSent);
+        }
+
+        [Fact]
+        public async Task TheCommLogIsPurgedOfOldEntriesAndEmailed()
+        {
+            await Device.Start(Device.AcceptedPrivacyPolicy);
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "EnableEmailToSupport\tB\tYes");
+            await DeliveryPlusDB.SaveItemAsync(new CommLogEntry { CommandID = Guid.NewGuid(), Source = "test", Message = "old", StampDTTM = DateTime.Now.AddDays(-10) });
+            await DeliveryPlusDB.SaveItemAsync(new CommLogEntry { CommandID = Guid.NewGuid(), Source = "test", Message = "new", StampDTTM = DateTime.Now });
+            await Device.Reach("== Comm Log ==", "tap ibtnCommLog");
+
+            Device.Do("tap btnPurge");
+            await Device.Until(() => Device.Dialogs.Saw("Deleted 1 records"));
+            var left = (await DeliveryPlusDB.GetAllCommLogEntries()).Select(e => e.Message).ToList();
+            Assert.Contains("new", left);
+            Assert.DoesNotContain("old", left);
+
+            Device.Do("tap btnLog");
+            await Device.Until(() => Outbox().Any(m => m.Contains("Delivery Plus Communications Log")));
+            var email = Outbox().First(m => m.Contains("Delivery Plus Communications Log"));
+            Assert.Contains("CommLog.xml", email);
+            Assert.DoesNotContain("(missing)", email);
+        }
+
+        [Fact]
+        public async Task TheDatabaseStatisticsListTheTablesAndTheWipeClearsThem()
+        {
+            await MainWithRouteR1();
+            await Device.Reach("== Setup ==", "tap ibtnSettings");
+            var screen = await Device.Reach("Delivery | 1 Records", "tap btnView");
+            Device.Shows("Stop | 2 Records", screen);
+
+            await Device.Reach("Tap here 1 more time", "tap btnDelete", "tap btnDelete", "tap btnDelete", "tap btnDelete", "tap btnDelete");
+            Device.Do("tap btnDelete");
+
+            await Device.Until(() => Device.Dialogs.Saw("Database Cleared"));
+            Assert.True(Device.Dialogs.Saw("THIS ACTION WILL RESULT IN ALL DATA BEING LOST."));
+            Assert.Empty(await DeliveryPlusDB.GetAllDeliveries());
+        }
+
+        [Fact]
+        public async Task ABluetoothScannerIsChosenFromTheNearbyDevices()
+        {
+            File.WriteAllText(Path.Combine(Device.Folder, "bluetooth.txt"), "AA:BB:CC:DD:EE:01\tRing Scanner\n");
+            await Device.Start(Device.AcceptedPrivacyPolicy);
+            // As the Device Details screen opens it for a phone without a built-in scanner.
+            _ = Task.Run(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<ScannerSelectionViewModel, ScannerSelectionViewModel.Parameters, ScannerSelectionViewModel.Parameters>(null));
+            await Device.Reach("== Scanner Selection ==");
+
+            await Device.Reach("row 0: Ring Scanner", "tap button1");
+            await Device.Reach("Pairing Successfull", "row mvxListView1 0");
+            await Device.Reach("(Use This Scanner)\n", "row mvxListView1 0");
+            await Device.Reach("== Delivery Plus ==", "tap btnOK");
+
+            Assert.Equal("AA:BB:CC:DD:EE:01", Settings.ScannerConnectionAddress);
+            Assert.Equal("Ring Scanner", Settings.ScannerName);
+            Assert.Contains("\tpaired", File.ReadAllText(Path.Combine(Device.Folder, "bluetooth.txt")));
+        }
+
+        [Fact]
+        public async Task APrinterIsChosenFromTheNearbyPrintersAndTested()
+        {
+            File.WriteAllText(Path.Combine(Device.Folder, "printers.txt"), "BT\t00:11:22:33:44:55\tTruck Printer\n");
+            await Device.Start(Device.AcceptedPrivacyPolicy);
+            await Device.Reach("== Setup ==", "tap ibtnSettings");
+            await Device.Reach("== Device Details ==", "tap bnPrinter");
+            await Device.Reach("== Printer Selection ==", "tap bnPrinter");
+
+            await Device.Reach("row 0: Truck Printer", "tap button1");
+            var screen = await Device.Reach("(Use This Printer)\n", "row mvxListView1 0");
+            Device.Shows("Connected to", screen);
+            await Device.Reach("== Device Details ==", "tap btnTest");
+
+            Assert.Equal("00:11:22:33:44:55", Settings.PrinterConnectionAddress);
+            Assert.Equal(PrinterConnTypes.Bluetooth, Settings.PrinterConnectionType);
+        }
+
+        [Fact]
+        public async Task TheAboutScreenShowsTheAppsVersion()
+        {
+            await Device.Start(Device.AcceptedPrivacyPolicy);
+            await Device.Reach("== Setup ==", "tap ibtnSettings");
+
+            var screen = await Device.Reach("== About ==", "tap bntAbout");
+
+            Device.Shows("[txtStatus] 1.0", screen);
+        }
+
+        [Fact]
+        public async Task DiagnosticsAreSavedAndEmailedFromTheOptionsMenu()
+        {
+            await MainWithRouteR1();
+            await Device.Reach("action_diag", "show");
+
+            Device.Do("menu action_diag");
+
+            await Device.Until(() => Outbox().Any(m => m.Contains("Delivery Plus Diagnostic Log")));
+            var email = Outbox().First(m => m.Contains("Delivery Plus Diagnostic Log"));
+            Assert.Contains("POD_Diag.txt", email);
+            Assert.Contains("DiagScreen.jpg", email);
+            Assert.DoesNotContain("(missing)", email);
+            Assert.True(Device.Dialogs.Saw("Would you like to send diagnostic app data?"));
+        }
+    }
+}
