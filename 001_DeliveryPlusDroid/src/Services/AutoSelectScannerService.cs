@@ -7,7 +7,7 @@ namespace DeliveryPlus.Droid.Services
 {
     /// <summary>
     /// Wraps the first scanner service that can be constructed, trying Zebra before Bluetooth. If
-    /// neither can be built, every member is a no-op or returns UnInitialized, DeviceBroken or an
+    /// neither can be built, every member is a no-op or returns NotAvailable, None or an
     /// empty list.
     /// </summary>
     internal class AutoSelectScannerService : IScannerService
@@ -80,7 +80,7 @@ namespace DeliveryPlus.Droid.Services
         {
             get
             {
-                // Having no scanner at all is reported as DeviceBroken.
+                // Having no scanner at all is reported as None.
                 return (Current==null) ? ScannerType.None : Current.AttachedScannerType;
             }
         }

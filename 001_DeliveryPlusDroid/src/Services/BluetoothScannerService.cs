@@ -124,7 +124,7 @@ namespace DeliveryPlus.Droid.Services
 						}
 						else
 						{
-							// Connected but no reader running, for example after a disable that
+							// On but no reader running, for example after a disable that
 							// left the socket open: restart the reader only.
 							if(_readingThread == null)
 							{
@@ -435,7 +435,7 @@ namespace DeliveryPlus.Droid.Services
 
                                 await DeliveryPlus.Core.App.ProcessBarcode(ReadLineBuffer);
 
-                                // Returns to Connected only if nothing changed the state while the
+                                // Returns to On only if nothing changed the state while the
                                 // barcode was processed.
                                 if (CurrentScannerStatus == ScanerState.Busy)
                                 {
@@ -471,8 +471,8 @@ namespace DeliveryPlus.Droid.Services
                     }
                 }
 
-                // Ready when a device and socket remain, so a later enable can resume; otherwise
-                // Critical.
+                // Off when a device and socket remain, so a later enable can resume; otherwise
+                // NotAvailable.
                 CurrentScannerStatus = SelectedDevice !=null && CurrentSocket != null ? ScanerState.Off : ScanerState.NotAvailable;
 	            IsReading = false;
             }

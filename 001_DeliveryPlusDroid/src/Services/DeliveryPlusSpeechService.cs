@@ -103,7 +103,7 @@ namespace DeliveryPlus.Droid.Services
                 _voiceIntent.PutExtra(RecognizerIntent.ExtraMaxResults, 3);
                 _voiceIntent.PutExtra(RecognizerIntent.ExtraLanguage, Java.Util.Locale.Default);
                 // MicrophoneAvailable always returns true, so the starting status is always
-                // Stopped here.
+                // NotListening here.
                 if (MicrophoneAvailable)
                 {
                     CurrentListenStatus = Core.Services.ListenStatus.NotListening;

@@ -6,7 +6,7 @@ namespace DeliveryPlus.Droid.Services
     internal class ImageService : IImageService
     {
         /// <summary>
-        /// Only Unassigned has its own icon, and every other status gets the blank placeholder.
+        /// Only Placeholder has its own icon, and every other status gets the blank placeholder.
         /// Keep this in step with GetResourcePath.
         /// </summary>
         public int GetResourceID(DeliveryStatus value)

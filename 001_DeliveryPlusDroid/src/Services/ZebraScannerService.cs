@@ -196,7 +196,7 @@ namespace DeliveryPlus.Droid.Services
             try
             {
                 // Reaching here before OnOpened leaves emdkManager null, and the outer catch sets
-                // NotPresent.
+                // NotAvailable.
                 if (barcodeManager == null)
                 {
                     barcodeManager = (BarcodeManager)emdkManager.GetInstance(EMDKManager.FEATURE_TYPE.Barcode);
@@ -369,7 +369,7 @@ namespace DeliveryPlus.Droid.Services
         }
 
         /// <summary>
-        /// A scanner whose enable or configuration fails stays assigned, status Initialized, and
+        /// A scanner whose enable or configuration fails stays assigned, status Off, and
         /// the next EnableScanner does not recreate it.
         /// </summary>
         void InitScanner()
@@ -536,7 +536,7 @@ namespace DeliveryPlus.Droid.Services
                         await DeliveryPlus.Core.App.ProcessBarcode(dataValue);
                     }
                 }
-                // Returns to Enabled only if no other state change happened while the barcodes
+                // Returns to On only if no other state change happened while the barcodes
                 // were processed.
                 if (CurrentScannerStatus == ScanerState.Busy)
                 {
