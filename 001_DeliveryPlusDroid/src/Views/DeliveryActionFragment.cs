@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Android.App;
-using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -13,14 +12,13 @@ namespace DeliveryPlus.Droid.Views
     /// The delivery action dialog of the Main screen: it offers what can be done with the route
     /// and completes the task with the choice; a dismiss without a choice gives Cancel.
     /// </summary>
-    public class DeliveryActionFragment : DialogFragment
+    public class DeliveryActionFragment : CommandDialogFragment
     {
         private Delivery _delivery;
-        private TaskCompletionSource<ViewCommandID> _taskSource;
 
         public static DeliveryActionFragment NewInstance(Delivery delivery, TaskCompletionSource<ViewCommandID> taskSource)
         {
-            return new DeliveryActionFragment { _delivery = delivery, _taskSource = taskSource };
+            return new DeliveryActionFragment { _delivery = delivery, TaskSource = taskSource };
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -35,23 +33,6 @@ namespace DeliveryPlus.Droid.Views
             Wire(view, Resource.Id.btnDelete, ViewCommandID.DeleteDelivery, true);
             Wire(view, Resource.Id.btnCancel, ViewCommandID.Cancel, true);
             return view;
-        }
-
-        private void Wire(View view, int buttonId, ViewCommandID command, bool enabled)
-        {
-            Button button = view.FindViewById<Button>(buttonId);
-            button.Enabled = enabled;
-            button.Click += (s, e) =>
-            {
-                _taskSource.TrySetResult(command);
-                Dismiss();
-            };
-        }
-
-        public override void OnDismiss(IDialogInterface dialog)
-        {
-            _taskSource.TrySetResult(ViewCommandID.Cancel);
-            base.OnDismiss(dialog);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Android.App;
-using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -12,15 +11,14 @@ namespace DeliveryPlus.Droid.Views
     /// The stop action dialog: it offers what can be done with the stop and completes the task
     /// with the choice. Every way out completes it; a dismiss without a choice gives Cancel.
     /// </summary>
-    public class StopActionFragment : DialogFragment
+    public class StopActionFragment : CommandDialogFragment
     {
         private string _header;
         private StopStatus _status;
-        private TaskCompletionSource<ViewCommandID> _taskSource;
 
         public static StopActionFragment NewInstance(Bundle bundle, string header, StopStatus status, TaskCompletionSource<ViewCommandID> taskSource)
         {
-            return new StopActionFragment { _header = header, _status = status, _taskSource = taskSource };
+            return new StopActionFragment { _header = header, _status = status, TaskSource = taskSource };
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -36,25 +34,6 @@ namespace DeliveryPlus.Droid.Views
             Wire(view, Resource.Id.btnMap, ViewCommandID.MapStops, true);
             Wire(view, Resource.Id.btnCancel, ViewCommandID.Cancel, true);
             return view;
-        }
-
-        private void Wire(View view, int buttonId, ViewCommandID command, bool enabled)
-        {
-            Button button = view.FindViewById<Button>(buttonId);
-            if (button == null)
-                return;
-            button.Enabled = enabled;
-            button.Click += (s, e) =>
-            {
-                _taskSource.TrySetResult(command);
-                Dismiss();
-            };
-        }
-
-        public override void OnDismiss(IDialogInterface dialog)
-        {
-            _taskSource.TrySetResult(ViewCommandID.Cancel);
-            base.OnDismiss(dialog);
         }
     }
 }

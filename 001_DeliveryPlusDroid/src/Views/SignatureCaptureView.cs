@@ -1,0 +1,42 @@
+using DeliveryPlus.Core.ViewModels;
+using DeliveryPlus.Droid.CustomControls;
+using MvvmCross.Base;
+using MvvmCross.ViewModels;
+using Xamarin.Controls;
+
+namespace DeliveryPlus.Droid.Views
+{
+    /// <summary>
+    /// A screen with a signature pad (spvSignature): when its view model asks for the signature,
+    /// the pad's strokes are handed back as text, empty when nothing was drawn.
+    /// </summary>
+    internal abstract class SignatureCaptureView : BaseView
+    {
+        private IMvxInteraction<SignStopViewModel.GetSignatureDataParameters> _getSignatureDataInteraction;
+
+        public IMvxInteraction<SignStopViewModel.GetSignatureDataParameters> GetSignatureDataInteraction
+        {
+            get { return _getSignatureDataInteraction; }
+            set
+            {
+                if (_getSignatureDataInteraction != null)
+                    _getSignatureDataInteraction.Requested -= OnSignatureRequested;
+                _getSignatureDataInteraction = value;
+                if (_getSignatureDataInteraction != null)
+                    _getSignatureDataInteraction.Requested += OnSignatureRequested;
+            }
+        }
+
+        private void OnSignatureRequested(object sender, MvxValueEventArgs<SignStopViewModel.GetSignatureDataParameters> e)
+        {
+            SignaturePadView pad = FindViewById<SignaturePadView>(Resource.Id.spvSignature);
+            e.Value.SetSignatureDataCallback(SignatureText.FromStrokes(pad.Strokes));
+        }
+
+        protected override void OnDestroy()
+        {
+            GetSignatureDataInteraction = null;
+            base.OnDestroy();
+        }
+    }
+}
