@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using BackOffice;
 using DeliveryPlus.Core.DBServices;
 using DeliveryPlus.Core.Enums;
 using DeliveryPlus.Core.ViewModels;
@@ -13,24 +11,15 @@ namespace DeliveryPlus.Tests
     /// <summary>The server jobs through the app's screens, against the back-office stand-in on a free loopback port.</summary>
     public class ServerJobTests : IDisposable
     {
-        private readonly BackOfficeServer _backOffice;
+        private readonly BackOfficeFixture _backOffice = new BackOfficeFixture();
 
-        public ServerJobTests()
-        {
-            var dataFile = Path.Combine(Device.Folder, "backoffice-" + Guid.NewGuid().ToString("N") + ".txt");
-            Directory.CreateDirectory(Device.Folder);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "routes.txt"), dataFile);
-            _backOffice = new BackOfficeServer(dataFile, 0);
-            _backOffice.Start();
-        }
-
-        public void Dispose() => _backOffice.Stop();
+        public void Dispose() => _backOffice.Dispose();
 
         private static MainViewModel.DeliveryListItem[] Rows(MainViewModel main) => main.DeliveryList.SelectMany(g => g).ToArray();
 
         private async Task<MainViewModel> MainWithTheDaysRoutes(string systemID = "DPTEST")
         {
-            await Device.StartPointedAt(_backOffice.Port, systemID);
+            await Device.StartPointedAt(_backOffice.Server.Port, systemID);
             var main = Assert.IsType<MainViewModel>(Device.Top);
             main.RefreshDeliveriesCommand.Execute(null);
             return main;
