@@ -215,8 +215,17 @@ namespace AndroidHost
                         Back();
                         break;
                     case "scan":
-                        if (!Symbol.XamarinEMDK.Barcode.ScannerHardware.Scan(rest) && !AndroidStub.Bluetooth.Connected.Any(a => AndroidStub.Bluetooth.Send(a, rest + "\r\n")))
-                            _out.WriteLine("(no scanner is reading)");
+                        // The trigger is held for up to two seconds, until a scanner reads.
+                        var until = DateTime.Now.AddSeconds(2);
+                        while (!Symbol.XamarinEMDK.Barcode.ScannerHardware.Scan(rest) && !AndroidStub.Bluetooth.Connected.Any(a => AndroidStub.Bluetooth.Send(a, rest + "\r\n")))
+                        {
+                            if (DateTime.Now > until)
+                            {
+                                _out.WriteLine("(no scanner is reading)");
+                                break;
+                            }
+                            Thread.Sleep(50);
+                        }
                         break;
                     case "say":
                         if (!AndroidStub.Speech.Say(rest))

@@ -34,6 +34,12 @@ namespace DeliveryPlus.Tests
             return await Device.Reach("== Deliver Stop ==", "choose Begin Delivery");
         }
 
+        private static async Task BothLinesScanned()
+        {
+            await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+            await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
+        }
+
         private static Task<Stop> StopOne() => DeliveryPlusDB.GetStop("XX", DateTime.Today, "R1", 1);
 
         private static Task<DeliveryDocumentDetail> Line(int lineNumber) => DeliveryPlusDB.GetDeliveryDocumentDetail("XX", DateTime.Today, "R1", 1, "D11", lineNumber);
@@ -138,7 +144,7 @@ namespace DeliveryPlus.Tests
         {
             await DeliveringStopOne();
             await DeliveryPlusDB.AddRecordToDatabase("Control", "RequireInvoiceScan\tB\tYes");
-            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await BothLinesScanned();
             await Device.Reach("== Confirm Invoice Scan ==", "tap btnDone");
 
             await Device.Reach("-- dialog", "tap mvxSpinner1 lvInv 0");
@@ -151,7 +157,7 @@ namespace DeliveryPlus.Tests
         public async Task SigningSavesTheSignatureAndCompletesTheStop()
         {
             await DeliveringStopOne();
-            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await BothLinesScanned();
             await Device.Reach("== Sign Stop ==", "tap btnDone");
 
             Device.Do("type txtName Pat Doe", "tap btnDone");
@@ -171,7 +177,7 @@ namespace DeliveryPlus.Tests
         public async Task APaymentIsCollectedAndANegativeAmountRefused()
         {
             await DeliveringStopOne();
-            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await BothLinesScanned();
             await Device.Reach("== Sign Stop ==", "tap btnDone");
             await Device.Reach("== Collect Payment ==", "tap btnMakePayment");
 
@@ -190,7 +196,7 @@ namespace DeliveryPlus.Tests
         {
             File.WriteAllText(Path.Combine(Device.Folder, "printers.txt"), "BT\t00:11:22:33:44:55\tTruck Printer\n");
             await DeliveringStopOne();
-            await Device.Reach("[tvItemDescr] Item 2\n", "scan 111", "scan 112");
+            await BothLinesScanned();
             await Device.Reach("== Sign Stop ==", "tap btnDone");
             await Device.Reach("== Printer Selection ==", "type txtName Pat Doe", "sign spvSignature", "tap btnPrint");
             await Device.Reach("(Use This Printer)\n", "row mvxListView1 0");

@@ -21,7 +21,7 @@ namespace DeliveryPlus.Tests
     /// <summary>
     /// The test's phone: its own device folder for this run, the app started by the Android host
     /// stand-in as a user's launcher starts it, and a user who answers each alert with its first
-    /// button (or the answers queued) and remembers what it said.
+    /// button and remembers what it said.
     /// </summary>
     public static class Device
     {
@@ -101,8 +101,19 @@ namespace DeliveryPlus.Tests
         public static string Do(params string[] actions)
         {
             foreach (var action in actions)
+            {
+                // The user reads and answers an alert before touching the screen again.
+                var end = DateTime.Now.AddSeconds(10);
+                while (AlertOpen() && DateTime.Now < end)
+                    Thread.Sleep(20);
                 Phone.Do(action);
+            }
             return Phone.Render();
+        }
+
+        private static bool AlertOpen()
+        {
+            lock (Screen.Dialogs) return Screen.Dialogs.OfType<AlertDialog>().Any(a => a.Title != null || a.Message != null);
         }
 
         /// <summary>Actions on the screen, then a wait until the text shows (a screen, a dialog); the screen then.</summary>
@@ -138,12 +149,10 @@ namespace DeliveryPlus.Tests
     public class Dialogs
     {
         public readonly List<string> Shown = new List<string>();
-        public readonly Queue<DialogButton> Answers = new Queue<DialogButton>();
 
         public void Clear()
         {
             lock (Shown) Shown.Clear();
-            lock (Answers) Answers.Clear();
         }
 
         public bool Saw(string text)
@@ -163,10 +172,12 @@ namespace DeliveryPlus.Tests
             lock (Screen.Dialogs) open = Screen.Dialogs.Contains(alert);
             // A drop-down's list of choices has neither title nor message; the test chooses.
             if (alert == null || !open || (alert.Title == null && alert.Message == null)) return;
-            lock (Shown) Shown.Add(alert.Title + ": " + alert.Message);
-            DialogButton answer;
-            lock (Answers) answer = Answers.Count > 0 ? Answers.Dequeue() : DialogButton.OKButton;
-            Task.Run(() => alert.Choose(alert.Buttons[Math.Min((int)answer, alert.Buttons.Count - 1)].Key));
+            // The alert counts as seen once it is answered and gone from the screen.
+            Task.Run(() =>
+            {
+                alert.Choose(alert.Buttons[0].Key);
+                lock (Shown) Shown.Add(alert.Title + ": " + alert.Message);
+            });
         }
     }
 }
