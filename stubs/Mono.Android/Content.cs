@@ -235,8 +235,6 @@ namespace Android.App
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public string Theme { get; set; }
-        public int Icon { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -269,7 +267,6 @@ namespace Android.App
 
         public View ContentView { get; private set; }
         public bool IsFinishing { get; private set; }
-        public string Title { get; set; }
         public Window Window { get; } = new Window();
         public FragmentManager FragmentManager => _fragmentManager ?? (_fragmentManager = new FragmentManager(this));
         public MenuInflater MenuInflater => new MenuInflater();
@@ -493,11 +490,6 @@ namespace AndroidStub
         {
             lock (Toasts) Toasts.Add(text);
             Changed?.Invoke(text, EventArgs.Empty);
-        }
-
-        public static object TopDialog
-        {
-            get { lock (Dialogs) return Dialogs.LastOrDefault(); }
         }
     }
 }

@@ -329,12 +329,6 @@ namespace Android.Runtime
     {
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public class RegisterAttribute : Attribute
-    {
-        public RegisterAttribute(string name) { }
-    }
-
     /// <summary>The libraries' resource ids are the app's, which its generated Resource class assigns.</summary>
     public static class ResourceIdManager
     {
@@ -347,10 +341,6 @@ namespace Android.Runtime
             var resource = AndroidStub.Resources.AppAssembly?.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
             resource?.GetMethod("UpdateIdValues")?.Invoke(null, null);
         }
-    }
-
-    public interface IJavaObject
-    {
     }
 
     public class JniHandleOwnership

@@ -22,7 +22,7 @@ namespace Android.Util
 
 namespace Android.Views
 {
-    public partial class View : Java.Lang.Object
+    public class View : Java.Lang.Object
     {
         private readonly List<View> _children = new List<View>();
 
@@ -187,7 +187,6 @@ namespace Android.Views
                 view.IdName = id.Substring(id.IndexOf('/') + 1);
                 view.Id = AndroidStub.Resources.IdOf(element);
             }
-            var text = attrs.GetAttributeValue("text") ?? attrs.GetAttributeValue("hint");
             if (view is Android.Widget.TextView tv && attrs.GetAttributeValue("text") != null)
                 tv.Text = AndroidStub.Resources.Text(attrs.GetAttributeValue("text"));
             if (attrs.GetAttributeValue("visibility") == "gone") view.Visibility = ViewStates.Gone;

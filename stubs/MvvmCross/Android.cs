@@ -196,9 +196,6 @@ namespace MvvmCross.Platforms.Android.Views
 
         public global::Android.App.Activity Activity { get; set; }
 
-        /// <summary>Raised after each change of the activities shown.</summary>
-        public event EventHandler Changed;
-
         public IReadOnlyList<KeyValuePair<IMvxViewModel, MvxActivity>> Stack
         {
             get { lock (_stack) return _stack.ToList(); }
@@ -234,7 +231,6 @@ namespace MvvmCross.Platforms.Android.Views
             activity.PerformStart();
             activity.PerformResume();
             if (below != null && !below.IsFinishing) below.PerformStop();
-            Changed?.Invoke(this, EventArgs.Empty);
             return Task.FromResult(true);
         }
 
@@ -266,7 +262,6 @@ namespace MvvmCross.Platforms.Android.Views
                 next.PerformStart();
                 next.PerformResume();
             }
-            Changed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -85,7 +85,6 @@ namespace MvvmCross.Binding.BindingContext
         private readonly TTarget _target;
         private string _targetProperty;
         private string _sourcePath;
-        private bool _twoWay;
         private IMvxValueConverter _converter;
 
         public MvxFluentBindingDescription(TTarget target)
@@ -105,17 +104,8 @@ namespace MvvmCross.Binding.BindingContext
             return this;
         }
 
-        public MvxFluentBindingDescription<TTarget, TSource> OneWay()
-        {
-            _twoWay = false;
-            return this;
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> TwoWay()
-        {
-            _twoWay = true;
-            return this;
-        }
+        /// <summary>Fluent bindings copy from the view model to the view only.</summary>
+        public MvxFluentBindingDescription<TTarget, TSource> OneWay() => this;
 
         public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter)
         {
@@ -123,7 +113,7 @@ namespace MvvmCross.Binding.BindingContext
             return this;
         }
 
-        MvxBinding IFluentDescription.Create() => new MvxBinding(_target, _targetProperty, _sourcePath, _converter, null, _twoWay);
+        MvxBinding IFluentDescription.Create() => new MvxBinding(_target, _targetProperty, _sourcePath, _converter, null);
     }
 
     /// <summary>One binding between a source path and a target property.</summary>
@@ -137,19 +127,14 @@ namespace MvvmCross.Binding.BindingContext
         private readonly List<INotifyPropertyChanged> _watched = new List<INotifyPropertyChanged>();
         private object _source;
 
-        public MvxBinding(object target, string targetProperty, string sourcePath, IMvxValueConverter converter, object converterParameter, bool twoWay)
+        public MvxBinding(object target, string targetProperty, string sourcePath, IMvxValueConverter converter, object converterParameter)
         {
             _target = target;
             _targetProperty = targetProperty;
             _path = string.IsNullOrEmpty(sourcePath) || sourcePath == "." ? new string[0] : sourcePath.Split('.');
             _converter = converter;
             _converterParameter = converterParameter;
-            TwoWay = twoWay;
         }
-
-        public bool TwoWay { get; }
-        public object Target => _target;
-        public string TargetProperty => _targetProperty;
 
         public static string PathOf(Expression body)
         {

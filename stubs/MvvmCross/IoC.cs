@@ -21,12 +21,10 @@ namespace MvvmCross.IoC
     {
         T Resolve<T>() where T : class;
         object Resolve(Type type);
-        bool CanResolve(Type type);
         void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class;
         void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface;
         void LazyConstructAndRegisterSingleton(Type interfaceType, Type type);
         void RegisterSingleton(Type interfaceType, Func<object> theConstructor);
-        void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface;
         object IoCConstruct(Type type);
     }
 
@@ -52,8 +50,6 @@ namespace MvvmCross.IoC
             throw new InvalidOperationException("Failed to resolve type " + type.FullName);
         }
 
-        public bool CanResolve(Type type) => _resolvers.ContainsKey(type);
-
         public void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class
         {
             _resolvers[typeof(TInterface)] = () => instance;
@@ -72,10 +68,6 @@ namespace MvvmCross.IoC
             _resolvers[interfaceType] = () => lazy.Value;
         }
 
-        public void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
-        {
-            _resolvers[typeof(TInterface)] = () => IoCConstruct(typeof(TType));
-        }
 
         /// <summary>Builds the type through its public constructor with the most parameters, each resolved here.</summary>
         public object IoCConstruct(Type type)

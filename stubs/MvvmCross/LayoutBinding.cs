@@ -68,7 +68,7 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             var target = head[0];
             var twoWay = Option("Mode") != "OneWay" && ((target == "Text" && view is EditText) || (target == "Checked" && view is CompoundButton)
                 || ((target == "SelectedIndex" || target == "SelectedItem") && (view is MvxSpinner || view is MvxListView)));
-            var binding = new MvxBinding(view, target, head.Length > 1 ? head[1] : ".", converter, Option("ConverterParameter"), twoWay);
+            var binding = new MvxBinding(view, target, head.Length > 1 ? head[1] : ".", converter, Option("ConverterParameter"));
             if (twoWay && view is EditText edit)
                 edit.TextChanged += (s, e) => binding.SetSourceValue(edit.Text);
             if (twoWay && view is CompoundButton check)
