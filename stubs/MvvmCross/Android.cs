@@ -321,7 +321,11 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         /// <summary>The row views, one per item, whose tap is the row's click.</summary>
         public IReadOnlyList<global::Android.Views.View> Rows { get; private set; } = new List<global::Android.Views.View>();
 
-        private void OnItemsChanged(object sender, EventArgs e) => Rebuild();
+        /// <summary>A collection changed from any thread rebuilds the rows under the same lock as the bindings.</summary>
+        private void OnItemsChanged(object sender, EventArgs e)
+        {
+            lock (MvvmCross.Binding.BindingContext.MvxBinding.UiThread) Rebuild();
+        }
 
         protected virtual void Rebuild()
         {
