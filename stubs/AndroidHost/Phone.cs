@@ -56,10 +56,11 @@ namespace AndroidHost
         public MvxActivity Top => MvxAndroidViewPresenter.Current.Stack.LastOrDefault().Value;
 
         /// <summary>
-        /// Waits until the screen has stopped changing and shows no busy indicator, as a user
-        /// waits before the next touch.
+        /// Waits until the screen has stopped changing, as a user waits before the next touch: a
+        /// tone that is sounding counts as a change, and a busy indicator keeps the wait going
+        /// until a dialog opens above it or the busy screen has been still for busyQuietMs.
         /// </summary>
-        public void Settle(int quietMs = 600, int maxMs = 60000)
+        public void Settle(int quietMs = 600, int busyQuietMs = 3000, int maxMs = 60000)
         {
             var last = Render();
             var quietSince = DateTime.Now;
@@ -68,26 +69,26 @@ namespace AndroidHost
             {
                 Thread.Sleep(50);
                 var now = Render();
-                if (now != last || now.Contains("(busy)"))
+                if (now != last || DateTime.Now < Screen.ToneEnds)
                 {
                     last = now;
                     quietSince = DateTime.Now;
                 }
-                else if ((DateTime.Now - quietSince).TotalMilliseconds >= quietMs)
+                else if ((DateTime.Now - quietSince).TotalMilliseconds >= (now.Contains("(busy)") && !now.Contains("-- dialog") ? busyQuietMs : quietMs))
                     return;
             }
         }
 
         public void Show() => _out.Write(Render(true));
 
-        /// <summary>The screen as text; with newToasts, the toasts shown since the last time are added.</summary>
-        public string Render(bool newToasts = false)
+        /// <summary>The screen as text; printing, its menu is prepared and the toasts shown since the last time are added.</summary>
+        public string Render(bool printing = false)
         {
             lock (MvvmCross.Binding.BindingContext.MvxBinding.UiThread)
-                return RenderOnUiThread(newToasts);
+                return RenderOnUiThread(printing);
         }
 
-        private string RenderOnUiThread(bool newToasts)
+        private string RenderOnUiThread(bool printing)
         {
             var text = new StringBuilder();
             var top = Top;
@@ -96,7 +97,10 @@ namespace AndroidHost
                 var label = top.GetType() == typeof(MvxActivity) ? top.ViewModel?.GetType().Name + " (no view)"
                     : top.GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? top.GetType().Name;
                 text.AppendLine("== " + label + " ==");
-                var menu = top.OptionsMenu?.Items.Where(i => i.IsVisible).Select(i => AndroidStub.Resources.NameOf("Id", i.ItemId) + " (" + i.TitleFormatted + ")");
+                // Android prepares the options menu each time it opens: a printed screen shows it as prepared now.
+                if (printing) top.InvalidateOptionsMenu();
+                var menu = top.OptionsMenu?.Items.Where(i => i.IsVisible).Select(i => AndroidStub.Resources.NameOf("Id", i.ItemId) + " (" + i.TitleFormatted
+                    + (i.IconId > 0 ? ", " + AndroidStub.Resources.NameOf("Drawable", i.IconId) : "") + ")");
                 if (menu != null && menu.Any())
                     text.AppendLine("menu: " + string.Join(", ", menu));
                 if (top.ContentView != null)
@@ -119,7 +123,7 @@ namespace AndroidHost
                 RenderView(fragment.View, text, "");
             }
 
-            if (newToasts)
+            if (printing)
             {
                 lock (Screen.Toasts)
                 {
@@ -156,9 +160,11 @@ namespace AndroidHost
                     text.AppendLine(indent + id + "(" + (image.Attributes?.GetAttributeValue("contentDescription") ?? "image") + ")" + disabled);
                     return;
                 case MvxListView list:
+                    // A list of groups shows each group's header above its rows.
                     text.AppendLine(indent + id + "list of " + list.Rows.Count);
-                    for (var i = 0; i < list.Rows.Count; i++)
-                        text.AppendLine(indent + "  row " + i + ": " + RowText(list.Rows[i]));
+                    var rows = list.Rows.ToList();
+                    foreach (var child in list.Children)
+                        text.AppendLine(indent + "  " + (rows.Contains(child) ? "row " + rows.IndexOf(child) : "group") + ": " + RowText(child));
                     return;
             }
             foreach (var child in view.Children)
@@ -208,7 +214,13 @@ namespace AndroidHost
                         Choose(rest);
                         break;
                     case "menu":
-                        var item = Top.OptionsMenu?.FindItem(AndroidStub.Resources.IdOf("Id", words[1])) ?? throw new InvalidOperationException("No menu item " + words[1]);
+                        IMenuItem item;
+                        lock (MvvmCross.Binding.BindingContext.MvxBinding.UiThread)
+                        {
+                            Top.InvalidateOptionsMenu();
+                            item = Top.OptionsMenu?.FindItem(AndroidStub.Resources.IdOf("Id", words[1]));
+                        }
+                        if (item == null || !item.IsVisible) throw new InvalidOperationException("No menu item " + words[1]);
                         Top.OnOptionsItemSelected(item);
                         break;
                     case "back":
@@ -277,9 +289,15 @@ namespace AndroidHost
 
         private View Find(string idName)
         {
-            var root = Surface();
-            return new[] { root }.Concat(root.Descendants()).FirstOrDefault(v => v.IdName == idName && v.Visibility == ViewStates.Visible)
+            return OwnViews(Surface()).FirstOrDefault(v => v.IdName == idName)
                    ?? throw new InvalidOperationException("No " + idName + " on the screen");
+        }
+
+        /// <summary>The shown view and the shown widgets under it, outside the rows of its lists.</summary>
+        private static IEnumerable<View> OwnViews(View view)
+        {
+            if (view.Visibility != ViewStates.Visible) return Enumerable.Empty<View>();
+            return new[] { view }.Concat(view is MvxListView ? Enumerable.Empty<View>() : view.Children.SelectMany(OwnViews));
         }
 
         private View RowOf(string listId, int index)

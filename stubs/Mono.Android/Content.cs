@@ -246,8 +246,10 @@ namespace Android.App
     {
         public static Context Context { get; protected set; }
 
+        /// <summary>The runtime's text encodings include the code pages, as Android's do.</summary>
         protected Application()
         {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Context = this;
             AndroidStub.Resources.AppAssembly = GetType().Assembly;
         }
@@ -469,6 +471,9 @@ namespace AndroidStub
 
         /// <summary>The activity last resumed.</summary>
         public static Android.App.Activity Activity { get; internal set; }
+
+        /// <summary>When the tone that is sounding ends.</summary>
+        public static DateTime ToneEnds { get; internal set; }
 
         public static event EventHandler Changed;
 

@@ -180,6 +180,7 @@ namespace Android.Media
 
         public bool StartTone(Tone toneType, int durationMs)
         {
+            AndroidStub.Screen.ToneEnds = DateTime.Now.AddMilliseconds(durationMs);
             Console.Error.Write('\a');
             return true;
         }
@@ -394,7 +395,7 @@ namespace AndroidStub
         /// <summary>The device at the address sends text down its open serial link.</summary>
         public static bool Send(string address, string text)
         {
-            if (!Links.TryGetValue(address, out var link)) return false;
+            if (!Links.TryGetValue(address, out var link) || link.Closed) return false;
             link.Feed(System.Text.Encoding.ASCII.GetBytes(text));
             return true;
         }
@@ -405,6 +406,8 @@ namespace AndroidStub
         {
             private readonly BlockingCollection<byte> _bytes = new BlockingCollection<byte>();
 
+            public bool Closed => _bytes.IsAddingCompleted;
+
             public void Feed(byte[] data)
             {
                 foreach (var b in data) _bytes.Add(b);
@@ -412,7 +415,8 @@ namespace AndroidStub
 
             public override int Read(byte[] buffer, int offset, int count)
             {
-                if (!_bytes.TryTake(out var first, -1)) return 0;
+                // A read blocks until bytes come; closing the socket ends it, as on the phone.
+                if (!_bytes.TryTake(out var first, -1)) throw new Java.IO.IOException("bt socket closed, read return: -1");
                 buffer[offset] = first;
                 var n = 1;
                 while (n < count && _bytes.TryTake(out var b)) buffer[offset + n++] = b;

@@ -5,6 +5,17 @@ namespace Java.Lang
 {
     public class Object : IDisposable
     {
+        /// <summary>
+        /// On a phone without Zebra's EMDK (no-emdk.txt in the device folder), a Java class that
+        /// implements one of the EMDK's interfaces can't be loaded, so creating it fails.
+        /// </summary>
+        protected Object()
+        {
+            if (Array.Exists(GetType().GetInterfaces(), i => i.FullName.StartsWith("Symbol.XamarinEMDK."))
+                && System.IO.File.Exists(System.IO.Path.Combine(AndroidStub.DeviceStorage.Root, "no-emdk.txt")))
+                throw new NoClassDefFoundError("com/symbol/emdk/EMDKManager$EMDKListener");
+        }
+
         public void Dispose()
         {
             Dispose(true);
@@ -13,6 +24,11 @@ namespace Java.Lang
         protected virtual void Dispose(bool disposing)
         {
         }
+    }
+
+    public class NoClassDefFoundError : Exception
+    {
+        public NoClassDefFoundError(string message) : base(message) { }
     }
 }
 

@@ -141,7 +141,7 @@ namespace Android.Views
         public IMenuItem SetIcon(int resId) { IconId = resId; return this; }
     }
 
-    /// <summary>Reads Resources/menu/&lt;name&gt;.xml: one item per &lt;item&gt;, with its id and title.</summary>
+    /// <summary>Reads Resources/menu/&lt;name&gt;.xml: one item per &lt;item&gt;, with its id, title and icon.</summary>
     public class MenuInflater
     {
         public void Inflate(int menuRes, IMenu menu)
@@ -153,6 +153,7 @@ namespace Android.Views
                 {
                     ItemId = AndroidStub.Resources.IdOf(item),
                     TitleFormatted = AndroidStub.Resources.Text(Attr(item, "title")),
+                    IconId = Attr(item, "icon") == null ? 0 : AndroidStub.Resources.IdOf("Drawable", Attr(item, "icon").Substring(Attr(item, "icon").IndexOf('/') + 1)),
                 });
             }
         }

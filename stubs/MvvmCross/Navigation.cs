@@ -72,12 +72,14 @@ namespace MvvmCross.Navigation
             return vm;
         }
 
-        /// <summary>Initialize starts before the view shows; its failure is swallowed as MvxNotifyTask does.</summary>
+        /// <summary>
+        /// Initialize starts before the view shows and the navigation does not wait for it, as in
+        /// MvvmCross 6; its failure is swallowed as MvxNotifyTask does.
+        /// </summary>
         private async Task Show(IMvxViewModel vm)
         {
-            var init = RunInitialize(vm);
+            _ = RunInitialize(vm);
             await Presenter.Show(vm);
-            await init;
         }
 
         private static async Task RunInitialize(IMvxViewModel vm)

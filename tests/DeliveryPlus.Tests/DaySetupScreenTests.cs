@@ -8,8 +8,6 @@ using DeliveryPlus.Core.DBServices.Models;
 using DeliveryPlus.Core.Enums;
 using DeliveryPlus.Core.Helpers;
 using DeliveryPlus.Core.ViewModels;
-using MvvmCross;
-using MvvmCross.Navigation;
 using Xunit;
 
 namespace DeliveryPlus.Tests
@@ -115,20 +113,32 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task ABluetoothScannerIsChosenFromTheNearbyDevices()
         {
-            File.WriteAllText(Path.Combine(Device.Folder, "bluetooth.txt"), "AA:BB:CC:DD:EE:01\tRing Scanner\n");
-            await Device.Start(Device.AcceptedPrivacyPolicy);
-            // As the Device Details screen opens it for a phone without a built-in scanner.
-            _ = Task.Run(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<ScannerSelectionViewModel, ScannerSelectionViewModel.Parameters, ScannerSelectionViewModel.Parameters>(null));
-            await Device.Reach("== Scanner Selection ==");
+            var nearby = Path.Combine(Device.Folder, "bluetooth.txt");
+            var noEmdk = Path.Combine(Device.Folder, "no-emdk.txt");
+            File.WriteAllText(nearby, "AA:BB:CC:DD:EE:01\tRing Scanner\tpaired\nAA:BB:CC:DD:EE:02\tPocket Scanner\n");
+            File.WriteAllText(noEmdk, string.Empty);
+            try
+            {
+                await MainWithRouteR1();
+                await Device.Until(() => Device.Dialogs.Saw("Scanner Selection: An internal Zebra scanner was not found, but a Bluetooth device named Ring Scanner was found."));
+                await Device.Reach("== Setup ==", "tap ibtnSettings");
+                await Device.Reach("[button1] (Select Scanner)", "tap bnPrinter");
+                await Device.Reach("row 1: Pocket Scanner | Not Paired", "tap button1", "tap button1");
+                await Device.Reach("row 1: Pocket Scanner | Paired", "row mvxListView1 1");
+                await Device.Reach("[tvScannerName] Pocket Scanner", "row mvxListView1 1");
+                var screen = await Device.Reach("Scanner Connected", "tap btnOK");
+                Device.Shows("[tvScannerDescription] Pocket Scanner", screen);
+                Assert.Contains("AA:BB:CC:DD:EE:02\tPocket Scanner\tpaired", File.ReadAllText(nearby));
 
-            await Device.Reach("row 0: Ring Scanner", "tap button1");
-            await Device.Reach("Pairing Successfull", "row mvxListView1 0");
-            await Device.Reach("(Use This Scanner)\n", "row mvxListView1 0");
-            await Device.Reach("== Delivery Plus ==", "tap btnOK");
-
-            Assert.Equal("AA:BB:CC:DD:EE:01", Settings.ScannerConnectionAddress);
-            Assert.Equal("Ring Scanner", Settings.ScannerName);
-            Assert.Contains("\tpaired", File.ReadAllText(Path.Combine(Device.Folder, "bluetooth.txt")));
+                await Device.Reach("== Delivery Plus ==", "back", "back");
+                await Device.Reach("== View Stops ==", "row lvDeliveries 0", "choose View Stops");
+                await Device.Reach("== Deliver Stop ==", "row lvStops 0", "choose Begin Delivery");
+                await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+            }
+            finally
+            {
+                File.Delete(noEmdk);
+            }
         }
 
         [Fact]

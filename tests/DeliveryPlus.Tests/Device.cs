@@ -41,9 +41,13 @@ namespace DeliveryPlus.Tests
 
         public static IMvxViewModel Top => MvxAndroidViewPresenter.Current.TopViewModel;
 
-        /// <summary>A fresh start of the app on a device with no settings and an empty database.</summary>
-        public static async Task Start(Action before = null)
+        /// <summary>
+        /// A fresh start of the app on a device with no settings and an empty database; without
+        /// answerAlerts, the test answers the alerts on the phone.
+        /// </summary>
+        public static async Task Start(Action before = null, bool answerAlerts = true)
         {
+            Dialogs.Answers = answerAlerts;
             File.Delete(Path.Combine(DeviceStorage.Root, "settings.txt"));
             if (_started)
                 await DeliveryPlusDB.ClearAllTables();
@@ -149,6 +153,7 @@ namespace DeliveryPlus.Tests
     public class Dialogs
     {
         public readonly List<string> Shown = new List<string>();
+        public bool Answers = true;
 
         public void Clear()
         {
@@ -171,7 +176,7 @@ namespace DeliveryPlus.Tests
             bool open;
             lock (Screen.Dialogs) open = Screen.Dialogs.Contains(alert);
             // A drop-down's list of choices has neither title nor message; the test chooses.
-            if (alert == null || !open || (alert.Title == null && alert.Message == null)) return;
+            if (!Answers || alert == null || !open || (alert.Title == null && alert.Message == null)) return;
             // The alert counts as seen once it is answered and gone from the screen.
             Task.Run(() =>
             {

@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using DeliveryPlus.Core.DBServices;
 using DeliveryPlus.Core.Enums;
+using DeliveryPlus.Core.Helpers;
 using DeliveryPlus.Core.ViewModels;
 using Xunit;
 
@@ -64,12 +67,42 @@ namespace DeliveryPlus.Tests
         }
 
         [Fact]
-        public async Task AServerThatIsNotThereIsShownToTheDriver()
+        public async Task AStartThatSearchesWhileTheServerIsDownShowsMainWithTheError()
         {
-            await Device.StartPointedAt(Device.ClosedPort());
-            var main = Assert.IsType<MainViewModel>(Device.Top);
-            main.RefreshDeliveriesCommand.Execute(null);
-            await Device.Until(() => Device.Dialogs.Saw("Delivery Retrieval Error: Failed to establish a connection"));
+            var start = Device.Start(() =>
+            {
+                Device.AcceptedPrivacyPolicy();
+                Settings.SystemID = "DPTEST";
+                Settings.InternalIP = "127.0.0.1";
+                Settings.InternalPort = Device.ClosedPort();
+                Settings.AutoRetrieveDeliveries = true;
+            }, answerAlerts: false);
+            Assert.True(await Task.WhenAny(start, Task.Delay(30000)) == start, "The start waits for the alert");
+            var screen = await Device.Reach("-- dialog: Delivery Retrieval Error --");
+            Device.Shows("== Delivery Plus ==", screen);
+            Device.Phone.Do("choose OK");
+            Device.Shows("[txtErrMsg] Failed to establish a connection", Device.Phone.Render());
+            Assert.DoesNotContain("-- dialog", Device.Phone.Render());
+        }
+
+        [Fact]
+        public async Task MainsCancelStopsACommandThatTheServerNeverAnswers()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                await Device.StartPointedAt(((IPEndPoint)silent.LocalEndpoint).Port);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                await Device.Reach("[btnActivityCancel] (Cancel)", "tap ibtnRefresh");
+                Device.Do("tap btnActivityCancel");
+                await Device.Until(() => Device.Dialogs.Saw("Delivery Retrieval Error: Command canceled."), 5);
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(15), "Cancel is taken while the command hangs");
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
     }
 }

@@ -145,9 +145,9 @@ namespace DeliveryPlus.Droid.Services
                     {
                         try                     
                         {
+                            // Closing the socket below ends the reader's blocking read.
                             if(_readingThread != null)
                             {
-                                _readingThread.Abort();
                                 _readingThread = null;
                                 IsReading = false;
                             }
@@ -299,7 +299,7 @@ namespace DeliveryPlus.Droid.Services
         {
             if(_readingThread != null)
             {
-                _readingThread.Abort();
+                _readingThread = null;
             }
 
             if (CurrentSocket != null && CurrentSocket.IsConnected)
@@ -326,7 +326,6 @@ namespace DeliveryPlus.Droid.Services
                         // so only one socket is ever read.
                         if(_readingThread != null)
                         {
-                            _readingThread.Abort();
                             _readingThread = null;
                             IsReading = false;
                         }
