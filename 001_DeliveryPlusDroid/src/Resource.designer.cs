@@ -1921,6 +1921,9 @@ namespace DeliveryPlus.Droid {
             // aapt resource value: 0x7f090038
             public const int ViewStops = 2131296312;
             
+            // aapt resource value: 0x7f090039
+            public const int ListItem_MapStop = 2131296313;
+            
             static Layout() {
                 global::Android.Runtime.ResourceIdManager.UpdateIdValues();
             }

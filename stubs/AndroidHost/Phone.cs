@@ -203,8 +203,11 @@ namespace AndroidHost
                         RowOf(words[1], int.Parse(words[2])).PerformClick();
                         break;
                     case "type":
-                        var edit = (TextView)Find(words[1]);
-                        edit.Text = rest.Length > words[1].Length ? rest.Substring(words[1].Length).Trim() : string.Empty;
+                        // type <id> <listId> <index> <text> types into a row's field.
+                        var inRow = words.Length >= 4 && int.TryParse(words[3], out _) && OwnViews(Surface()).Any(v => v.IdName == words[2] && v is MvxListView);
+                        var edit = (TextView)(inRow ? InRow(words[2], int.Parse(words[3]), words[1]) : Find(words[1]));
+                        var typed = string.Join(" ", words.Skip(inRow ? 4 : 2));
+                        edit.Text = typed;
                         break;
                     case "check":
                         var check = (CompoundButton)Find(words[1]);

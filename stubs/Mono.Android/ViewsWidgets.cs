@@ -270,9 +270,31 @@ namespace Android.Widget
         public override void PerformClick()
         {
             if (!Enabled) return;
-            Checked = !Checked;
+            Toggle();
             base.PerformClick();
         }
+
+        protected virtual void Toggle() => Checked = !Checked;
+    }
+
+    /// <summary>One choice of its RadioGroup: a tap checks it and unchecks the group's others.</summary>
+    public class RadioButton : CompoundButton
+    {
+        public RadioButton(Context context) : base(context) { }
+        public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        protected override void Toggle()
+        {
+            foreach (var other in (Parent as RadioGroup)?.Children.OfType<RadioButton>() ?? Enumerable.Empty<RadioButton>())
+                if (other != this && other.Checked) other.Checked = false;
+            Checked = true;
+        }
+    }
+
+    public class RadioGroup : LinearLayout
+    {
+        public RadioGroup(Context context) : base(context) { }
+        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class CheckBox : CompoundButton

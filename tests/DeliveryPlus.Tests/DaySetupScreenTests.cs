@@ -39,7 +39,7 @@ namespace DeliveryPlus.Tests
             await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableEndOfDayScreen\tB\tNo");
             await Device.Reach("== End of Day Checklist ==", "tap ibtnUpload");
 
-            Device.Do("check llTrailerTires", "check llMechanical", "check llAirSystem", "tap btnDone");
+            Device.Do("tap radioButton1", "check llMechanical", "check llAirSystem", "tap btnDone");
             await Device.Until(() => Device.Dialogs.Saw("Signature is required."));
             Device.Shows("== End of Day Checklist ==", Device.Phone.Render());
             Assert.Null(await DeliveryPlusDB.GetDailyStatus(DateTime.Today));
@@ -133,7 +133,7 @@ namespace DeliveryPlus.Tests
                 await Device.Reach("== Delivery Plus ==", "back", "back");
                 await Device.Reach("== View Stops ==", "row lvDeliveries 0", "choose View Stops");
                 await Device.Reach("== Deliver Stop ==", "row lvStops 0", "choose Begin Delivery");
-                await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+                await Device.Reach("[etQtyDelivered] <1>", "scan 111");
             }
             finally
             {

@@ -36,7 +36,7 @@ namespace DeliveryPlus.Tests
 
         private static async Task BothLinesScanned()
         {
-            await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+            await Device.Reach("[etQtyDelivered] <1>", "scan 111");
             await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
         }
 
@@ -78,16 +78,16 @@ namespace DeliveryPlus.Tests
         {
             await DeliveringStopOne();
 
-            var screen = await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+            var screen = await Device.Reach("[etQtyDelivered] <1>", "scan 111");
             Device.Shows("[tvItemDescr] Item 1\n", screen);
             screen = await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
-            Device.Shows("[tvQtyDlv] 1\n", screen);
+            Device.Shows("[etQtyDelivered] <1>", screen);
 
             Device.Do("scan LBL121");
             await Device.Until(() => Device.Dialogs.Saw("Scanned Barcode is from different stop."));
             screen = Device.Phone.Render();
             Device.Shows("[tvItemDescr] Item 2\n", screen);
-            Device.Shows("[tvQtyDlv] 1\n", screen);
+            Device.Shows("[etQtyDelivered] <1>", screen);
         }
 
         [Fact]
@@ -128,7 +128,7 @@ namespace DeliveryPlus.Tests
         public async Task AShortLineIsResolvedWithAReason()
         {
             await DeliveringStopOne();
-            await Device.Reach("[tvQtyDlv] 1\n", "scan 111");
+            await Device.Reach("[etQtyDelivered] <1>", "scan 111");
             var screen = await Device.Reach("== Outs ==", "tap btnDone");
             Device.Shows("[btnDone] (Next) (disabled)", screen);
 

@@ -26,7 +26,9 @@ namespace DeliveryPlus.Droid.Views
             View view = inflater.Inflate(Resource.Layout.Fragment_DeliveryAction, container, false);
             view.FindViewById<TextView>(Resource.Id.tvHeader).Text = $"Route {_delivery.Route} shipping {_delivery.ShipDate:d}";
 
-            Wire(view, Resource.Id.btnDownload, ViewCommandID.DownloadDelivery, !_delivery.IsLoaded);
+            // Download follows DeliveryActionViewModel.IsDownloadAvailable: nothing of the route sent.
+            Wire(view, Resource.Id.btnDownload, ViewCommandID.DownloadDelivery, !_delivery.IsSent
+                && _delivery.DeliveryStatus != DeliveryStatus.Sent && _delivery.DeliveryStatus != DeliveryStatus.PartialSent);
             Wire(view, Resource.Id.btnView, ViewCommandID.ViewStops, _delivery.IsLoaded);
             Wire(view, Resource.Id.btnMap, ViewCommandID.MapStops, _delivery.IsLoaded);
             Wire(view, Resource.Id.btnSendStop, ViewCommandID.SendDelivery, _delivery.IsLoaded);

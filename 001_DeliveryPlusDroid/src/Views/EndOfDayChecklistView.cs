@@ -16,6 +16,7 @@ namespace DeliveryPlus.Droid.Views
 
             MvxFluentBindingDescriptionSet<EndOfDayChecklistView, EndOfDayChecklistViewModel> set = this.CreateBindingSet<EndOfDayChecklistView, EndOfDayChecklistViewModel>();
             set.Bind(this).For(view => view.GetSignatureDataInteraction).To(viewModel => viewModel.GetSignatureDataInteraction).OneWay();
+            set.Bind(this).For(view => view.SignatureData).To(viewModel => viewModel.SignatureData).OneWay();
             set.Apply();
         }
     }

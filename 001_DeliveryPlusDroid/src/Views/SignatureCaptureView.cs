@@ -7,8 +7,9 @@ using Xamarin.Controls;
 namespace DeliveryPlus.Droid.Views
 {
     /// <summary>
-    /// A screen with a signature pad (spvSignature): when its view model asks for the signature,
-    /// the pad's strokes are handed back as text, empty when nothing was drawn.
+    /// A screen with a signature pad (spvSignature): it shows the saved signature, and when its
+    /// view model asks for the signature, the pad's strokes are handed back as text, empty when
+    /// nothing was drawn.
     /// </summary>
     internal abstract class SignatureCaptureView : BaseView
     {
@@ -27,10 +28,18 @@ namespace DeliveryPlus.Droid.Views
             }
         }
 
+        /// <summary>The signature that the view model loads when it opens, drawn on the pad.</summary>
+        public string SignatureData
+        {
+            get { return SignatureText.FromStrokes(Pad.Strokes); }
+            set { Pad.LoadStrokes(SignatureText.ToStrokes(value)); }
+        }
+
+        private SignaturePadView Pad => FindViewById<SignaturePadView>(Resource.Id.spvSignature);
+
         private void OnSignatureRequested(object sender, MvxValueEventArgs<SignStopViewModel.GetSignatureDataParameters> e)
         {
-            SignaturePadView pad = FindViewById<SignaturePadView>(Resource.Id.spvSignature);
-            e.Value.SetSignatureDataCallback(SignatureText.FromStrokes(pad.Strokes));
+            e.Value.SetSignatureDataCallback(SignatureData);
         }
 
         protected override void OnDestroy()
