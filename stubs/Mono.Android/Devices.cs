@@ -108,8 +108,10 @@ namespace Android.Bluetooth
         public bool IsConnected { get; private set; }
         public System.IO.Stream InputStream { get; private set; }
 
+        /// <summary>An RFCOMM connect takes a moment, as on the phone.</summary>
         public void Connect()
         {
+            System.Threading.Thread.Sleep(300);
             if (!BluetoothAdapter.Nearby.Any(d => d.Address == _device.Address))
                 throw new Java.IO.IOException("read failed, socket might closed or timeout");
             InputStream = AndroidStub.Bluetooth.Open(_device.Address);
@@ -370,7 +372,6 @@ namespace Android.Gms.Common
     public static class ConnectionResult
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
     }
 
     /// <summary>Play services are there.</summary>

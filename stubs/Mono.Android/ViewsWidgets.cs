@@ -16,7 +16,6 @@ namespace Android.Util
     public interface IAttributeSet
     {
         string GetAttributeValue(string name);
-        IEnumerable<KeyValuePair<string, string>> All { get; }
     }
 }
 
@@ -43,7 +42,6 @@ namespace Android.Views
         public bool Enabled { get; set; } = true;
         public View Parent { get; private set; }
         public IReadOnlyList<View> Children => _children;
-        public object Tag { get; set; }
         public bool DrawingCacheEnabled { get; set; }
         public View RootView => Parent == null ? this : Parent.RootView;
 
@@ -206,9 +204,6 @@ namespace Android.Views
             }
 
             public string GetAttributeValue(string name) => _element.Attributes().FirstOrDefault(a => a.Name.LocalName == name)?.Value;
-
-            public IEnumerable<KeyValuePair<string, string>> All =>
-                _element.Attributes().Select(a => new KeyValuePair<string, string>(a.Name.LocalName, a.Value));
         }
     }
 }

@@ -277,7 +277,6 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         }
 
         public int ItemTemplateId { get; set; }
-        public System.Windows.Input.ICommand ItemClick { get; set; }
 
         private int _selectedIndex = -1;
 
@@ -298,8 +297,6 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         protected void OnRowClick(int index)
         {
             SelectedIndex = index;
-            var item = Items[index];
-            if (ItemClick != null && ItemClick.CanExecute(item)) ItemClick.Execute(item);
         }
 
         private System.Collections.IEnumerable _itemsSource;

@@ -85,7 +85,6 @@ namespace MvvmCross.Binding.BindingContext
         private readonly TTarget _target;
         private string _targetProperty;
         private string _sourcePath;
-        private IMvxValueConverter _converter;
 
         public MvxFluentBindingDescription(TTarget target)
         {
@@ -107,13 +106,7 @@ namespace MvvmCross.Binding.BindingContext
         /// <summary>Fluent bindings copy from the view model to the view only.</summary>
         public MvxFluentBindingDescription<TTarget, TSource> OneWay() => this;
 
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter)
-        {
-            _converter = converter;
-            return this;
-        }
-
-        MvxBinding IFluentDescription.Create() => new MvxBinding(_target, _targetProperty, _sourcePath, _converter, null);
+        MvxBinding IFluentDescription.Create() => new MvxBinding(_target, _targetProperty, _sourcePath, null, null);
     }
 
     /// <summary>One binding between a source path and a target property.</summary>

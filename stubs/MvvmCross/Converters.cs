@@ -11,12 +11,6 @@ namespace MvvmCross.Converters
         object Convert(object value, Type targetType, object parameter, CultureInfo culture);
     }
 
-    public abstract class MvxValueConverter : IMvxValueConverter
-    {
-        public virtual object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => throw new NotImplementedException();
-    }
-
     public abstract class MvxValueConverter<TFrom> : IMvxValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -61,8 +55,6 @@ namespace MvvmCross.UI
         public int B { get; }
         public int A { get; }
 
-        public override bool Equals(object obj) => obj is MvxColor c && c.R == R && c.G == G && c.B == B && c.A == A;
-        public override int GetHashCode() => (A << 24) | (R << 16) | (G << 8) | B;
         public override string ToString() => "#" + A.ToString("X2") + R.ToString("X2") + G.ToString("X2") + B.ToString("X2");
     }
 

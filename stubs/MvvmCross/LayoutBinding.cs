@@ -31,12 +31,11 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         public static View InflateItem(global::Android.Content.Context context, int templateId, object item)
         {
             if (templateId <= 0)
-                return new TextView(context) { Text = item?.ToString() ?? string.Empty, Tag = item };
+                return new TextView(context) { Text = item?.ToString() ?? string.Empty };
             var view = new LayoutInflater(context).Inflate(templateId, null);
             var itemContext = new MvxBindingContext();
             BindTree(view, itemContext);
             itemContext.DataContext = item;
-            view.Tag = item;
             return view;
         }
 
@@ -67,14 +66,14 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             var converter = converterName == null ? null : FindConverter(converterName);
             var target = head[0];
             var twoWay = Option("Mode") != "OneWay" && ((target == "Text" && view is EditText) || (target == "Checked" && view is CompoundButton)
-                || ((target == "SelectedIndex" || target == "SelectedItem") && (view is MvxSpinner || view is MvxListView)));
+                || (target == "SelectedIndex" && (view is MvxSpinner || view is MvxListView)));
             var binding = new MvxBinding(view, target, head.Length > 1 ? head[1] : ".", converter, Option("ConverterParameter"));
             if (twoWay && view is EditText edit)
                 edit.TextChanged += (s, e) => binding.SetSourceValue(edit.Text);
             if (twoWay && view is CompoundButton check)
                 check.CheckedChange += (s, e) => binding.SetSourceValue(check.Checked);
             if (twoWay && view is MvxSpinner spinner)
-                spinner.SelectedIndexChanged += (s, e) => binding.SetSourceValue(target == "SelectedItem" ? spinner.SelectedItem : (object)spinner.SelectedIndex);
+                spinner.SelectedIndexChanged += (s, e) => binding.SetSourceValue(spinner.SelectedIndex);
             if (twoWay && view is MvxListView list)
                 list.SelectedIndexChanged += (s, e) => binding.SetSourceValue(list.SelectedIndex);
             return binding;
@@ -104,11 +103,7 @@ namespace MvvmCross.Platforms.Android.Binding.Views
                     Commands.Add(view, command);
                     return true;
                 case "Visibility":
-                case "Visible":
                     view.Visibility = value is ViewStates s ? s : (value is bool b && b) ? ViewStates.Visible : ViewStates.Gone;
-                    return true;
-                case "Hidden":
-                    view.Visibility = value is bool h && h ? ViewStates.Gone : ViewStates.Visible;
                     return true;
                 case "Enabled":
                     view.Enabled = value is bool e && e;

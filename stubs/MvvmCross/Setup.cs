@@ -20,7 +20,6 @@ namespace MvvmCross.Core
             var app = CreateApp();
             Mvx.IoCProvider.RegisterSingleton<IMvxApplication>(app);
             app.Initialize();
-            InitializeLastChance();
         }
 
         /// <summary>Shows the first screen through the app's start.</summary>
@@ -28,12 +27,11 @@ namespace MvvmCross.Core
 
         protected virtual void InitializePlatformServices() { }
         protected virtual void InitializeFirstChance() { }
-        protected virtual void InitializeLastChance() { }
-        protected virtual IMvxViewPresenter CreateViewPresenter() => new MvxViewModelStackPresenter();
+        protected abstract IMvxViewPresenter CreateViewPresenter();
         protected abstract IMvxApplication CreateApp();
     }
 
-    public class MvxSetup<TApplication> : MvxSetup where TApplication : class, IMvxApplication, new()
+    public abstract class MvxSetup<TApplication> : MvxSetup where TApplication : class, IMvxApplication, new()
     {
         protected override IMvxApplication CreateApp() => new TApplication();
     }

@@ -81,10 +81,6 @@ namespace Xamarin.Controls
         public SignaturePadView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public SignaturePadView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs) { }
 
-        public event System.EventHandler StrokeCompleted;
-
-        public bool IsBlank => _strokes.Count == 0;
-
         public System.Drawing.PointF[][] Strokes => _strokes.ToArray();
 
         /// <summary>A stroke of the finger across the pad.</summary>
@@ -92,7 +88,6 @@ namespace Xamarin.Controls
         {
             if (!OnFilterTouchEventForSecurity(null) || OnTouchEvent(null)) return;
             _strokes.Add(stroke);
-            StrokeCompleted?.Invoke(this, System.EventArgs.Empty);
         }
 
         public void LoadStrokes(System.Drawing.PointF[][] strokes)
@@ -100,8 +95,6 @@ namespace Xamarin.Controls
             _strokes.Clear();
             _strokes.AddRange(strokes);
         }
-
-        public void Clear() => _strokes.Clear();
 
         /// <summary>The strokes drawn in black on white, scaled into the size asked.</summary>
         public Android.Graphics.Bitmap GetImage(System.Drawing.Size size)

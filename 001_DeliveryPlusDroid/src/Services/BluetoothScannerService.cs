@@ -124,7 +124,7 @@ namespace DeliveryPlus.Droid.Services
 						}
 						else
 						{
-							// On but no reader running, for example after a disable that
+							// Connected but no reader running, for example after a disable that
 							// left the socket open: restart the reader only.
 							if(_readingThread == null)
 							{
@@ -407,6 +407,8 @@ namespace DeliveryPlus.Droid.Services
         {
             if (CurrentSocket != null && CurrentSocket.IsConnected)
             {
+                // A reconnect closes this socket and replaces it; the new reader then owns the status.
+                var readSocket = CurrentSocket;
 	            IsReading = true;
                 CurrentScannerStatus = ScanerState.On;
 
@@ -472,8 +474,11 @@ namespace DeliveryPlus.Droid.Services
 
                 // Off when a device and socket remain, so a later enable can resume; otherwise
                 // NotAvailable.
-                CurrentScannerStatus = SelectedDevice !=null && CurrentSocket != null ? ScanerState.Off : ScanerState.NotAvailable;
-	            IsReading = false;
+                if (CurrentSocket == readSocket)
+                {
+                    CurrentScannerStatus = SelectedDevice !=null && CurrentSocket != null ? ScanerState.Off : ScanerState.NotAvailable;
+	                IsReading = false;
+                }
             }
         }
 

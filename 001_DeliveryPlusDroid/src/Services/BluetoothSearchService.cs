@@ -54,7 +54,7 @@ namespace DeliveryPlus.Droid.Services
 
         private static BluetoothPairingState ToBluetoothPairingState(Bond bondState)
         {
-            // Bond states other than the three handled map to Failed.
+            // Bond states other than the three handled map to Unknown.
             BluetoothPairingState retState = BluetoothPairingState.Unknown;
 
             switch (bondState)

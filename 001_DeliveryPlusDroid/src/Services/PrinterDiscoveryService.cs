@@ -27,7 +27,7 @@ namespace DeliveryPlus.Droid.Services
                     NetworkDiscoverer.Current.FindPrinters(discoveryCallbackObj);
                     break;
 
-                // Simulator discovery uses the USB discoverer.
+                // USB printers are found by the USB discoverer.
                 case PrinterConnTypes.USB:
                     UsbDiscoverer.Current.FindPrinters(Application.Context, discoveryCallbackObj);
                     break;
@@ -67,7 +67,7 @@ namespace DeliveryPlus.Droid.Services
         {
             if (PrinterDiscoveryError != null)
             {
-                // Every discovery error is reported as a Connect error.
+                // Every discovery error is reported as an Error.
                 PrinterDiscoveryError(this,message, PrinterErrorType.Error);
             }
         }

@@ -173,7 +173,7 @@ namespace DeliveryPlus.Core.CommServer
                                     {
                                         if (cancelToken.IsCancellationRequested) break;
 
-                                        // Every stop that has left Waiting gets a Start record,
+                                        // Every stop that has left Undelivered gets a Start record,
                                         // and completed stops also get an End record. These are
                                         // rebuilt from the stop's times on each send and are never
                                         // marked as sent.
@@ -490,7 +490,7 @@ namespace DeliveryPlus.Core.CommServer
                         var currDlv = await DeliveryPlusDB.GetDelivery(delivery.Company, delivery.Route, delivery.ShipDate);
                         // FindIndex returns -1 only when every stop on the route is
                         // DeliveryCompleted. That is the only case in which the delivery is marked
-                        // sent. Otherwise it stays OnTruck, but SentDate is still set to now.
+                        // sent. Otherwise it is PartialSent, but SentDate is still set to now.
                         var unsent = (await DeliveryPlusDB.GetStopsForDelivery(delivery.Company, delivery.ShipDate, delivery.Route)).ToList().FindIndex(x => x.CurrentStopStatus != StopStatus.DeliveryCompleted);
                         currDlv.IsSent = unsent < 0;
                         currDlv.DeliveryStatus = unsent < 0 ? DeliveryStatus.Sent : DeliveryStatus.PartialSent;

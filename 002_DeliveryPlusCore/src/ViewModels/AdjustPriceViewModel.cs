@@ -730,7 +730,8 @@ namespace DeliveryPlus.Core.ViewModels
         }
         /// <summary>
         /// A validation failure keeps the screen open. Otherwise the screen always closes,
-        /// returning Updated or SaveError to the caller.
+        /// returning Updated when the line stands saved (also when Send Email already saved it)
+        /// or SaveError to the caller.
         /// </summary>
         private async void SaveAndExit()
         {
@@ -753,7 +754,7 @@ namespace DeliveryPlus.Core.ViewModels
                         sendEmail = true;
                     }
                 }
-                retParam.Result = (sendEmail ? await SendEmail() : await ValidateAndSave()) ? AdjustPriceReturnType.Updated : AdjustPriceReturnType.SaveError;
+                retParam.Result = (sendEmail ? await SendEmail() : await ValidateAndSave() || !DataModified) ? AdjustPriceReturnType.Updated : AdjustPriceReturnType.SaveError;
                 SetReturnValue(retParam);
                 await CallClose();
             }

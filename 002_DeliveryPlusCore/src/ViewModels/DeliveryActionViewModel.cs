@@ -132,7 +132,7 @@ namespace DeliveryPlus.Core.ViewModels
 
 		/// <summary>
 		/// A started or completed delivery needs a Yes before downloading over it; a Downloaded or
-		/// Planned one goes straight through. With no delivery, or on a refusal, nothing is
+		/// Placeholder one goes straight through. With no delivery, or on a refusal, nothing is
 		/// returned and the screen stays open.
 		/// </summary>
 		private async void DownloadDelivery()

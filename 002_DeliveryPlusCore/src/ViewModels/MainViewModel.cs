@@ -954,8 +954,8 @@ namespace DeliveryPlus.Core.ViewModels
 		}
 
 		/// <summary>
-		/// Refuses to download sent or partly sent routes. Routes that are past Downloaded or New
-		/// need a Yes, because reloading can overwrite work. New or Downloaded routes may first
+		/// Refuses to download sent or partly sent routes. Routes that are past Downloaded or Placeholder
+		/// need a Yes, because reloading can overwrite work. Placeholder or Downloaded routes may first
 		/// show the start-of-day screen if today has no status record.
 		/// </summary>
 		async Task<bool> ValidateDownloadDelivery (Delivery Delivery)

@@ -198,7 +198,7 @@ namespace DeliveryPlus.Core.DBServices.Models
                         stopStarted = true;
 
                     // With no stops, allCompleted stays true and stopStarted false, so the result
-                    // is Loaded.
+                    // is Downloaded.
                     if (s.DeliveryEndTime == DateTime.MinValue)
                         allCompleted = false;
 
