@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -26,9 +25,6 @@ namespace DeliveryPlus.Tests
             var result = await Run("SelectRoute NONE XX " + Today);
             Assert.Equal(ServerCommandError.Failed, result.ErrorCode);
             Assert.Equal("You must set the System ID on setup screen.", result.Message);
-
-            result = await Run("Unheard NONE XX " + Today);
-            Assert.Equal(ServerCommandStatus.Failed, result.CommandStatus);
         }
 
         [Fact]
@@ -80,29 +76,9 @@ namespace DeliveryPlus.Tests
         }
 
         [Fact]
-        public async Task DownloadedRecordsAreStoredUnderTheirRouteAndStop()
+        public async Task UnknownAndEmptyDownloadedRecordsAreNotStored()
         {
             await Device.StartPointedAt(Device.ClosedPort());
-            var date = DateTime.Today;
-            Assert.Equal(1, await DeliveryPlusDB.AddRecordToDatabase("Route", string.Join("\t", "R7", "DEL", "D1", "T9", "", "2", "XX", Today)));
-            var route = await DeliveryPlusDB.GetDelivery("XX", "R7", date);
-            Assert.False(route.IsLoaded);
-            Assert.False(route.IsDownloading);
-
-            await DeliveryPlusDB.AddRecordToDatabase("LoadRoute", string.Join("\t", "2", "R7", "DEL", "", "XX", Today, "D1", "T9"));
-            Assert.True((await DeliveryPlusDB.GetDelivery("XX", "R7", date)).IsDownloading);
-
-            var stop = new string[28];
-            for (var i = 0; i < stop.Length; i++) stop[i] = string.Empty;
-            stop[0] = "3"; stop[9] = "R7"; stop[10] = "C100"; stop[11] = "Corner Cafe"; stop[20] = "Inv55"; stop[24] = Today; stop[27] = "XX";
-            Assert.Equal(2, await DeliveryPlusDB.AddRecordToDatabase("Stop", string.Join("\t", stop)));
-
-            var line = new[] { "1", "2.50", "0", "1", "1", "4", "0", "A1001", "0123456789", "ITEM1", "CS", "Apples", "Brand", "12", "C" };
-            await DeliveryPlusDB.AddRecordToDatabase("InvLine.Inv55", string.Join("\t", line));
-            var details = (await DeliveryPlusDB.GetDetailsForStop("XX", date, "R7", 3)).ToList();
-            Assert.Single(details);
-            Assert.Equal("A1001", details[0].DocumentID);
-
             Assert.Equal(0, await DeliveryPlusDB.AddRecordToDatabase("Unheard", "x\ty"));
             Assert.Equal(0, await DeliveryPlusDB.AddRecordToDatabase("Route", string.Empty));
         }

@@ -26,6 +26,17 @@ namespace DeliveryPlus.Tests
             await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
         }
 
+        private static async Task StopsOfR1Delivered()
+        {
+            foreach (var stop in await DeliveryPlusDB.GetStopsForDelivery("XX", DateTime.Today, "R1"))
+            {
+                stop.DeliveryStartTime = DateTime.Now.AddMinutes(-5);
+                stop.DeliveryEndTime = DateTime.Now;
+                stop.CurrentStopStatus = StopStatus.DeliveryCompleted;
+                await DeliveryPlusDB.SaveItemAsync(stop);
+            }
+        }
+
         private static string[] Outbox()
         {
             var outbox = Path.Combine(Device.Folder, "outbox");
@@ -36,32 +47,33 @@ namespace DeliveryPlus.Tests
         public async Task TheEndOfDayChecklistIsSavedOnlyWithItsSignature()
         {
             await MainWithRouteR1();
+            await StopsOfR1Delivered();
             await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableEndOfDayScreen\tB\tNo");
-            await Device.Reach("== End of Day Checklist ==", "tap ibtnUpload");
+            var screen = await Device.Reach("== End of Day Checklist ==", "tap ibtnUpload");
+            Device.Shows("[textView1] 0\n[textView2] $0.00\n", screen);
 
-            Device.Do("tap radioButton1", "check llMechanical", "check llAirSystem", "tap btnDone");
+            Device.Do("tap radioButton1", "tap radioButton2", "check llMechanical", "check llAirSystem", "tap btnDone");
             await Device.Until(() => Device.Dialogs.Saw("Signature is required."));
             Device.Shows("== End of Day Checklist ==", Device.Phone.Render());
             Assert.Null(await DeliveryPlusDB.GetDailyStatus(DateTime.Today));
 
             await Device.Reach("== Send Deliveries ==", "sign spvSignature", "tap btnDone");
             var record = await DeliveryPlusDB.GetDailyStatus(DateTime.Today);
-            Assert.True(record.IsPaperworkTurnedIn);
+            Assert.False(record.IsPaperworkTurnedIn);
             Assert.True(record.IsVehicleFueled);
             Assert.False(string.IsNullOrEmpty(record.SignatureData));
+
+            // The saved checklist goes to the back office with the route.
+            await Device.Reach("| Yes", "row lvSendDeliveries 0");
+            Device.Do("tap btnSendStop");
+            await Device.Until(() => _backOffice.Uploads.Contains("DayEnd"));
         }
 
         [Fact]
         public async Task SendingTheDaysRoutesReachesTheBackOfficeAndMarksThemSent()
         {
             await MainWithRouteR1();
-            foreach (var stop in await DeliveryPlusDB.GetStopsForDelivery("XX", DateTime.Today, "R1"))
-            {
-                stop.DeliveryStartTime = DateTime.Now.AddMinutes(-5);
-                stop.DeliveryEndTime = DateTime.Now;
-                stop.CurrentStopStatus = StopStatus.DeliveryCompleted;
-                await DeliveryPlusDB.SaveItemAsync(stop);
-            }
+            await StopsOfR1Delivered();
             await Device.Reach("row 0: R1", "tap ibtnUpload");
             await Device.Reach("| Yes", "row lvSendDeliveries 0");
 
@@ -184,6 +196,16 @@ namespace DeliveryPlus.Tests
             Assert.Contains("DiagScreen.jpg", email);
             Assert.DoesNotContain("(missing)", email);
             Assert.True(Device.Dialogs.Saw("Would you like to send diagnostic app data?"));
+        }
+
+        [Fact]
+        public async Task TheDeviceDetailsScanTestShowsTheLastBarcode()
+        {
+            await Device.Start(Device.AcceptedPrivacyPolicy);
+            await Device.Reach("== Setup ==", "tap ibtnSettings");
+            await Device.Reach("== Device Details ==", "tap bnPrinter");
+
+            await Device.Reach("[etLastBarcode] <TEST123>", "scan TEST123");
         }
     }
 }

@@ -55,12 +55,13 @@ namespace DeliveryPlus.Tests
             await Device.Reach("[btnView] (View Stops)", "row lvDeliveries 0");
             await Device.Reach("== Daily Status ==", "choose View Stops");
 
-            await Device.Reach("== View Stops ==", "check llAirSystem", "type etNotes Low air pressure", "tap btnOK");
+            await Device.Reach("== View Stops ==", "check llAirSystem", "type etAirSystemComment Hose checked", "type etNotes Low air pressure", "tap btnOK");
             var status = await DeliveryPlusDB.GetDailyStatus(DateTime.Today);
             Assert.True(status.IsAirSystemOK);
             Assert.False(status.IsTractorTiresOK);
             Assert.Equal("Low air pressure", status.OtherComment);
             await Device.Until(() => _backOffice.Uploads.Contains("DayStart"));
+            Assert.Contains("Hose checked", _backOffice.Uploads);
         }
 
         [Fact]
@@ -69,8 +70,8 @@ namespace DeliveryPlus.Tests
             var screen = await StopList();
 
             Device.Shows("== View Stops ==", screen);
-            Device.Shows("row 0: 1 | C1 Store | Undelivered", screen);
-            Device.Shows("row 1: 2 | C2 Store | Undelivered", screen);
+            Device.Shows("row 0: 1 | C1 Store | Undelivered | 1 Main St", screen);
+            Device.Shows("row 1: 2 | C2 Store | Undelivered | 1 Main St", screen);
         }
 
         [Fact]
@@ -80,6 +81,8 @@ namespace DeliveryPlus.Tests
 
             var screen = await Device.Reach("[etQtyDelivered] <1>", "scan 111");
             Device.Shows("[tvItemDescr] Item 1\n", screen);
+            Device.Shows("[tvAreaTtlShip] 2\n", screen);
+            Device.Shows("[tvAreaTtlDlv] 1\n", screen);
             screen = await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
             Device.Shows("[etQtyDelivered] <1>", screen);
 
@@ -122,6 +125,15 @@ namespace DeliveryPlus.Tests
             Assert.Contains("CRD11-1.jpg", email());
             Assert.DoesNotContain("(missing)", email());
             await Device.Until(() => Line(1).Result.IsAdjustmentEmailSent);
+
+            // Save after the email keeps the adjustment, and a later + on Deliver Stop does too.
+            var screen = await Device.Reach("== Deliver Stop ==", "tap btnDone");
+            Assert.DoesNotContain("[tvPartialMsg] No Adjustment", screen);
+            await Device.Reach("[etQtyDelivered] <1>", "tap ibtnPlus");
+            var line = await Line(1);
+            Assert.Equal(1.25, line.AdjustAmount);
+            Assert.True(line.IsAdjustmentEmailSent);
+            Assert.EndsWith("CRD11-1.jpg", line.PhotoFilename);
         }
 
         [Fact]
@@ -133,10 +145,12 @@ namespace DeliveryPlus.Tests
             Device.Shows("[btnDone] (Next) (disabled)", screen);
 
             await Device.Reach("-- dialog", "tap mvxSpinner1 elvOutList 0");
-            await Device.Reach("[btnDone] (Next)\n", "choose SHT Short shipped");
+            await Device.Reach("[btnDone] (Next)\n", "choose SHT Short shipped", "type editTextCreditNote elvOutList 0 Two cases short");
             await Device.Reach("== Sign Stop ==", "tap btnDone");
 
             Assert.Equal("SHT", (await Line(2)).Reason);
+            await Device.Reach("== View Stops ==", "type txtName Pat Doe", "sign spvSignature", "tap btnDone");
+            await Device.Until(() => _backOffice.Uploads.Contains("Short shipped\tD11\t2\tTwo cases short"));
         }
 
         [Fact]
@@ -145,7 +159,8 @@ namespace DeliveryPlus.Tests
             await DeliveringStopOne();
             await DeliveryPlusDB.AddRecordToDatabase("Control", "RequireInvoiceScan\tB\tYes");
             await BothLinesScanned();
-            await Device.Reach("== Confirm Invoice Scan ==", "tap btnDone");
+            var screen = await Device.Reach("== Confirm Invoice Scan ==", "tap btnDone");
+            Device.Shows("[btnDone] (Next) (disabled)", screen);
 
             await Device.Reach("-- dialog", "tap mvxSpinner1 lvInv 0");
             await Device.Reach("== Sign Stop ==", "choose NOLBL - Label missing", "tap btnDone");
@@ -171,6 +186,12 @@ namespace DeliveryPlus.Tests
             Assert.Equal("Pat Doe", signature.Name);
             Assert.Contains(",", signature.SignatureData);
             await Device.Until(() => _backOffice.Uploads.Contains("\tEnd\t"));
+
+            // Reopened, Sign Stop shows the saved signature, so Save needs no new one.
+            Device.Dialogs.Clear();
+            await Device.Reach("== Sign Stop ==", "row lvStops 0", "choose Sign Stop");
+            await Device.Reach("== View Stops ==", "tap btnDone");
+            Assert.False(Device.Dialogs.Saw("Signature is required."));
         }
 
         [Fact]
@@ -210,6 +231,93 @@ namespace DeliveryPlus.Tests
             Assert.Contains("Delivery Confirmation", receipt);
             Assert.Contains("D11", receipt);
             Assert.Contains("[image 480x160 at 50,0 scaled 400x100]", receipt);
+        }
+
+        [Fact]
+        public async Task AStartedRouteIsDownloadedAgainOnlyAfterAYes()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("R1 | D1 | In Process", "back", "back");
+            Device.Do("row lvDeliveries 0", "choose Download");
+
+            await Device.Until(() => Device.Dialogs.Saw("Delivery has started. Download may destroy delivery information.  Download it anyway?"));
+        }
+
+        [Fact]
+        public async Task TheMapShowsTheStopsAtTheirGeocodedPositionsAroundTheGpsPosition()
+        {
+            var geocodes = Path.Combine(Device.Folder, "geocodes.txt");
+            var position = Path.Combine(Device.Folder, "position.txt");
+            File.WriteAllText(geocodes, "1 Main St,Springfield\t39.80\t-89.64\n");
+            File.WriteAllText(position, "39.79,-89.63");
+            try
+            {
+                await Device.StartPointedAt(_backOffice.Server.Port);
+                await Device.Reach("row 1: R2", "tap ibtnRefresh");
+                await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
+                var screen = await Device.Reach("row 1: C2 Store", "row lvDeliveries 0", "choose Map");
+
+                Device.Shows("row 0: C1 Store | 1 Main St,Springfield", screen);
+                Device.Shows("| 39.8 | -89.64 | Undelivered", screen);
+                Device.Shows("[tvAddress] 39.79\n[tvDescription] -89.63\n", screen);
+            }
+            finally
+            {
+                File.Delete(geocodes);
+                File.Delete(position);
+            }
+        }
+
+        [Fact]
+        public async Task AProductScanIsRefusedUntilTheLocationLabelIsScanned()
+        {
+            await StopList();
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "LocationLabelRequired\tB\tYes");
+            await Device.Reach("[btnBeginDeliery]", "row lvStops 0");
+            await Device.Reach("(Override Location)", "choose Begin Delivery");
+
+            Device.Do("scan 111");
+            await Device.Until(() => Device.Dialogs.Saw("Not Location Barcode"));
+            Device.Shows("[etQtyDelivered] <0>", Device.Phone.Render());
+
+            await Device.Reach("[etQtyDelivered] <1>", "scan LOC11", "scan 111");
+        }
+
+        [Fact]
+        public async Task TheLocationLabelCanBeOverridden()
+        {
+            await StopList();
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "LocationLabelRequired\tB\tYes");
+            await Device.Reach("[btnBeginDeliery]", "row lvStops 0");
+            await Device.Reach("(Override Location)", "choose Begin Delivery");
+
+            Device.Do("tap btnOK");
+            await Device.Until(() => Device.Dialogs.Saw("Override Scan: Are you sure you want to override the location scan?"));
+            await Device.Reach("[etQtyDelivered] <1>", "scan 111");
+        }
+
+        [Fact]
+        public async Task TheOptionsMenuTurnsTheScannerAndVoiceOffAndOn()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("action_scanner (Scanner, BarcodeOff)", "menu action_scanner");
+            Device.Do("scan 111");
+            Device.Shows("[etQtyDelivered] <0>", Device.Phone.Render());
+            await Device.Reach("[etQtyDelivered] <1>", "menu action_scanner", "scan 111");
+
+            await Device.Reach("action_voice (Voice, MicrophoneOn)", "menu action_voice");
+            await Device.Reach("action_voice (Voice, MicrophoneOff)", "menu action_voice");
+        }
+
+        [Fact]
+        public async Task WordsSaidOnDeliverStopAreHeardAndTheAppKeepsListening()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("action_voice (Voice, MicrophoneOn)", "menu action_voice");
+
+            Assert.True(AndroidStub.Speech.Say("deliver one"));
+            await Device.Until(() => AndroidStub.Speech.Say("deliver two"));
+            Assert.True(Device.Dialogs.Saw("Listening for Voice Deliveries"));
         }
     }
 }

@@ -53,6 +53,12 @@ namespace DeliveryPlus.Tests
                 await DeliveryPlusDB.ClearAllTables();
             _started = true;
             before?.Invoke();
+            await Restart();
+        }
+
+        /// <summary>The app started again on the same phone: its settings and database stay.</summary>
+        public static async Task Restart()
+        {
             Dialogs.Clear();
             NewProcess();
             Phone = new Phone(TextWriter.Null);
@@ -60,11 +66,18 @@ namespace DeliveryPlus.Tests
         }
 
         /// <summary>
-        /// The app starts in a new process on a phone: the statics that the last start left in
-        /// App (its services and the screens subscribed to its events) go, as the old process did.
+        /// The app starts in a new process on a phone: the old screens' timers and scanner stop, and the statics
+        /// that the last start left in App (its services and the screens subscribed to its events)
+        /// go, as the old process did.
         /// </summary>
         private static void NewProcess()
         {
+            foreach (var screen in MvxAndroidViewPresenter.Current.Stack)
+            {
+                foreach (var timer in screen.Key.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Timer)))
+                    (timer.GetValue(screen.Key) as Timer)?.Dispose();
+            }
+            DeliveryPlus.Core.App.EnableScannerDelivery(false);
             foreach (var field in typeof(DeliveryPlus.Core.App).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
             {
                 if (typeof(Delegate).IsAssignableFrom(field.FieldType) || (!field.IsInitOnly && field.FieldType.IsInterface))

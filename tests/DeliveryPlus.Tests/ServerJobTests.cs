@@ -1,9 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using DeliveryPlus.Core;
 using DeliveryPlus.Core.DBServices;
+using DeliveryPlus.Core.DBServices.Models;
 using DeliveryPlus.Core.Enums;
 using DeliveryPlus.Core.Helpers;
 using DeliveryPlus.Core.ViewModels;
@@ -103,6 +106,37 @@ namespace DeliveryPlus.Tests
             {
                 silent.Stop();
             }
+        }
+
+        [Fact]
+        public async Task TheStartPurgesOldDataAndSendsTheUnsentStopStatuses()
+        {
+            await MainWithRouteR1Downloaded();
+            await DeliveryPlusDB.SaveItemAsync(new Delivery { Company = "XX", Route = "R8", ShipDate = DateTime.Today.AddDays(-30), IsLoaded = true });
+            var orphan = Path.Combine(App.PhotoDir, "orphan.jpg");
+            File.WriteAllText(orphan, string.Empty);
+            await DeliveryPlusDB.SaveItemAsync(new StopStatusUpdate { Company = "XX", ShipDate = DateTime.Today, Route = "R1", StopNumber = 1, StatusUpdateType = "End", StatusUpdateTime = DateTime.Now, StatusUpdateText = "Completed before the restart" });
+
+            await Device.Restart();
+
+            await Device.Until(() => _backOffice.Uploads.Contains("Completed before the restart"));
+            Assert.Contains("SendRteData NONE XX", _backOffice.Uploads);
+            Assert.False(File.Exists(orphan));
+            Assert.Null(await DeliveryPlusDB.GetDelivery("XX", "R8", DateTime.Today.AddDays(-30)));
+            Assert.NotNull(await DeliveryPlusDB.GetDelivery("XX", "R1", DateTime.Today));
+        }
+
+        [Fact]
+        public async Task DeletingARouteIsConfirmedAndRemovesItsRecords()
+        {
+            await MainWithRouteR1Downloaded();
+            await Device.Reach("R1 | D1 | Downloaded", "show");
+            Device.Do("row lvDeliveries 0", "choose Delete");
+
+            await Device.Until(() => Device.Dialogs.Saw("Deleted delivery R1 shipping"));
+            Assert.True(Device.Dialogs.Saw("Confirm Delete: Are you sure you want to delete delivery R1"));
+            Assert.Null(await DeliveryPlusDB.GetDelivery("XX", "R1", DateTime.Today));
+            Assert.Empty(await DeliveryPlusDB.GetStopsForDelivery("XX", DateTime.Today, "R1"));
         }
     }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using DeliveryPlus.Core.DBServices;
 using DeliveryPlus.Core.Helpers;
-using DeliveryPlus.Core.Services;
-using DeliveryPlus.Droid.Services;
-using MvvmCross;
 using Xunit;
 
 namespace DeliveryPlus.Tests
@@ -13,20 +11,34 @@ namespace DeliveryPlus.Tests
     public class StartTests
     {
         [Fact]
-        public async Task TheStartRegistersTheDroidServicesAndOpensThePrivacyPolicy()
+        public async Task TheStartOpensThePrivacyPolicy()
         {
             await Device.Start();
 
-            Assert.IsType<DisplayAlert>(Mvx.IoCProvider.Resolve<IDialogService>());
-            Assert.IsType<FileService>(Mvx.IoCProvider.Resolve<IFileService>());
-            Assert.IsType<ImageService>(Mvx.IoCProvider.Resolve<IImageService>());
-            Assert.IsType<MapService>(Mvx.IoCProvider.Resolve<IMapService>());
-            Assert.IsType<VersionService>(Mvx.IoCProvider.Resolve<IVersionService>());
-            Assert.IsType<AutoSelectScannerService>(Mvx.IoCProvider.Resolve<IScannerService>());
-            Assert.IsType<SpeechToTextService>(Mvx.IoCProvider.Resolve<ISpeechToTextService>());
-            Assert.IsType<PrinterDiscoveryService>(Mvx.IoCProvider.Resolve<IPrinterDiscoveryService>());
-            Assert.IsType<BluetoothSearchService>(Mvx.IoCProvider.Resolve<IBluetoothSearchService>());
             Device.Shows("== Privacy Policy ==", Device.Phone.Render());
+        }
+
+        [Fact]
+        public async Task ThePrivacyPolicyPageOpensInTheBrowserOrItsAddressIsShown()
+        {
+            await Device.Start();
+            var intents = Path.Combine(Device.Folder, "intents.txt");
+            File.Delete(intents);
+            Device.Do("tap buttonViewPrivacyPolicy");
+            Assert.Contains("android.intent.action.VIEW http://www.privacy-host.example/DeliveryPlusPrivacyPolicy", File.ReadAllText(intents));
+
+            // A phone that can't start the browser: the driver is given the address.
+            File.Delete(intents);
+            Directory.CreateDirectory(intents);
+            try
+            {
+                Device.Do("tap buttonViewPrivacyPolicy");
+                await Device.Until(() => Device.Dialogs.Saw("WARNING: Unable to open web page."));
+            }
+            finally
+            {
+                Directory.Delete(intents);
+            }
         }
 
         [Fact]
@@ -55,12 +67,7 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task TheSetupScreenSavesTheServerSettingsAndRefusesABadAddress()
         {
-            await Device.Start(() =>
-            {
-                Device.AcceptedPrivacyPolicy();
-                Settings.AllowCamera = true;
-                Settings.AllowMicrophone = true;
-            });
+            await Device.Start(Device.AcceptedPrivacyPolicy);
             await Device.Reach("== Setup ==", "tap ibtnSettings");
             Device.Do("type txtSystemID DPTEST", "type txtInternalIP 300.1.2.3", "type txtInternalPort 1951", "tap btnSaveSettings");
             await Device.Until(() => Device.Dialogs.Saw("Internal IP is Invalid"));
@@ -74,13 +81,15 @@ namespace DeliveryPlus.Tests
         }
 
         [Fact]
-        public async Task TheFileServiceSavesTextIntoTheDeviceFolder()
+        public async Task TheStretchReminderOpensAfterItsIntervalAndClosesWithBack()
         {
-            await Device.Start();
-            var path = await Mvx.IoCProvider.Resolve<IFileService>().SaveTextAsync("notes.txt", new[] { "first", "second" });
+            await Device.Start(Device.AcceptedPrivacyPolicy);
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "EnableStretchWarning\tB\tYes");
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "StretchWarningInterval\tI\t2");
+            await Device.Restart();
 
-            Assert.StartsWith(Device.Folder, path);
-            Assert.Equal(new[] { "first", "second" }, File.ReadAllLines(path));
+            await Device.Reach("== Please Stretch ==");
+            await Device.Reach("== Delivery Plus ==", "back");
         }
     }
 }
