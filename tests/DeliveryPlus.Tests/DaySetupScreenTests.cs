@@ -143,7 +143,7 @@ namespace DeliveryPlus.Tests
                 Assert.Contains("AA:BB:CC:DD:EE:02\tPocket Scanner\tpaired", File.ReadAllText(nearby));
 
                 await Device.Reach("== Delivery Plus ==", "back", "back");
-                await Device.Reach("== View Stops ==", "row lvDeliveries 0", "choose View Stops");
+                await Device.Reach("row 1: 2 | C2 Store", "row lvDeliveries 0", "choose View Stops");
                 await Device.Reach("== Deliver Stop ==", "row lvStops 0", "choose Begin Delivery");
                 await Device.Reach("[etQtyDelivered] <1>", "scan 111");
             }

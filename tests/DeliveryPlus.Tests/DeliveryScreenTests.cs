@@ -24,7 +24,7 @@ namespace DeliveryPlus.Tests
             await Device.Reach("row 1: R2", "tap ibtnRefresh");
             await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
             await Device.Reach("[btnView] (View Stops)", "row lvDeliveries 0");
-            return await Device.Reach("== View Stops ==", "choose View Stops");
+            return await Device.Reach("row 1: 2 | C2 Store", "choose View Stops");
         }
 
         private async Task<string> DeliveringStopOne()
@@ -189,6 +189,7 @@ namespace DeliveryPlus.Tests
 
             // Reopened, Sign Stop shows the saved signature, so Save needs no new one.
             Device.Dialogs.Clear();
+            await Device.Reach("row 0: 1 | C1 Store | DeliveryCompleted", "show");
             await Device.Reach("== Sign Stop ==", "row lvStops 0", "choose Sign Stop");
             await Device.Reach("== View Stops ==", "tap btnDone");
             Assert.False(Device.Dialogs.Saw("Signature is required."));
