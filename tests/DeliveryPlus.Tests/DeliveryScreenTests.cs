@@ -34,6 +34,14 @@ namespace DeliveryPlus.Tests
             return await Device.Reach("== Deliver Stop ==", "choose Begin Delivery");
         }
 
+        private async Task DeliveringStopOneWithItsLocationLabelRequired()
+        {
+            await StopList();
+            await DeliveryPlusDB.AddRecordToDatabase("Control", "LocationLabelRequired\tB\tYes");
+            await Device.Reach("[btnBeginDeliery]", "row lvStops 0");
+            await Device.Reach("(Override Location)", "choose Begin Delivery");
+        }
+
         private static async Task BothLinesScanned()
         {
             await Device.Reach("[etQtyDelivered] <1>", "scan 111");
@@ -272,10 +280,7 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task AProductScanIsRefusedUntilTheLocationLabelIsScanned()
         {
-            await StopList();
-            await DeliveryPlusDB.AddRecordToDatabase("Control", "LocationLabelRequired\tB\tYes");
-            await Device.Reach("[btnBeginDeliery]", "row lvStops 0");
-            await Device.Reach("(Override Location)", "choose Begin Delivery");
+            await DeliveringStopOneWithItsLocationLabelRequired();
 
             Device.Do("scan 111");
             await Device.Until(() => Device.Dialogs.Saw("Not Location Barcode"));
@@ -287,10 +292,7 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task TheLocationLabelCanBeOverridden()
         {
-            await StopList();
-            await DeliveryPlusDB.AddRecordToDatabase("Control", "LocationLabelRequired\tB\tYes");
-            await Device.Reach("[btnBeginDeliery]", "row lvStops 0");
-            await Device.Reach("(Override Location)", "choose Begin Delivery");
+            await DeliveringStopOneWithItsLocationLabelRequired();
 
             Device.Do("tap btnOK");
             await Device.Until(() => Device.Dialogs.Saw("Override Scan: Are you sure you want to override the location scan?"));
