@@ -16,13 +16,20 @@ namespace DeliveryPlus.Tests
 
         public void Dispose() => _backOffice.Dispose();
 
-        /// <summary>Route R1 downloaded from the back office and its stop list open.</summary>
-        private async Task<string> StopList(Action before = null)
+        /// <summary>Route R1 downloaded from the back office onto Main; before runs first, after the start.</summary>
+        private async Task MainWithRouteR1(Func<Task> before = null)
         {
             await Device.StartPointedAt(_backOffice.Server.Port);
-            before?.Invoke();
+            if (before != null)
+                await before();
             await Device.Reach("row 1: R2", "tap ibtnRefresh");
             await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
+        }
+
+        /// <summary>Route R1 downloaded from the back office and its stop list open.</summary>
+        private async Task<string> StopList()
+        {
+            await MainWithRouteR1();
             await Device.Reach("[btnView] (View Stops)", "row lvDeliveries 0");
             return await Device.Reach("row 1: 2 | C2 Store", "choose View Stops");
         }
@@ -55,11 +62,11 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task TheStartOfDayInspectionIsSavedAndSent()
         {
-            await Device.StartPointedAt(_backOffice.Server.Port);
-            await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableStartOfDayScreen\tB\tNo");
-            DeliveryPlus.Core.App.LoadControlFlags();
-            await Device.Reach("row 1: R2", "tap ibtnRefresh");
-            await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
+            await MainWithRouteR1(async () =>
+            {
+                await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableStartOfDayScreen\tB\tNo");
+                DeliveryPlus.Core.App.LoadControlFlags();
+            });
             await Device.Reach("[btnView] (View Stops)", "row lvDeliveries 0");
             await Device.Reach("== Daily Status ==", "choose View Stops");
 
@@ -261,9 +268,7 @@ namespace DeliveryPlus.Tests
             File.WriteAllText(position, "39.79,-89.63");
             try
             {
-                await Device.StartPointedAt(_backOffice.Server.Port);
-                await Device.Reach("row 1: R2", "tap ibtnRefresh");
-                await Device.Reach("R1 | D1 | Downloaded", "tap btnDownload lvDeliveries 0");
+                await MainWithRouteR1();
                 var screen = await Device.Reach("row 1: C2 Store", "row lvDeliveries 0", "choose Map");
 
                 Device.Shows("row 0: C1 Store | 1 Main St,Springfield", screen);
