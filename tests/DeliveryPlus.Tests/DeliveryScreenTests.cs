@@ -156,8 +156,8 @@ namespace DeliveryPlus.Tests
         {
             await DeliveringStopOne();
             await Device.Reach("[etQtyDelivered] <1>", "scan 111");
-            var screen = await Device.Reach("== Outs ==", "tap btnDone");
-            Device.Shows("[btnDone] (Next) (disabled)", screen);
+            await Device.Reach("== Outs ==", "tap btnDone");
+            await Device.Reach("[btnDone] (Next) (disabled)");
 
             await Device.Reach("-- dialog", "tap mvxSpinner1 elvOutList 0");
             await Device.Reach("[btnDone] (Next)\n", "choose SHT Short shipped", "type editTextCreditNote elvOutList 0 Two cases short");
@@ -174,8 +174,8 @@ namespace DeliveryPlus.Tests
             await DeliveringStopOne();
             await DeliveryPlusDB.AddRecordToDatabase("Control", "RequireInvoiceScan\tB\tYes");
             await BothLinesScanned();
-            var screen = await Device.Reach("== Confirm Invoice Scan ==", "tap btnDone");
-            Device.Shows("[btnDone] (Next) (disabled)", screen);
+            await Device.Reach("== Confirm Invoice Scan ==", "tap btnDone");
+            await Device.Reach("[btnDone] (Next) (disabled)");
 
             await Device.Reach("-- dialog", "tap mvxSpinner1 lvInv 0");
             await Device.Reach("== Sign Stop ==", "choose NOLBL - Label missing", "tap btnDone");
