@@ -68,7 +68,6 @@ namespace MvvmCross.IoC
             _resolvers[interfaceType] = () => lazy.Value;
         }
 
-
         /// <summary>Builds the type through its public constructor with the most parameters, each resolved here.</summary>
         public object IoCConstruct(Type type)
         {

@@ -87,14 +87,15 @@ namespace DeliveryPlus.Tests
             lock (Screen.Dialogs) Screen.Dialogs.Clear();
         }
 
-        /// <summary>A start with the privacy policy accepted and the server settings pointing at 127.0.0.1:port.</summary>
-        public static Task StartPointedAt(int port, string systemID = "DPTEST") => Start(() =>
+        /// <summary>A start with the privacy policy accepted and the server settings pointing at 127.0.0.1:port; before adds the test's own settings.</summary>
+        public static Task StartPointedAt(int port, string systemID = "DPTEST", Action before = null, bool answerAlerts = true) => Start(() =>
         {
             AcceptedPrivacyPolicy();
             Settings.SystemID = systemID;
             Settings.InternalIP = "127.0.0.1";
             Settings.InternalPort = port;
-        });
+            before?.Invoke();
+        }, answerAlerts);
 
         /// <summary>The policy accepted, with camera and microphone allowed, for this version of the app (its manifest's versionName).</summary>
         public static void AcceptedPrivacyPolicy()

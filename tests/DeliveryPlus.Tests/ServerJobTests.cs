@@ -72,14 +72,7 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task AStartThatSearchesWhileTheServerIsDownShowsMainWithTheError()
         {
-            var start = Device.Start(() =>
-            {
-                Device.AcceptedPrivacyPolicy();
-                Settings.SystemID = "DPTEST";
-                Settings.InternalIP = "127.0.0.1";
-                Settings.InternalPort = Device.ClosedPort();
-                Settings.AutoRetrieveDeliveries = true;
-            }, answerAlerts: false);
+            var start = Device.StartPointedAt(Device.ClosedPort(), before: () => Settings.AutoRetrieveDeliveries = true, answerAlerts: false);
             Assert.True(await Task.WhenAny(start, Task.Delay(30000)) == start, "The start waits for the alert");
             var screen = await Device.Reach("-- dialog: Delivery Retrieval Error --");
             Device.Shows("== Delivery Plus ==", screen);
