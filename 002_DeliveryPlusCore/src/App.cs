@@ -387,8 +387,8 @@ namespace DeliveryPlus.Core
             #endregion
 
             // These defaults stay in force if the database read in LoadControlFlags fails or is
-            // still pending. That call is async void and is not awaited, so the flags may switch
-            // after Initialize returns.
+            // still pending. That call is not awaited, so the flags may switch after Initialize
+            // returns.
             EnableDetailedCommLog = false;
             EnableStartOfDayScreen = false;
             EnableStretch = false;
@@ -400,10 +400,10 @@ namespace DeliveryPlus.Core
         }
 
         /// <summary>
-        /// Async void: callers cannot await or observe failures. All flags are reset first, so a
-        /// missing row or an exception leaves features off, with StretchInterval at 0.
+        /// Failures are swallowed. All flags are reset first, so a missing row or an exception
+        /// leaves features off, with StretchInterval at 0.
         /// </summary>
-        public async static void LoadControlFlags()
+        public async static Task LoadControlFlags()
         {
             EnableDetailedCommLog = false;
             EnableStartOfDayScreen = false;

@@ -159,8 +159,9 @@ namespace DeliveryPlus.Tests
             await Device.Reach("== Outs ==", "tap btnDone");
             await Device.Reach("[btnDone] (Next) (disabled)");
 
-            await Device.Reach("-- dialog", "tap mvxSpinner1 elvOutList 0");
-            await Device.Reach("[btnDone] (Next)\n", "choose SHT Short shipped", "type editTextCreditNote elvOutList 0 Two cases short");
+            await Device.Reach("-- dialog", "tap mvxSpinner2");
+            var screen = await Device.Reach("[btnDone] (Next)\n", "choose SHT Short shipped", "tap button2", "type editTextCreditNote elvOutList 0 Two cases short");
+            Device.Shows("Item 2 | 1 | SHT Short shipped |", screen);
             await Device.Reach("== Sign Stop ==", "tap btnDone");
 
             Assert.Equal("SHT", (await Line(2)).Reason);
@@ -231,12 +232,14 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task TheReceiptIsPrintedWithTheSignature()
         {
-            File.WriteAllText(Path.Combine(Device.Folder, "printers.txt"), "BT\t00:11:22:33:44:55\tTruck Printer\n");
+            File.WriteAllText(Path.Combine(Device.Folder, "printers.txt"), "BT\t00:11:22:33:44:55\tTruck Printer\nTCP\t192.0.2.7\n");
             await DeliveringStopOne();
             await BothLinesScanned();
             await Device.Reach("== Sign Stop ==", "tap btnDone");
             await Device.Reach("== Printer Selection ==", "type txtName Pat Doe", "sign spvSignature", "tap btnPrint");
-            await Device.Reach("(Use This Printer)\n", "row mvxListView1 0");
+            var screen = await Device.Reach("row 1: ");
+            Device.Shows("192.0.2.7", screen);
+            await Device.Reach("(Use This Printer)\n", "row mvxListView1 " + (screen.Contains("row 0: Truck Printer") ? 0 : 1));
             await Device.Reach("== Print Receipt ==", "tap btnTest");
 
             Device.Do("tap btnPrint");

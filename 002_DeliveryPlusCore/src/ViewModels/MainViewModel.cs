@@ -569,7 +569,9 @@ namespace DeliveryPlus.Core.ViewModels
 					App.VerifyBluetoothScanner ();
 
 					// The stretch timer is one-shot. StretchTimer re-arms it after each firing.
-					if (App.EnableStretch && App.StretchInterval > 0) {
+					// Armed from the loaded flags, unless Prepare already armed it.
+					await App.LoadControlFlags ();
+					if (_stretchTimer == null && App.EnableStretch && App.StretchInterval > 0) {
 						_stretchTimer = new Timer (StretchTimer, null, App.StretchInterval * 1000, Timeout.Infinite);
 					}
 				}

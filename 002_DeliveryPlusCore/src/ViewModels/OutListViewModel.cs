@@ -351,7 +351,7 @@ namespace DeliveryPlus.Core.ViewModels
                                 // Only open lines get the reason; lines that already have one keep
                                 // it.
                                 outItem.Reason = CurrentAssignToReason.ReasonCode;
-                                outItem.SaveItem();
+                                await outItem.SaveItem();
                                 itemsChanged++;
                             }
                         }
@@ -496,7 +496,7 @@ namespace DeliveryPlus.Core.ViewModels
                                         // reads as fully delivered.
                                         outItem.WeightCount = outItem.QtyDelivered;
                                         outItem.WeightDelivered = outItem.WeightShipped;
-                                        outItem.SaveItem();
+                                        await outItem.SaveItem();
                                     }
                                 }
                             }
@@ -902,7 +902,7 @@ namespace DeliveryPlus.Core.ViewModels
             /// <summary>
             /// Saves the wrapped detail row; with no detail, nothing is written.
             /// </summary>
-            public async void SaveItem()
+            public async Task SaveItem()
             {
                 if (_detailItem != null)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using MvvmCross.Commands;
@@ -320,13 +321,15 @@ namespace DeliveryPlus.Core.ViewModels
             {
                 IsScanning = true;
                 // All three searches run at once and report through the same callbacks. Those
-                // callbacks can arrive in any order.
+                // callbacks can arrive in any order, and each runs alone, so no rebuild of the
+                // list loses another's printer.
                 _printerService.StartPrinterDiscoveryAsync(PrinterConnTypes.Bluetooth, OnPrinterFound, OnPrinterSearchCompleted, OnPrinterSearchError);
                 _printerService.StartPrinterDiscoveryAsync(PrinterConnTypes.IP, OnPrinterFound, OnPrinterSearchCompleted, OnPrinterSearchError);
                 _printerService.StartPrinterDiscoveryAsync(PrinterConnTypes.USB, OnPrinterFound, OnPrinterSearchCompleted, OnPrinterSearchError);
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void OnPrinterFound(object sender, PrinterInfo printer)
         {
             // Builds a new list rather than changing the current one. PrinterList is a plain List,
@@ -393,6 +396,7 @@ namespace DeliveryPlus.Core.ViewModels
             StatusMessageText = errorMessage;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void OnPrinterSearchCompleted(object sender, PrinterConnTypes connectionType,
                                      List<PrinterInfo> printersFound)
         {
