@@ -206,7 +206,7 @@ namespace DeliveryPlus.Tests
             // Reopened, Sign Stop shows the saved signature, so Save needs no new one.
             Device.Dialogs.Clear();
             await Device.Reach("row 0: 1 | C1 Store | DeliveryCompleted", "show");
-            await Device.Reach("== Sign Stop ==", "row lvStops 0", "choose Sign Stop");
+            await Device.Reach("[txtName] <Pat Doe>", "row lvStops 0", "choose Sign Stop");
             await Device.Reach("== View Stops ==", "tap btnDone");
             Assert.False(Device.Dialogs.Saw("Signature is required."));
         }
