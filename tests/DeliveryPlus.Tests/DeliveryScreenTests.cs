@@ -65,10 +65,10 @@ namespace DeliveryPlus.Tests
             await MainWithRouteR1(async () =>
             {
                 await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableStartOfDayScreen\tB\tNo");
-                DeliveryPlus.Core.App.LoadControlFlags();
+                await DeliveryPlus.Core.App.LoadControlFlags();
             });
             await Device.Reach("[btnView] (View Stops)", "row lvDeliveries 0");
-            await Device.Reach("== Daily Status ==", "choose View Stops");
+            await Device.Reach("[llAirSystem] [ ] Air System", "choose View Stops");
 
             await Device.Reach("== View Stops ==", "check llAirSystem", "type etAirSystemComment Hose checked", "type etNotes Low air pressure", "tap btnOK");
             var status = await DeliveryPlusDB.GetDailyStatus(DateTime.Today);
@@ -113,13 +113,12 @@ namespace DeliveryPlus.Tests
         {
             await DeliveringStopOne();
             await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
-            var screen = await Device.Reach("== Select Weights ==", "tap btnWeights");
-            Device.Shows("row 0: [x] 10.5", screen);
+            await Device.Reach("row 0: [x] 10.5", "tap btnWeights");
 
             Device.Do("tap checkBox1 lvWeights 0", "tap btnDone");
             await Device.Until(() => Device.Dialogs.Saw("Excpected 1 weights, but 0 selected."));
 
-            screen = await Device.Reach("== Deliver Stop ==", "tap checkBox1 lvWeights 0", "tap btnDone");
+            var screen = await Device.Reach("== Deliver Stop ==", "tap checkBox1 lvWeights 0", "tap btnDone");
             Device.Shows("1/10.5# selected", screen);
             var weight = (await DeliveryPlusDB.GetWeightsForDelivery("XX", DateTime.Today, "R1")).Single();
             Assert.True(weight.IsDelivered);
@@ -129,7 +128,7 @@ namespace DeliveryPlus.Tests
         public async Task APriceAdjustmentSendsItsCreditEmailWithThePhoto()
         {
             await DeliveringStopOne();
-            await Device.Reach("== Adjust Price ==", "tap btnPartialCredit");
+            await Device.Reach("[editText4] <credits@backoffice.test>", "tap btnPartialCredit");
             await Device.Reach("-- dialog", "type editText1 1.25", "type editText2 1", "tap mvxSpinner1");
             Device.Do("choose DMG Damaged", "check switch1", "tap imageButton1", "tap button1");
 
@@ -217,7 +216,7 @@ namespace DeliveryPlus.Tests
             await DeliveringStopOne();
             await BothLinesScanned();
             await Device.Reach("== Sign Stop ==", "tap btnDone");
-            await Device.Reach("== Collect Payment ==", "tap btnMakePayment");
+            await Device.Reach("| [ ] Paid", "tap btnMakePayment");
 
             Device.Do("type etCashAmt -5", "tap checkBox1 lvInv 0", "tap btnDone");
             await Device.Until(() => Device.Dialogs.Saw("Payment amounts must be positive."));
