@@ -53,7 +53,8 @@ namespace AndroidHost
             Settle();
         }
 
-        public MvxActivity Top => MvxAndroidViewPresenter.Current.Stack.LastOrDefault().Value;
+        /// <summary>The top activity once it has resumed: as on Android, a screen still being created shows nothing and takes no touch.</summary>
+        public MvxActivity Top => MvxAndroidViewPresenter.Current.Stack.LastOrDefault().Value is MvxActivity top && top.IsResumed ? top : null;
 
         /// <summary>
         /// Waits until the screen has stopped changing, as a user waits before the next touch: a

@@ -291,8 +291,16 @@ namespace Android.App
         {
             Screen.Activity = this;
             OnResume();
+            IsResumed = true;
         }
-        public void PerformPause() => OnPause();
+        public void PerformPause()
+        {
+            IsResumed = false;
+            OnPause();
+        }
+
+        /// <summary>Whether its creation or return has run through OnResume and it has not paused since: only then does it take touches.</summary>
+        public bool IsResumed { get; private set; }
         public void PerformStop() => OnStop();
         public void PerformDestroy() => OnDestroy();
 
