@@ -138,8 +138,8 @@ namespace DeliveryPlus.Tests
                 await Device.Reach("row 1: Pocket Scanner | Not Paired", "tap button1", "tap button1");
                 await Device.Reach("row 1: Pocket Scanner | Paired", "row mvxListView1 1");
                 await Device.Reach("[tvScannerName] Pocket Scanner", "row mvxListView1 1");
-                var screen = await Device.Reach("Scanner Connected", "tap btnOK");
-                Device.Shows("[tvScannerDescription] Pocket Scanner", screen);
+                Device.Do("tap btnOK");
+                await Device.Until(() => Device.Phone.Render() is var screen && screen.Contains("[tvScannerDescription] Pocket Scanner") && screen.Contains("Scanner Connected"), 15);
                 Assert.Contains("AA:BB:CC:DD:EE:02\tPocket Scanner\tpaired", File.ReadAllText(nearby));
 
                 await Device.Reach("== Delivery Plus ==", "back", "back");

@@ -94,11 +94,12 @@ namespace DeliveryPlus.Tests
         {
             await DeliveringStopOne();
 
-            var screen = await Device.Reach("[etQtyDelivered] <1>", "scan 111");
+            var screen = await Device.Reach("[tvAreaTtlDlv] 1\n", "scan 111");
             Device.Shows("[tvItemDescr] Item 1\n", screen);
             Device.Shows("[tvAreaTtlShip] 2\n", screen);
-            Device.Shows("[tvAreaTtlDlv] 1\n", screen);
-            screen = await Device.Reach("[tvItemDescr] Item 2\n", "scan 112");
+            Device.Shows("[etQtyDelivered] <1>", screen);
+            screen = await Device.Reach("[tvAreaTtlDlv] 2\n", "scan 112");
+            Device.Shows("[tvItemDescr] Item 2\n", screen);
             Device.Shows("[etQtyDelivered] <1>", screen);
 
             Device.Do("scan LBL121");
@@ -118,8 +119,7 @@ namespace DeliveryPlus.Tests
             Device.Do("tap checkBox1 lvWeights 0", "tap btnDone");
             await Device.Until(() => Device.Dialogs.Saw("Excpected 1 weights, but 0 selected."));
 
-            var screen = await Device.Reach("== Deliver Stop ==", "tap checkBox1 lvWeights 0", "tap btnDone");
-            Device.Shows("1/10.5# selected", screen);
+            await Device.Reach("1/10.5# selected", "tap checkBox1 lvWeights 0", "tap btnDone");
             var weight = (await DeliveryPlusDB.GetWeightsForDelivery("XX", DateTime.Today, "R1")).Single();
             Assert.True(weight.IsDelivered);
         }
@@ -141,8 +141,7 @@ namespace DeliveryPlus.Tests
             await Device.Until(() => Line(1).Result.IsAdjustmentEmailSent);
 
             // Save after the email keeps the adjustment, and a later + on Deliver Stop does too.
-            var screen = await Device.Reach("== Deliver Stop ==", "tap btnDone");
-            Assert.DoesNotContain("[tvPartialMsg] No Adjustment", screen);
+            await Device.Reach("[tvPartialMsg] Adjust 1 @ $1.25", "tap btnDone");
             await Device.Reach("[etQtyDelivered] <1>", "tap ibtnPlus");
             var line = await Line(1);
             Assert.Equal(1.25, line.AdjustAmount);
@@ -271,11 +270,11 @@ namespace DeliveryPlus.Tests
             try
             {
                 await MainWithRouteR1();
-                var screen = await Device.Reach("row 1: C2 Store", "row lvDeliveries 0", "choose Map");
+                var screen = await Device.Reach("[tvAddress] 39.79\n[tvDescription] -89.63\n", "row lvDeliveries 0", "choose Map");
 
                 Device.Shows("row 0: C1 Store | 1 Main St,Springfield", screen);
                 Device.Shows("| 39.8 | -89.64 | Undelivered", screen);
-                Device.Shows("[tvAddress] 39.79\n[tvDescription] -89.63\n", screen);
+                Device.Shows("row 1: C2 Store", screen);
             }
             finally
             {
