@@ -255,6 +255,13 @@ namespace Android.Speech
 
         public void Cancel() => StopListening();
 
+        /// <summary>Releases the recognizer: it stops listening and hears nothing more.</summary>
+        public void Destroy()
+        {
+            StopListening();
+            _listener = null;
+        }
+
         internal void Hear(string words)
         {
             StopListening();

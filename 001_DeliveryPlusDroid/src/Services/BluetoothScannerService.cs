@@ -345,8 +345,9 @@ namespace DeliveryPlus.Droid.Services
 				{
 	                Java.Util.UUID useThisUuid = null;
     	            // Prefers the serial port UUID; if it is absent, the first UUID the device
-    	            // lists is used.
-    	            foreach (var iUuid in SelectedDevice.GetUuids())
+    	            // lists is used. A device whose UUIDs are not cached yet lists none, and the
+    	            // serial port UUID is tried.
+    	            foreach (var iUuid in SelectedDevice.GetUuids() ?? new Android.OS.ParcelUuid[0])
         	        {
 						if (iUuid.ToString() == BluetoothSerialPortUUID)
 						{
@@ -358,7 +359,7 @@ namespace DeliveryPlus.Droid.Services
 						}
         	        }
 					
-	                CurrentSocket = SelectedDevice.CreateRfcommSocketToServiceRecord(useThisUuid);
+	                CurrentSocket = SelectedDevice.CreateRfcommSocketToServiceRecord(useThisUuid ?? Java.Util.UUID.FromString(BluetoothSerialPortUUID));
 				}
 				catch (IOException ex)
 				{
@@ -423,9 +424,10 @@ namespace DeliveryPlus.Droid.Services
 
                     try
                     {
-                        // The loop ends when the socket drops, scanning is disabled or an abort is
-                        // seen; each pass handles one line from the scanner.
-                        while (CurrentSocket != null && CurrentSocket.IsConnected && RequestedScanState == true && abortThread == false)
+                        // The loop ends when its socket drops or is replaced by a reconnect,
+                        // scanning is disabled or an abort is seen; each pass handles one line
+                        // from the scanner.
+                        while (CurrentSocket == readSocket && readSocket.IsConnected && RequestedScanState == true && abortThread == false)
                         {
                             ReadLineBuffer = string.Empty;
 
@@ -466,9 +468,9 @@ namespace DeliveryPlus.Droid.Services
                 catch (System.Exception ex)
                 {
                     System.Console.WriteLine("EXCEPTION : " + ex.Message);
-                    if (CurrentSocket.IsConnected)
+                    if (readSocket.IsConnected)
                     {
-                        CurrentSocket.Close();
+                        readSocket.Close();
                     }
                 }
 

@@ -79,8 +79,9 @@ namespace DeliveryPlus.Droid.Services
         private void BuildDeviceList(bool pairedDevicesOnly)
         {
             // Each search starts empty; bonded devices are reported first, and discovery results
-            // arrive later through OnReceive.
-            foundDevices.Clear();
+            // arrive later through OnReceive. The list is shared with OnReceive, so it is changed
+            // only under its lock.
+            lock (foundDevices) foundDevices.Clear();
 
             if (BluetoothAdapter.DefaultAdapter != null)
             {
@@ -88,7 +89,7 @@ namespace DeliveryPlus.Droid.Services
                 {
                     foreach (BluetoothDevice bondedDevice in BluetoothAdapter.DefaultAdapter.BondedDevices)
                     {
-                        foundDevices.Add(bondedDevice);
+                        lock (foundDevices) foundDevices.Add(bondedDevice);
                         BluetoothDeviceFound?.Invoke(this, new BluetoothDeviceData() {Name=bondedDevice.Name,Address=bondedDevice.Address,PairingStatus= ToBluetoothPairingState(bondedDevice.BondState)});
                     }
                 }
@@ -122,21 +123,25 @@ namespace DeliveryPlus.Droid.Services
         {
             BluetoothDevice retDevice = null;
             // When no search has run yet, the list is filled from the bonded devices so a pair or
-            // test request can still find them.
-            if(foundDevices.Count == 0)
+            // test request can still find them. OnReceive changes the list on another thread, so
+            // it is filled and searched under its lock.
+            lock (foundDevices)
             {
-                if (BluetoothAdapter.DefaultAdapter != null)
+                if(foundDevices.Count == 0)
                 {
-                    foreach (BluetoothDevice bondedDevice in BluetoothAdapter.DefaultAdapter.BondedDevices)
+                    if (BluetoothAdapter.DefaultAdapter != null)
                     {
-                        foundDevices.Add(bondedDevice);
+                        foreach (BluetoothDevice bondedDevice in BluetoothAdapter.DefaultAdapter.BondedDevices)
+                        {
+                            foundDevices.Add(bondedDevice);
+                        }
                     }
                 }
-            }
-            IEnumerable<BluetoothDevice> selDevices = foundDevices.Where(x => x.Address == deviceAddress);
-            if (selDevices != null && selDevices.Count() > 0)
-            {
-                retDevice = selDevices.ElementAt(0);
+                IEnumerable<BluetoothDevice> selDevices = foundDevices.Where(x => x.Address == deviceAddress);
+                if (selDevices != null && selDevices.Count() > 0)
+                {
+                    retDevice = selDevices.ElementAt(0);
+                }
             }
 
             return retDevice;
@@ -322,9 +327,12 @@ namespace DeliveryPlus.Droid.Services
 				{
 					List<BluetoothDeviceData> devices = new List<BluetoothDeviceData>();
 					// The whole list, bonded devices included, is reported when discovery ends.
-					foreach (BluetoothDevice iDevice in foundDevices)
+					lock (foundDevices)
 					{
-						devices.Add(new BluetoothDeviceData(){Name = iDevice.Name,Address=iDevice.Address,PairingStatus = ToBluetoothPairingState(iDevice.BondState) });
+						foreach (BluetoothDevice iDevice in foundDevices)
+						{
+							devices.Add(new BluetoothDeviceData(){Name = iDevice.Name,Address=iDevice.Address,PairingStatus = ToBluetoothPairingState(iDevice.BondState) });
+						}
 					}
 					BluetoothDiscoveryComplete?.Invoke(this, devices);
 				}

@@ -221,7 +221,7 @@ namespace DeliveryPlus.Droid.Services
 
         /// <summary>
         /// The timer is cancelled first so its finish handler cannot restart the recognizer after
-        /// the stop.
+        /// the stop. The music stream that the automatic restarts muted is unmuted.
         /// </summary>
         public void StopListening()
         {
@@ -233,6 +233,10 @@ namespace DeliveryPlus.Droid.Services
             {
                 _speechRecognizer.StopListening();
                 _speechRecognizer.Cancel();
+            }
+            if (_audioManager != null)
+            {
+                _audioManager.AdjustStreamVolume(Stream.Music, Adjust.Unmute, 0);
             }
             Listening = false;
             CurrentListenStatus = Core.Services.ListenStatus.NotListening;
@@ -257,8 +261,8 @@ namespace DeliveryPlus.Droid.Services
 
         /// <summary>
         /// Runs only while Listening. Timeouts and no-match errors restart the same recognizer;
-        /// audio, network, server and busy errors also dispose and recreate it through Initialize.
-        /// Client and unknown errors leave it stopped without changing Listening.
+        /// audio, network, server and busy errors also destroy and recreate it through Initialize.
+        /// Client and unknown errors stop listening, so a later Listen starts it again.
         /// </summary>
         public async void OnError([GeneratedEnum] SpeechRecognizerError error)
         {
@@ -297,6 +301,7 @@ namespace DeliveryPlus.Droid.Services
                         break;
                     case SpeechRecognizerError.Client:
                     default:
+                        StopListening();
                         break;
                 }
                 if (restartListener || forceDispose)
@@ -308,6 +313,7 @@ namespace DeliveryPlus.Droid.Services
                 // before.
                 if (forceDispose)
                 {
+                    _speechRecognizer.Destroy();
                     _speechRecognizer.Dispose();
                     _speechRecognizer = null;
 
@@ -319,6 +325,11 @@ namespace DeliveryPlus.Droid.Services
                     await Task.Delay(100);
                     System.Console.WriteLine("Restart Listener");
                     System.Threading.Thread.Sleep(100);
+                    // A StopListening during the delays wins over the restart.
+                    if (!Listening)
+                    {
+                        return;
+                    }
                     StartListening(true);
                     // The timer is created once and reused; every recovery restarts the same
                     // two-second countdown.
@@ -396,7 +407,8 @@ namespace DeliveryPlus.Droid.Services
                 _speechRecognizer.StartListening(_voiceIntent);
             }
             // The watchdog restarts recognition if the next session does not signal ready within
-            // two seconds. Its handler does not check Listening.
+            // two seconds. It is started only while listening, so results that arrive after a
+            // stop restart nothing.
             if (_timer == null)
             {
                 _timer = new ResetRecognizerTimer(2000, 500);
@@ -406,7 +418,10 @@ namespace DeliveryPlus.Droid.Services
                     _speechRecognizer.StartListening(_voiceIntent);
                 };
             }
-            _timer.Start();
+            if (Listening)
+            {
+                _timer.Start();
+            }
         }
 
         public void OnRmsChanged(float rmsdB)

@@ -78,10 +78,17 @@ namespace DeliveryPlus.Droid.Services
             TaskCompletionSource<DialogButton?> tcs = new TaskCompletionSource<DialogButton?>();
 
             // The dialog is built on the UI thread. The returned task completes with whichever
-            // button ends the inner dialog.
+            // button ends the inner dialog, or faults when the dialog cannot be shown.
             Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>().Activity.RunOnUiThread(async () =>
             {
-                tcs.SetResult(await ShowAlertDialogAsync(Title, Message, OKButtonText, CancelButtonText, Button3Text));
+                try
+                {
+                    tcs.SetResult(await ShowAlertDialogAsync(Title, Message, OKButtonText, CancelButtonText, Button3Text));
+                }
+                catch (Exception exc)
+                {
+                    tcs.SetException(exc);
+                }
             });
 
             return tcs.Task;

@@ -274,8 +274,8 @@ namespace DeliveryPlus.Droid.Services
         }
 
         /// <summary>
-        /// After EMDK closes, every manager reference is dropped; scanning needs InitializeScanner
-        /// again to get a new manager.
+        /// After EMDK closes, the scanner is released and every manager reference is dropped;
+        /// scanning needs InitializeScanner again to get a new manager and scanner.
         /// </summary>
         public void OnClosed()
         {
@@ -284,6 +284,7 @@ namespace DeliveryPlus.Droid.Services
             {
                 if (emdkManager != null)
                 {
+                    DeInitScanner();
                     if (barcodeManager != null)
                     {
                         // Clean up the objects created by EMDK manager
