@@ -765,8 +765,7 @@ namespace DeliveryPlus.Core
         }
 
         /// <summary>
-        /// Returns null when no dialog service can be resolved. The null-conditional makes the
-        /// awaited task null, so the await throws in that case.
+        /// Returns null when no dialog service can be resolved.
         /// </summary>
         public static async Task<DialogButton?> DisplayAlertAsync(string Title, string Message, string Button1Text, string Button2Text = "", string Button3Text = "")
         {
@@ -780,7 +779,7 @@ namespace DeliveryPlus.Core
 
             }
 
-            return await dlgService?.DisplayAlertAsync(Title, Message, Button1Text, Button2Text, Button3Text);
+            return dlgService == null ? null : await dlgService.DisplayAlertAsync(Title, Message, Button1Text, Button2Text, Button3Text);
         }
 
         public static async Task ShowToast(string Message)
@@ -795,7 +794,8 @@ namespace DeliveryPlus.Core
 
             }
 
-            await dlgService?.ShowToastAsync(Message);
+            if (dlgService != null)
+                await dlgService.ShowToastAsync(Message);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace DeliveryPlus.Core.CommServer
                     var tmpCmd = commands[0].Split('\t');
                     var rteCasing = tmpCmd.Length > 2 ? tmpCmd[2] : string.Empty;
                     ExportData.Add(string.Join("\t", Settings.UnitID, string.Empty, Settings.Driver,
-                                                                                    string.Empty, rteCasing, DateTime.Today.ToString("MM/dd/yyyy"), "0", Settings.UnitID));
+                                                                                    string.Empty, rteCasing, DateTime.Today.ToString("MM/dd/yyyy", App.USCultureFormat), "0", Settings.UnitID));
 
                     foreach (StopStatusUpdate stopStatus in await DeliveryPlusDB.GetUnsentStopStatuses())
                     {
@@ -63,7 +63,7 @@ namespace DeliveryPlus.Core.CommServer
                             if (dailyStatus != null)
                             {
                                 ExportData.Add("DayStart");
-                                ExportData.Add(string.Join("\t", stopStatus.ShipDate.ToString("MM/dd/yyyy"),
+                                ExportData.Add(string.Join("\t", stopStatus.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat),
                                                                 dailyStatus.IsAirSystemOK ? "X" : "P",
                                                                 dailyStatus.AirSystemComment == null ? string.Empty : dailyStatus.AirSystemComment,
                                                                 dailyStatus.IsGlassBodyOK ? "X" : "P",
@@ -91,7 +91,7 @@ namespace DeliveryPlus.Core.CommServer
                             // Every non-DayStart update repeats its own "StopStatus\t2" header
                             // before its data line.
                             ExportData.Add(string.Join("\t", "StopStatus", "2"));
-                            ExportData.Add(string.Join("\t", stopStatus.StopNumber, stopStatus.Route, stopStatus.ShipDate.ToString("MM/dd/yyyy"),
+                            ExportData.Add(string.Join("\t", stopStatus.StopNumber, stopStatus.Route, stopStatus.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat),
                                                 stopStatus.StatusUpdateType, stopStatus.StatusUpdateTime.ToString("yyyyMMddHHmmss"), stopStatus.StatusUpdateText,
                                                 stopStatus.Invoice, stopStatus.LineNumber, stopStatus.Notes));
                             IncludedUpdates.Add(stopStatus);
@@ -126,7 +126,7 @@ namespace DeliveryPlus.Core.CommServer
                                     ExportData.Add("DayEnd\t2");
                                 }
                                 var signatures = string.IsNullOrEmpty(dayStat.SignatureData) ? null : dayStat.SignatureData.Split('\t');
-                                string signams = string.Join("\t", dayStat.Date.ToString("MM/dd/yyyy"),
+                                string signams = string.Join("\t", dayStat.Date.ToString("MM/dd/yyyy", App.USCultureFormat),
                                                                        dayStat.IsVehicleFueled ? "Y" : "N",
                                                                        dayStat.IsReportSigned ? "Y" : "N",
                                                                        dayStat.CashCollected.ToString(),
@@ -145,7 +145,7 @@ namespace DeliveryPlus.Core.CommServer
                                         if (!string.IsNullOrEmpty(signams) && (signams.Length + sig.Length > 4000))
                                         {
                                             ExportData.Add(signams);
-                                            signams = dayStat.Date.ToString("MM/dd/yyyy") + "\tContinue";
+                                            signams = dayStat.Date.ToString("MM/dd/yyyy", App.USCultureFormat) + "\tContinue";
                                         }
                                         signams += "\t" + sig;
                                     }
@@ -160,12 +160,12 @@ namespace DeliveryPlus.Core.CommServer
                                 var shipDate = DateTime.Today;
                                 // An unparsable ship date falls back to today instead of failing
                                 // the whole batch.
-                                if (cmds.Length > 3) try { shipDate = Convert.ToDateTime(cmds[3]); } catch { shipDate = DateTime.Today; }
+                                if (cmds.Length > 3) try { shipDate = Convert.ToDateTime(cmds[3], App.USCultureFormat.DateTimeFormat); } catch { shipDate = DateTime.Today; }
                                 Delivery dlv = await DeliveryPlusDB.GetDelivery(dlvCompany, dlvRoute, shipDate);
                                 if (dlv != null && !cancelToken.IsCancellationRequested)
                                 {
                                     ExportData.Add("Route");
-                                    ExportData.Add(string.Join("\t", dlv.Route, dlv.ShipDate.ToString("MM/dd/yyyy"), dlv.Company, dlv.IsSent ? "1" : "0"));
+                                    ExportData.Add(string.Join("\t", dlv.Route, dlv.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat), dlv.Company, dlv.IsSent ? "1" : "0"));
                                     recordCount++;
                                     var stops = (await DeliveryPlusDB.GetStopsForDelivery(dlv.Company, dlv.ShipDate, dlv.Route)).ToList();
 
@@ -180,7 +180,7 @@ namespace DeliveryPlus.Core.CommServer
                                         if (stop.CurrentStopStatus != StopStatus.Undelivered)
                                         {
                                             ExportData.Add("StopStatus");
-                                            ExportData.Add(string.Join("\t", stop.StopNumber, stop.Route, stop.ShipDate.ToString("MM/dd/yyyy"), "Start",
+                                            ExportData.Add(string.Join("\t", stop.StopNumber, stop.Route, stop.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat), "Start",
                                                                   stop.DeliveryStartTime.ToString("yyyyMMddHHmmss"), "Delivery started at " + stop.DeliveryStartTime.ToString(),
                                                                   string.Empty, "0"));
                                             recordCount++;
@@ -189,7 +189,7 @@ namespace DeliveryPlus.Core.CommServer
                                         if (stop.CurrentStopStatus == StopStatus.DeliveryCompleted)
                                         {
                                             ExportData.Add("StopStatus");
-                                            ExportData.Add(string.Join("\t", stop.StopNumber, stop.Route, stop.ShipDate.ToString("MM/dd/yyyy"), "End",
+                                            ExportData.Add(string.Join("\t", stop.StopNumber, stop.Route, stop.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat), "End",
                                                                   stop.DeliveryEndTime.ToString("yyyyMMddHHmmss"), "Delivery completed at " + stop.DeliveryEndTime.ToString(),
                                                                   string.Empty, "0"));
                                             recordCount++;
@@ -234,7 +234,7 @@ namespace DeliveryPlus.Core.CommServer
                                             ExportData.Add("DeliveryLocationLabel");
                                             foreach (var label in locationLabels)
                                             {
-                                                ExportData.Add(string.Join("\t", label.Route, label.StopNumber.ToString(), label.ShipDate.ToString("MM/dd/yyyy"),
+                                                ExportData.Add(string.Join("\t", label.Route, label.StopNumber.ToString(), label.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat),
                                                                                         label.LabelID, label.IsScanned ? "1" : "0", label.ScanDTTM.ToString("yyyyMMddHHmmss"),
                                                                                         label.OverrideReason, label.OverrideDTTM.ToString("yyyyMMddHHmmss")));
                                             }
@@ -317,7 +317,7 @@ namespace DeliveryPlus.Core.CommServer
 
                                             // The scan ID is joined straight onto the 14-digit
                                             // timestamp, with no separator, to form one field.
-                                            ExportData.Add(string.Join("\t", evt.Route, evt.StopNumber, evt.ShipDate.ToString("MM/dd/yyyy"),
+                                            ExportData.Add(string.Join("\t", evt.Route, evt.StopNumber, evt.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat),
                                                                                     string.IsNullOrEmpty(evt.DocumentID) ? string.Empty : evt.DocumentID,
                                                                                     evt.LineNumber, evt.ScanDate.ToString("yyyyMMddHHmmss") + evt.ScanID.ToString(),
                                                                                     string.IsNullOrEmpty(evt.ScanData) ? string.Empty : evt.ScanData,

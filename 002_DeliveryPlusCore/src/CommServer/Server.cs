@@ -181,6 +181,11 @@ namespace DeliveryPlus.Core.CommServer
                             await ActiveCommandRepository.UpdateStatus(commandID,
                                 "Attempting connection to " + Settings.ExternalIP + " ...");
 
+                            // A client whose connect failed cannot connect again on every
+                            // platform, so the external attempt uses a new one.
+                            connResult.Connection.Dispose();
+                            connResult.Connection = new TcpClient();
+
                             // Unlike the internal attempt, a failure here is not swallowed. It
                             // reaches the catch below and is logged.
                             await connResult.Connection.ConnectAsync(Settings.ExternalIP,
@@ -247,10 +252,9 @@ namespace DeliveryPlus.Core.CommServer
             }
             finally
             {
-                // currentStatus is changed only by the setup checks. So this branch returns
-                // Canceled only when a setup check failed and cancellation was also requested.
-                if (currentStatus != ServerCommandStatus.CompleteWithWarning &&
-                    currentStatus != ServerCommandStatus.Successfull && (TerminateComms || cancelToken.IsCancellationRequested))
+                // A cancellation that left no result, because a setup check failed or because it
+                // came before the connect was tried, returns Canceled.
+                if (connResult?.Result == null && (TerminateComms || cancelToken.IsCancellationRequested))
                 {
                     connResult = new ConnectionResult
                     {
@@ -374,6 +378,10 @@ namespace DeliveryPlus.Core.CommServer
                                 if(tmpStr.CanTimeout)
                                     tmpStr.ReadTimeout = 50;
                                 var maxTime = DateTime.Now + TimeSpan.FromMilliseconds(30000);
+                                // Async reads ignore ReadTimeout, so a read still waiting at
+                                // maxTime is cancelled and the timeout below is reached.
+                                var echoTimeout = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(cancelToken);
+                                echoTimeout.CancelAfter(30000);
                                 await ActiveCommandRepository.UpdateStatus(commandID, "Reading Response");
                                 
                                     do
@@ -383,8 +391,15 @@ namespace DeliveryPlus.Core.CommServer
                                         // streams that can seek.
                                         if (!tmpStr.CanSeek || tmpStr.Length > 0)
                                         {
-                                            var tInt = await tmpStr.ReadAsync(rcvBytes, offset,
-                                                systemIDText.Length - offset, cancelToken);
+                                            var tInt = 0;
+                                            try
+                                            {
+                                                tInt = await tmpStr.ReadAsync(rcvBytes, offset,
+                                                    systemIDText.Length - offset, echoTimeout.Token);
+                                            }
+                                            catch (OperationCanceledException) when (!cancelToken.IsCancellationRequested)
+                                            {
+                                            }
                                             if (tInt > 0)
                                             {
                                                 offset += tInt;
@@ -398,6 +413,7 @@ namespace DeliveryPlus.Core.CommServer
                                         }
                                     } while ((offset < systemIDText.Length) && !TerminateComms &&
                                              !cancelToken.IsCancellationRequested && (DateTime.Now <= maxTime));
+                                echoTimeout.Dispose();
                                 
 
                                 // The loop can also end on cancellation. Only running out of time
@@ -500,6 +516,10 @@ namespace DeliveryPlus.Core.CommServer
                                     tmpStr.ReadTimeout = 50;
 
                                 var maxTime = DateTime.Now + TimeSpan.FromMilliseconds(30000);
+                                // As for the System ID echo, a read still waiting at maxTime is
+                                // cancelled.
+                                var echoTimeout = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(cancelToken);
+                                echoTimeout.CancelAfter(30000);
                                 // The offset is reset because it still holds the length of the
                                 // System ID echo.
                                 offset = 0;
@@ -510,8 +530,15 @@ namespace DeliveryPlus.Core.CommServer
                                 {
                                     if (!tmpStr.CanSeek || tmpStr.Length > 0)
                                     {
-                                        var tInt = await tmpStr.ReadAsync(rcvBytes, offset, sendText.Length - offset,
-                                            cancelToken);
+                                        var tInt = 0;
+                                        try
+                                        {
+                                            tInt = await tmpStr.ReadAsync(rcvBytes, offset, sendText.Length - offset,
+                                                echoTimeout.Token);
+                                        }
+                                        catch (OperationCanceledException) when (!cancelToken.IsCancellationRequested)
+                                        {
+                                        }
                                         if (tInt > 0)
                                         {
                                             offset += tInt;
@@ -525,6 +552,7 @@ namespace DeliveryPlus.Core.CommServer
                                     }
                                 } while ((offset < sendText.Length) && (!TerminateComms) &&
                                          (!cancelToken.IsCancellationRequested) && (DateTime.Now <= maxTime));
+                                echoTimeout.Dispose();
 
                                 if (offset < sendText.Length && DateTime.Now > maxTime)
                                 {
@@ -558,10 +586,10 @@ namespace DeliveryPlus.Core.CommServer
                                 var outStr = commandSocket.GetStream();
                                 if (outStr != null)
                                 {
-                                    // Records are uploaded only when there is outgoing data.
-                                    // Otherwise the exchange is a download and no data is sent
-                                    // here.
-                                    if (outgoingData.ExportData.Count > 0)
+                                    // Records are uploaded only when there is outgoing data and
+                                    // the command echo was confirmed. Otherwise the exchange is a
+                                    // download and no data is sent here.
+                                    if (outgoingData.ExportData.Count > 0 && currentError == ServerCommandError.NoError)
                                     {
                                         await ActiveCommandRepository.UpdateStatus(commandID, "Sending update data ");
                                         foreach (var line in outgoingData.ExportData)
@@ -759,7 +787,8 @@ namespace DeliveryPlus.Core.CommServer
 
                             // The server's count must equal every byte sent, including the closing
                             // '!'. For example, records of 10 and 20 bytes plus '!' must give 31.
-                            var confirmBytes = Encoding.UTF8.GetBytes(expectedBytes != ttlBytesSent ? "Bad" : "OK");
+                            var confirmed = expectedBytes == ttlBytesSent;
+                            var confirmBytes = Encoding.UTF8.GetBytes(!confirmed ? "Bad" : "OK");
                             try
                             {
                                 var tmpStr = commandSocket.GetStream();
@@ -784,10 +813,20 @@ namespace DeliveryPlus.Core.CommServer
                                     "Exception confirming filesize:" + eErr.Message);
                             }
 
-                            // Records are updated once the upload finished without error, even if
+                            // Records are updated once the server confirmed the byte count, even if
                             // sending the confirmation failed. Those failures are only logged
-                            // above.
-                            await outgoingData.UpdateRecords();
+                            // above. A count that does not match leaves them to be sent again.
+                            if (confirmed)
+                            {
+                                await outgoingData.UpdateRecords();
+                                currentStatus = ServerCommandStatus.Successfull;
+                            }
+                            else
+                            {
+                                currentError = ServerCommandError.Failed;
+                                currentStatus = ServerCommandStatus.Failed;
+                                errorMessage = "Server did not confirm the data sent: " + serverResponse.Trim();
+                            }
                             commandResult = new CommandResult(currentStatus, errorMessage, currentError);
                         }
                         else
@@ -812,7 +851,9 @@ namespace DeliveryPlus.Core.CommServer
                                 {
                                     var recCount = 0;
 
-                                    var currentLine = string.Empty;
+                                    // A line's bytes are kept until its end and read as UTF-8,
+                                    // the encoding of the uploads.
+                                    var currentLine = new List<byte>();
                                     var responseComplete = false;
 
                                     await ActiveCommandRepository.UpdateStatus(commandID, "Receiving Data ...");
@@ -840,8 +881,8 @@ namespace DeliveryPlus.Core.CommServer
                                                     ttlBytesRead++;
                                                     if (c == 10)
                                                     {
-                                                        receivedData.Add(currentLine);
-                                                        currentLine = string.Empty;
+                                                        receivedData.Add(Encoding.UTF8.GetString(currentLine.ToArray()));
+                                                        currentLine.Clear();
                                                         recCount++;
                                                         ActiveCommandRepository.SetDataCounts(commandID, recCount,
                                                             ttlBytesRead);
@@ -861,13 +902,13 @@ namespace DeliveryPlus.Core.CommServer
                                                     {
                                                         // A '!' at the start of a line ends the download. A
                                                         // '!' inside a line is kept as data.
-                                                        if (c == 33 && string.IsNullOrEmpty(currentLine))
+                                                        if (c == 33 && currentLine.Count == 0)
                                                         {
                                                             responseComplete = true;
                                                         }
                                                         else
                                                         {
-                                                            currentLine += ((char) c);
+                                                            currentLine.Add((byte) c);
                                                             offset++;
                                                         }
                                                     }

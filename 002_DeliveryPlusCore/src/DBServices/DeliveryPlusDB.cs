@@ -282,7 +282,7 @@ namespace DeliveryPlus.Core.DBServices
             catch (Exception) {}
             // Names starting with SQLITE_ (in any case) are dropped, which leaves only the
             // application's tables.
-            return (from x in retVal where !x.TableName.ToUpper().StartsWith("SQLITE_") select x);
+            return (from x in retVal ?? new List<DatabaseTables>() where !x.TableName.ToUpper().StartsWith("SQLITE_") select x);
         }
         public static async Task<IEnumerable<Delivery>> GetAllDeliveries()
         {
@@ -1144,10 +1144,10 @@ namespace DeliveryPlus.Core.DBServices
                                 {
                                     try
                                     {
-                                        // Unlike the other dates in this method, this one is
-                                        // parsed with the current culture. If it fails to parse,
-                                        // the date becomes MinValue instead of today.
-                                        tmpDT = Convert.ToDateTime(fieldsInp[14]);
+                                        // Like the other dates in this method, this one is
+                                        // parsed as a US date. If it fails to parse, the date
+                                        // becomes MinValue instead of today.
+                                        tmpDT = Convert.ToDateTime(fieldsInp[14], App.USCultureFormat.DateTimeFormat);
                                     }
                                     catch
                                     {

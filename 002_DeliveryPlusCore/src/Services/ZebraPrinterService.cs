@@ -196,7 +196,7 @@ namespace DeliveryPlus.Core.Services
                             retVal = new PrinterOpenStatus() { StatusText = "Exception Retrieving Printer Language " + e.Message, PrinterConnection = printerConn, ErrorStatus = PrinterErrorType.Error, ConnectionText = String.Empty };
                             if (statusUpdateCallback != null)
                             {
-                                statusUpdateCallback(this, retVal.ConnectionText, PrinterErrorType.Success);
+                                statusUpdateCallback(this, retVal.StatusText, PrinterErrorType.Error);
                             }
                         }
                     }
@@ -261,9 +261,15 @@ namespace DeliveryPlus.Core.Services
             PrinterErrorEvent statusUpdateCallback, EventHandler receiptPrintComplete)
         {
             PrinterOpenStatus openStat = await OpenPrinterConnection(printerAddress, printerSettings, connectionType, statusUpdateCallback);
-            if (openStat == null)
+            // Only a Success open has a verified connection to print on; any other open result is
+            // reported with its own text.
+            if (openStat == null || openStat.ErrorStatus != PrinterErrorType.Success)
             {
-                statusUpdateCallback?.Invoke(this, "Failed to connect to printer", PrinterErrorType.Error);
+                statusUpdateCallback?.Invoke(this, openStat == null ? "Failed to connect to printer" : openStat.StatusText, PrinterErrorType.Error);
+                if (openStat?.PrinterConnection != null && openStat.PrinterConnection.IsConnected)
+                {
+                    openStat.PrinterConnection.Close();
+                }
             }
             else
             {
@@ -544,7 +550,7 @@ namespace DeliveryPlus.Core.Services
                         outList.Add("INVERSE-LINE 20 " + iOffset.ToString() + " 20 " + (iOffset + 50).ToString() + " 800");
                         iOffset += 50;
                         outList.Add("LEFT");
-                        outList.Add("TEXT 4 0 20 " + iOffset.ToString() + " " + ((!Stop.IsPaymentPosted || Stop.TtlPayment == 0) ? "No payment received." : "Received " + Stop.TtlPayment.ToString("C")));
+                        outList.Add("TEXT 4 0 20 " + iOffset.ToString() + " " + ((!Stop.IsPaymentPosted && Stop.TtlPayment == 0) ? "No payment received." : "Received " + Stop.TtlPayment.ToString("C")));
                         // Each payment row starts on the same y as the "Received" text at x 400,
                         // so the first payment needs no extra height.
                         if (Stop.IsPaymentPosted || Stop.TtlPayment != 0)
@@ -677,14 +683,14 @@ namespace DeliveryPlus.Core.Services
                         else
                         {
                             retVal = new CurrentPrinterStatus() { StatusText = "Error retrieving printer informtaion.", ConnectionText = String.Empty, TextColor = MvxColors.Red };
-                            statusUpdateCallback?.Invoke(this, retVal.ConnectionText, PrinterErrorType.Error);
+                            statusUpdateCallback?.Invoke(this, retVal.StatusText, PrinterErrorType.Error);
                         }
                     }
                     catch (Exception e)
                     {
 
                         retVal = new CurrentPrinterStatus() { StatusText = "Error retrieving status text : " + e.Message, ConnectionText = String.Empty, TextColor = MvxColors.Red };
-                        statusUpdateCallback?.Invoke(this, retVal.ConnectionText, PrinterErrorType.Error);
+                        statusUpdateCallback?.Invoke(this, retVal.StatusText, PrinterErrorType.Error);
                     }
                 }
                 else

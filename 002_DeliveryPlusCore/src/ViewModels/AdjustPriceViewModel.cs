@@ -135,8 +135,8 @@ namespace DeliveryPlus.Core.ViewModels
         }
 
         /// <summary>
-        /// Setting the photo path also writes it straight into the loaded line and rebuilds the
-        /// thumbnail.
+        /// Setting the photo path rebuilds the thumbnail. The loaded line keeps its stored path, so
+        /// DataModified sees a new photo and the save writes it.
         /// </summary>
         private string _photoFilename = string.Empty;
         public string PhotoFilename
@@ -146,8 +146,6 @@ namespace DeliveryPlus.Core.ViewModels
             {
                 _photoFilename = value;
                 RaisePropertyChanged(() => PhotoFilename);
-                if (_detailLine != null)
-                    _detailLine.PhotoFilename = PhotoFilename;
                 this.PhotoThumbnail = ThumbnailFromFile(value);
             }
         }
@@ -277,9 +275,10 @@ namespace DeliveryPlus.Core.ViewModels
                 {
                     _selectedReasonIndex = value;
                     RaisePropertyChanged(() => SelectedReasonIndex);
-                    // The index must lie within ReasonList. The selected reason code becomes
-                    // AdjustReason.
-                    AdjustReason = ReasonList[value].ReasonCode;
+                    // The selected reason code becomes AdjustReason; -1, no reason in the list,
+                    // leaves AdjustReason as it is.
+                    if (value >= 0)
+                        AdjustReason = ReasonList[value].ReasonCode;
                 }
             }
         }

@@ -199,11 +199,11 @@ namespace DeliveryPlus.Core.ViewModels
 
     public class DialogInteraction
     {
-        private string Title { get; set; }
-        private string Message { get; set; }
-        private string OKButtonText { get; set; }
-        private string CancelButtonText { get; set; }
-        private string Button3Text { get; set; }
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public string OKButtonText { get; set; }
+        public string CancelButtonText { get; set; }
+        public string Button3Text { get; set; }
 
         public Action<DialogButton> DialogButtonResultCallback { get; set; }
     }

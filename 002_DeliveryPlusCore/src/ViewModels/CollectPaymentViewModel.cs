@@ -472,10 +472,9 @@ namespace DeliveryPlus.Core.ViewModels
             }
 
             /// <summary>
-            /// This is async void, so callers cannot await it and a save failure is not seen by the
-            /// caller.
+            /// Returns the save, so the caller awaits it and sees a failure.
             /// </summary>
-            public async void SaveItem()
+            public async Task SaveItem()
             {
                 await DeliveryPlusDB.SaveItemAsync(_document);
             }
@@ -610,9 +609,9 @@ namespace DeliveryPlus.Core.ViewModels
                         // Save the Invoices
                         foreach (CollectPaymentListItem cpli in Invoices)
                         {
-                            // Invoice saves are started without being awaited, so the screen can
-                            // close before they finish.
-                            cpli.SaveItem();
+                            // Each invoice save is awaited, so the screen closes only once they
+                            // are stored.
+                            await cpli.SaveItem();
                         }
 
                         // Close the window.
@@ -621,9 +620,10 @@ namespace DeliveryPlus.Core.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                // The screen stays open, so the driver sees the payment was not saved.
+                await App.DisplayAlertAsync("Save Failed", "Exception : " + ex.Message, "OK");
             }
         }
     }

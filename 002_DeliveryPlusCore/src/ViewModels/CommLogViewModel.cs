@@ -176,9 +176,8 @@ namespace DeliveryPlus.Core.ViewModels
         }
 
         /// <summary>
-        /// Produces one XML-style element per entry. Field values are inserted as they are, without
-        /// escaping, so a message containing a quote or angle bracket yields text that is not
-        /// well-formed XML.
+        /// Produces one XML element per entry. The source and message are escaped, so a quote,
+        /// ampersand or angle bracket in them keeps the element well-formed.
         /// </summary>
         private async Task<string[]> GetCommLogData()
         {
@@ -187,7 +186,7 @@ namespace DeliveryPlus.Core.ViewModels
 
             foreach (var cll in DBCommLog)
             {
-                outData.Add($"<CommLogEntry CommandID=\"{cll.CommandID}\" StampDTTM=\"{cll.StampDTTM}\" Source=\"{cll.Source}\" Message=\"{cll.Message}\"/>");
+                outData.Add($"<CommLogEntry CommandID=\"{cll.CommandID}\" StampDTTM=\"{cll.StampDTTM}\" Source=\"{System.Security.SecurityElement.Escape(cll.Source)}\" Message=\"{System.Security.SecurityElement.Escape(cll.Message)}\"/>");
             }
 
             return outData.ToArray();

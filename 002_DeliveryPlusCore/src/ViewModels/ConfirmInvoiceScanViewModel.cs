@@ -388,8 +388,8 @@ namespace DeliveryPlus.Core.ViewModels
         }
 
         /// <summary>
-        /// True when every item is either scanned or has a non-empty reason. An empty or
-        /// not-yet-loaded list counts as complete, so Next is allowed.
+        /// True when every item is either scanned or has a non-empty reason. An empty list counts
+        /// as complete, so Next is allowed; a list not yet loaded, or whose load failed, does not.
         /// </summary>
         public bool AllInvoicesScanned
         {
@@ -401,7 +401,7 @@ namespace DeliveryPlus.Core.ViewModels
                     return (foundInvoice < 0);
                 }
 
-                return true;
+                return false;
             }
         }
 
@@ -435,9 +435,16 @@ namespace DeliveryPlus.Core.ViewModels
 
         public ConfirmInvoiceScanViewModel(IMvxNavigationService navigationService) : base(navigationService)
         {
-            // The handler is removed only in the finalizer. The static event holds a reference to
-            // this instance, so the finalizer will not run while it stays subscribed.
+            // The handler is removed when the view is destroyed. The static event holds a
+            // reference to this instance, so the finalizer will not run while it stays subscribed.
             App.BarcodeScanCompleted += App_OnBarcodeScanCompleted;
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+                App.BarcodeScanCompleted -= App_OnBarcodeScanCompleted;
+            base.ViewDestroy(viewFinishing);
         }
 
         ~ConfirmInvoiceScanViewModel()

@@ -1586,9 +1586,10 @@ namespace DeliveryPlus.Core.ViewModels
             {
                 await App_OnBarcodeScanned(_initialBarcodeID);
             }
-            // The deadline is reset after any initial scan, so LocationScanText shows the "begin
-            // delivery" message, not a timeout.
-            _maxScanDTTM = DateTime.MinValue;
+            // The deadline is reset after an initial scan that left the location scan required,
+            // so LocationScanText shows the "begin delivery" message, not a timeout.
+            if (IsLocationScanRequired)
+                _maxScanDTTM = DateTime.MinValue;
 
         }
 
@@ -1955,6 +1956,9 @@ namespace DeliveryPlus.Core.ViewModels
         public override void ViewClosing()
         {
             StopBarcodeProcessing();
+            // The location scan timer would go on firing, and holding this view model, after
+            // the screen closes.
+            _locationScanTimer?.Dispose();
             BarcodeList.ClearAllBarcodes();
             base.ViewClosing();
         }
@@ -2378,7 +2382,7 @@ namespace DeliveryPlus.Core.ViewModels
                                 }
                                 // Send Route Data back 
                                 App.RunCommandInBackground(String.Format("SendRteData NONE XX {0}",
-                                                            DateTime.Today.ToString("MM/dd/yyyy")));
+                                                            DateTime.Today.ToString("MM/dd/yyyy", App.USCultureFormat)));
 
 
                                 /// Send Any Unsent Credit Emails

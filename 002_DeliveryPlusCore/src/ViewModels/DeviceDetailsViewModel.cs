@@ -109,8 +109,7 @@ namespace DeliveryPlus.Core.ViewModels
 			_printerConnectionStatus = string.Empty;
 			_isScannerSelectAvaialble = false;
 
-			// The scan handler is detached when the view is destroyed; the finalizer detaches the
-			// scanner state handler.
+			// Both handlers are detached when the view is destroyed.
 			App.ScannerStateChanged += App_ScannerStateChanged;
 			App.BarcodeScanned += App_BarcodeScanned;
 		}
@@ -118,7 +117,10 @@ namespace DeliveryPlus.Core.ViewModels
 		public override void ViewDestroy(bool viewFinishing = true)
 		{
 			if (viewFinishing)
+			{
 				App.BarcodeScanned -= App_BarcodeScanned;
+				App.ScannerStateChanged -= App_ScannerStateChanged;
+			}
 			base.ViewDestroy(viewFinishing);
 		}
 

@@ -87,8 +87,8 @@ namespace DeliveryPlus.Core.ViewModels
 		}
 
 		/// <summary>
-		/// Every change, to true or to false, calls CancelAllCommands on the repository. Setting it
-		/// to true also ends the activity and shows "Activity Canceled."
+		/// Setting it to true calls CancelAllCommands on the repository, ends the activity and
+		/// shows "Activity Canceled."
 		/// </summary>
 		public bool CancelActivity { get { return _cancelActivity; }
 			set
@@ -99,10 +99,9 @@ namespace DeliveryPlus.Core.ViewModels
 
 					RaisePropertyChanged(() => CancelActivity);
 
-					ActiveCommandRepository.CancelAllCommands();
-
 					if (_cancelActivity)
 					{
+						ActiveCommandRepository.CancelAllCommands();
 						ActivityMessage = "Activity Canceled.";
 						IsActivityRunning = false;
 					}
@@ -313,9 +312,10 @@ namespace DeliveryPlus.Core.ViewModels
 			{
 				if (commsRunning)
 				{
-					ErrorMessageDisplayTime = 0;
-					
 					SetErrorMessage (string.Empty, ServerCommandError.NoError);
+
+					// Set after SetErrorMessage, which gives 2000 ms while no activity is running yet.
+					ErrorMessageDisplayTime = 0;
 
 					ShowRecordCount = true;
 				}
@@ -528,7 +528,7 @@ namespace DeliveryPlus.Core.ViewModels
 					// One SendRteData command for today's date covers all pending stop statuses.
 					if (stopStatuses.Count > 0) {
 						InitializationMessage = "Sending stop status updates";
-						await ActiveCommandRepository.RunCommand(ActiveCommandRepository.CreateCommand("SendRteData NONE XX " + DateTime.Today.ToString ("MM/dd/yyyy")));
+						await ActiveCommandRepository.RunCommand(ActiveCommandRepository.CreateCommand("SendRteData NONE XX " + DateTime.Today.ToString ("MM/dd/yyyy", App.USCultureFormat)));
 					}
 
 					// Make sure there is a default reason
@@ -642,7 +642,7 @@ namespace DeliveryPlus.Core.ViewModels
 		/// </summary>
 		async Task GetDeliveries()
 		{
-			await RunCommand("SelectRoute NONE XX " + DateTime.Today.ToString ("MM/dd/yyyy"), true);
+			await RunCommand("SelectRoute NONE XX " + DateTime.Today.ToString ("MM/dd/yyyy", App.USCultureFormat), true);
 		}
 
 		/// <summary>
@@ -929,7 +929,7 @@ namespace DeliveryPlus.Core.ViewModels
 
 					case ViewCommandID.DownloadDelivery :
 						if (await ValidateDownloadDelivery (delivery))
-							await RunCommand("Load " + delivery.Route + " " + delivery.Company + " " + delivery.ShipDate.ToString ("MM/dd/yyyy"));
+							await RunCommand("Load " + delivery.Route + " " + delivery.Company + " " + delivery.ShipDate.ToString ("MM/dd/yyyy", App.USCultureFormat));
 						break;
 
 					case ViewCommandID.ViewStops :
@@ -1098,7 +1098,7 @@ namespace DeliveryPlus.Core.ViewModels
 				// "SENDUPDATES" sends today's route data in the background while the stops view
 				// opens.
 				if (dailyStatus.ToUpper () == "SENDUPDATES") {
-					RunCommandOnSeperateThread ("SendRteData NONE XX " + DateTime.Today.ToString ("MM/dd/yyyy"));
+					RunCommandOnSeperateThread ("SendRteData NONE XX " + DateTime.Today.ToString ("MM/dd/yyyy", App.USCultureFormat));
 				}
 
 				ViewStopsViewModel.Parameters param = new ViewStopsViewModel.Parameters ()
@@ -1253,7 +1253,7 @@ namespace DeliveryPlus.Core.ViewModels
 		async Task DowloadRoute (Delivery delivery)
 		{
 			if (!delivery.IsLoaded) {
-				await RunCommand("Load " + delivery.Route + " " + delivery.Company + " " + delivery.ShipDate.ToString ("MM/dd/yyyy"));
+				await RunCommand("Load " + delivery.Route + " " + delivery.Company + " " + delivery.ShipDate.ToString ("MM/dd/yyyy", App.USCultureFormat));
 			}
 		}
 	}

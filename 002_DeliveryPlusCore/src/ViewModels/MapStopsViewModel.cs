@@ -172,7 +172,7 @@ namespace DeliveryPlus.Core.ViewModels
 				// (index 0 offsets 180 degrees, index 17 about 0.0027 degrees).
 				_zoomDistances[i] = Math.Abs(DistanceFromLatLonInKm(fromPosition.Latitude, fromPosition.Longitude, fromPosition.Latitude + degrees, fromPosition.Longitude + degrees));
 			}
-			int result = 0;
+			int result = -1;
 			for (int i = 0; i < 18; ++i)
 			{
 				// Returns the first index whose precomputed distance is below the target distance;
@@ -183,9 +183,9 @@ namespace DeliveryPlus.Core.ViewModels
 					break;
 				}
 			}
-			// Index 0 and "no entry smaller than the distance" both end up here and give 18, so a
-			// farthest stop more than 180 degrees' worth away also maps to 18.
-			if (result == 0)
+			// Only "no entry smaller than the distance" gives 18; a farthest stop more than 180
+			// degrees' worth away keeps index 0, the widest view.
+			if (result == -1)
 				result = 18;
 			return result;
 		}

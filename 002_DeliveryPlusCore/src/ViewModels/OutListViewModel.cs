@@ -204,8 +204,15 @@ namespace DeliveryPlus.Core.ViewModels
             _outs = new List<GroupedOutListItem>();
 
             // Every completed scan rebuilds the list, because scanning can change delivered
-            // quantities.
+            // quantities, until the view is destroyed.
             App.BarcodeScanCompleted += App_OnBarcodeScanCompleted;
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+                App.BarcodeScanCompleted -= App_OnBarcodeScanCompleted;
+            base.ViewDestroy(viewFinishing);
         }
 
         ~OutListViewModel()
@@ -588,12 +595,12 @@ namespace DeliveryPlus.Core.ViewModels
                 // pickups
                 if (sItem.DocumentType.ToUpper() == "C")
                 {
-                    if (sItem.Reason.ToUpper() == "PICKED-UP")
+                    if (sItem.Reason?.ToUpper() == "PICKED-UP")
                     {
                         // if picked up, credit all and a note if needed
                         sItem.QtyDelivered = (int)System.Math.Ceiling(sItem.QtyShipped);
                     }
-                    else if (sItem.Reason.ToUpper() == "NOT-PICKED-UP")
+                    else if (sItem.Reason?.ToUpper() == "NOT-PICKED-UP")
                     {
                         // if it item not picked up, credit nothing.
                         sItem.QtyDelivered = 0;

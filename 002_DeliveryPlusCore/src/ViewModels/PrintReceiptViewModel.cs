@@ -139,8 +139,7 @@ namespace DeliveryPlus.Core.ViewModels
             }
             set
             {
-                // This compares the incoming name with SignatureData, not with Name.
-                if (SignatureData != value)
+                if (Name != value)
                 {
                     if (_signature == null)
                     {
@@ -352,12 +351,12 @@ namespace DeliveryPlus.Core.ViewModels
             var result = await _navigationService.Navigate<PrinterSelectionViewModel, PrinterSelectionViewModel.Parameters, PrinterSelectionViewModel.Parameters>(null);
             if (result != null)
             {
-                // Stores the returned connection values but not the name. PrinterName on this
-                // screen is not refreshed either; the selection screen itself also saves all four
-                // on accept.
+                // Stores the returned connection values and shows the printer's name; the
+                // selection screen itself also saves all four on accept.
                 DeliveryPlus.Core.Helpers.Settings.PrinterConnectionType = result.PrinterConnectionType;
                 DeliveryPlus.Core.Helpers.Settings.PrinterConnectionAddress = result.PrinterConnectionAddress;
                 DeliveryPlus.Core.Helpers.Settings.PrinterConnectionSettings = result.PrinterConnectionSettings;
+                PrinterName = result.PrinterName;
             }
         }
 

@@ -272,17 +272,18 @@ namespace DeliveryPlus.Core.ViewModels
                 // and ".*".
                 DirectedBroadcastAddress = SubnetAddress + ".255";
                 SubnetAddress += ".*";
-                try
-                {
-                    // A failed resolve leaves _printerService null. Scanning is then skipped
-                    // silently, but the connection test below still runs.
-                    _printerService = Mvx.IoCProvider.Resolve<IPrinterDiscoveryService>();
-                }
-                catch
-                {
-                }
             }
             catch (Exception)
+            {
+            }
+            // Resolved even when reading the network interfaces failed, so the search still runs.
+            try
+            {
+                // A failed resolve leaves _printerService null. Scanning is then skipped
+                // silently, but the connection test below still runs.
+                _printerService = Mvx.IoCProvider.Resolve<IPrinterDiscoveryService>();
+            }
+            catch
             {
             }
 
@@ -464,6 +465,8 @@ namespace DeliveryPlus.Core.ViewModels
         void TestConnection()
         {
             IsConnecting = true;
+            // Accept waits for this printer's own test.
+            IsValidPrinterSelected = false;
             // Runs asynchronously. IsConnecting stays true until OnPrinterStatusComplete is
             // called.
             ZebraPrinterService.Current.CheckPrinterConnectionAsync(SelectedPrinterAddress, SelectedPrinterSettings,

@@ -81,6 +81,23 @@ namespace DeliveryPlus.Core.ViewModels
             base.ViewAppeared();
             TestConnection();
         }
+
+        /// <summary>
+        /// The service outlives this view model, so its events are detached when the view is
+        /// destroyed.
+        /// </summary>
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing && _btSearchService != null)
+            {
+                _btSearchService.BluetoothConnection -= OnScannerSatusComplete;
+                _btSearchService.BluetoothDeviceFound -= OnScannerFound;
+                _btSearchService.BluetoothDiscoveryComplete -= OnSearchCompleted;
+                _btSearchService.BluetoothError -= OnSearchError;
+                _btSearchService.BluetoothPairingStatusChanged -= OnPairingStatusChanged;
+            }
+            base.ViewDestroy(viewFinishing);
+        }
         /// <summary>
         /// Detaches from the service's events; while attached, the service keeps a reference to
         /// this view model.

@@ -412,8 +412,9 @@ namespace DeliveryPlus.Core.ViewModels
             bool saved = false;
 
             // The save is refused unless the ticked count equals the line's delivered quantity;
-            // nothing is written and the screen stays open.
-            if (QtySelected != QtyDelivered)
+            // nothing is written and the screen stays open. A line without weight pieces has
+            // nothing to tick and saves the typed weight.
+            if (Weights?.Count != 0 && QtySelected != QtyDelivered)
             {
                 await App.DisplayAlertAsync("Error", $"Excpected {QtyDelivered} weights, but {QtySelected} selected.", "OK");
             }

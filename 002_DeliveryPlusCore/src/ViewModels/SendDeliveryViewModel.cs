@@ -223,12 +223,11 @@ namespace DeliveryPlus.Core.ViewModels
                     _cancelActivity = value;
                     RaisePropertyChanged(() => CancelActivity);
 
-                    // Any change of the cancel flag, either way, cancels all commands in the
-                    // repository.
-                    ActiveCommandRepository.CancelAllCommands();
-
                     if (_cancelActivity)
                     {
+                        // Only a cancel request cancels the commands in the repository; clearing
+                        // the flag when an activity starts leaves them running.
+                        ActiveCommandRepository.CancelAllCommands();
                         // The message is set before IsActivityRunning goes false, so the cancel
                         // text is what remains shown.
                         ActivityMessage = "Activity Canceled.";
@@ -412,9 +411,21 @@ namespace DeliveryPlus.Core.ViewModels
         }
 
         /// <summary>
-        /// The handlers are detached here, in the finalizer, because the constructor attached them
-        /// to ActiveCommandRepository events.
+        /// The constructor attached the handlers to the static ActiveCommandRepository events, which
+        /// keep this view model alive, so they are detached when the view is destroyed.
         /// </summary>
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+            {
+                ActiveCommandRepository.ByteCountUpdate -= ActiveCommandRepository_ByteCountUpdate;
+                ActiveCommandRepository.CommandComplete -= ActiveCommandRepository_CommandComplete;
+                ActiveCommandRepository.CommStatusChanged -= ActiveCommandRepository_CommStatusChanged;
+                ActiveCommandRepository.ConnectionStatusUpdate -= ActiveCommandRepository_ConnectionStatusUpdate;
+            }
+            base.ViewDestroy(viewFinishing);
+        }
+
         ~SendDeliveryViewModel()
         {
             ActiveCommandRepository.ByteCountUpdate -= ActiveCommandRepository_ByteCountUpdate;
@@ -679,7 +690,7 @@ namespace DeliveryPlus.Core.ViewModels
                             // "\n" with no trailing newline. Two routes give
                             // "SendRteData\tR1\tC1\t<date>\nSendRteData\tR2\tC2\t<date>", all sent
                             // as one command.
-                            string dlString = $"{cmdString}{(string.IsNullOrEmpty(cmdString) ? string.Empty : "\n")}SendRteData\t{rtd.Route}\t{rtd.Company}\t{rtd.ShipDate.ToString("MM/dd/yyyy")}";
+                            string dlString = $"{cmdString}{(string.IsNullOrEmpty(cmdString) ? string.Empty : "\n")}SendRteData\t{rtd.Route}\t{rtd.Company}\t{rtd.ShipDate.ToString("MM/dd/yyyy", App.USCultureFormat)}";
                             cmdString = dlString;
                         }
 

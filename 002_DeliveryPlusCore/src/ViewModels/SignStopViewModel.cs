@@ -498,7 +498,7 @@ namespace DeliveryPlus.Core.ViewModels
                     await DeliveryPlusDB.SaveItemAsync<Stop>(Stop);
 
                     // If the signature is different than what was captured, then delete the old one.
-                    if (OldSignatureID != Guid.Empty)
+                    if (OldSignatureID != Guid.Empty && OldSignatureID != Signature.SignatureID)
                     {
                         await DeliveryPlusDB.DeleteSignature(OldSignatureID);
                     }

@@ -432,7 +432,7 @@ namespace DeliveryPlus.Core.ViewModels
 #pragma warning restore CA1031 // Do not catch general exception types
 
                     // send status now
-                    App.RunCommandInBackground("SendRteData NONE XX " + DateTime.Today.ToString("MM/dd/yyyy"));
+                    App.RunCommandInBackground("SendRteData NONE XX " + DateTime.Today.ToString("MM/dd/yyyy", App.USCultureFormat));
                 }
 #pragma warning disable CA1031 // Do not catch general exception types
                 catch

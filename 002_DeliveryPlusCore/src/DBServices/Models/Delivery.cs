@@ -218,8 +218,8 @@ namespace DeliveryPlus.Core.DBServices.Models
 
         public int CompareTo(object obj)
         {
-            // Compares this key to the object passed in, not to that object's key.
-            return AlternateKey.CompareTo(obj);
+            // Deliveries are ordered by their alternate keys.
+            return AlternateKey.CompareTo((obj as Delivery)?.AlternateKey);
         }
     }
 }

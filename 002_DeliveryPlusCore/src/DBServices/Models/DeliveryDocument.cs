@@ -404,7 +404,7 @@ namespace DeliveryPlus.Core.DBServices.Models
         /// Exposes the public local read-only integer array of qtyPieces
         /// </summary>
         [Ignore]
-        public int[] AreaPieces { get; private set; }
+        public int[] AreaPieces => areaPieces;
 
         /// <summary>
         /// Generate the unique alternate key for this instance.

@@ -301,8 +301,8 @@ namespace DeliveryPlus.Core.DBServices.Models
 
         public override string ToString()
         {
-            // Item must not be null here, because Trim is called on it.
-            return LineNumber.ToString() + " " + Item.Trim() + " " + Description;
+            // A line whose item was never set shows an empty item.
+            return LineNumber.ToString() + " " + Item?.Trim() + " " + Description;
         }
 
         /// <summary>

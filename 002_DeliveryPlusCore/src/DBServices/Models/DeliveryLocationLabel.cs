@@ -185,8 +185,8 @@ namespace DeliveryPlus.Core.DBServices.Models
 
         public int CompareTo(object obj)
         {
-            // Compares this key to the object passed in, not to that object's key.
-            return AlternateKey.CompareTo(obj);
+            // Labels are ordered by their alternate keys.
+            return AlternateKey.CompareTo((obj as DeliveryLocationLabel)?.AlternateKey);
         }
     }
 }
