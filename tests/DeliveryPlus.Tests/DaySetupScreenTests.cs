@@ -156,15 +156,23 @@ namespace DeliveryPlus.Tests
         [Fact]
         public async Task APrinterIsChosenFromTheNearbyPrintersAndTested()
         {
-            File.WriteAllText(Path.Combine(Device.Folder, "printers.txt"), "BT\t00:11:22:33:44:55\tTruck Printer\n");
+            File.WriteAllText(Path.Combine(Device.Folder, "printers.txt"), "BT\t00:11:22:33:44:55\tTruck Printer\nTCP\t192.0.2.7\n");
             await Device.Start(Device.AcceptedPrivacyPolicy);
             await Device.Reach("== Setup ==", "tap ibtnSettings");
             await Device.Reach("== Device Details ==", "tap bnPrinter");
             await Device.Reach("== Printer Selection ==", "tap bnPrinter");
 
-            await Device.Reach("row 0: Truck Printer", "tap button1");
-            var screen = await Device.Reach("(Use This Printer)\n", "row mvxListView1 0");
-            Device.Shows("Connected to", screen);
+            var screen = await Device.Reach("row 1: ", "tap button1");
+            var truck = "row mvxListView1 " + (screen.Contains("row 0: Truck Printer") ? 0 : 1);
+            screen = await Device.Reach("(Use This Printer)\n", truck);
+            Device.Shows("Connected to 00:11:22:33:44:55", screen);
+
+            // Another printer can't be accepted while its own test runs.
+            var selection = Assert.IsType<PrinterSelectionViewModel>(Device.Top);
+            selection.PrinterList.Single(p => p.PrinterConnectionType == PrinterConnTypes.IP).ClickedCommand.Execute(null);
+            Assert.False(selection.IsValidPrinterSelected);
+            await Device.Reach("Connected to 192.0.2.7");
+            await Device.Reach("Connected to 00:11:22:33:44:55", truck);
             await Device.Reach("== Device Details ==", "tap btnTest");
 
             Assert.Equal("00:11:22:33:44:55", Settings.PrinterConnectionAddress);

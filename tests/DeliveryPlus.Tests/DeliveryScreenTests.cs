@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using DeliveryPlus.Core;
 using DeliveryPlus.Core.DBServices;
 using DeliveryPlus.Core.DBServices.Models;
 using DeliveryPlus.Core.Enums;
+using DeliveryPlus.Core.Helpers;
 using Xunit;
 
 namespace DeliveryPlus.Tests
@@ -150,6 +152,33 @@ namespace DeliveryPlus.Tests
         }
 
         [Fact]
+        public async Task APhotoTakenAloneIsSavedOnTheAdjustedLine()
+        {
+            await DeliveringStopOne();
+            await Device.Reach("[editText4] <credits@backoffice.test>", "tap btnPartialCredit");
+            await Device.Reach("-- dialog", "type editText1 1.25", "type editText2 1", "tap mvxSpinner1");
+            await Device.Reach("[tvPartialMsg] Adjust 1 @ $1.25", "choose DMG Damaged", "tap btnDone");
+
+            await Device.Reach("[editText1] <1.25>", "tap btnPartialCredit");
+            await Device.Reach("CRD11-1.jpg", "tap imageButton1");
+            await Device.Reach("== Deliver Stop ==", "tap btnDone");
+            Assert.EndsWith("CRD11-1.jpg", (await Line(1)).PhotoFilename);
+        }
+
+        [Fact]
+        public async Task APickupLinesCreditNoteIsSavedBeforeItsReasonIsChosen()
+        {
+            await StopList();
+            await Device.Reach("[btnBeginDeliery]", "row lvStops 1");
+            await Device.Reach("== Deliver Stop ==", "choose Begin Delivery");
+            var screen = await Device.Reach("Crate |", "tap btnDone");
+            var row = System.Text.RegularExpressions.Regex.Match(screen, @"row (\d+): [^\n]*\nCrate \|").Groups[1].Value;
+
+            Device.Do("type editTextCreditNote elvOutList " + row + " Crate left at the dock");
+            await Device.Until(() => DeliveryPlusDB.GetDeliveryDocumentDetail("XX", DateTime.Today, "R1", 2, "P12", 1).Result.CreditNote == "Crate left at the dock");
+        }
+
+        [Fact]
         public async Task AShortLineIsResolvedWithAReason()
         {
             await DeliveringStopOne();
@@ -207,6 +236,18 @@ namespace DeliveryPlus.Tests
             await Device.Reach("[txtName] <Pat Doe>", "row lvStops 0", "choose Sign Stop");
             await Device.Reach("== View Stops ==", "tap btnDone");
             Assert.False(Device.Dialogs.Saw("Signature is required."));
+
+            // A stop that holds its signature but is not marked signed keeps that signature when saved.
+            stop = await StopOne();
+            stop.IsSigned = false;
+            await DeliveryPlusDB.SaveItemAsync(stop);
+            await Device.Reach("== Delivery Plus ==", "back");
+            await Device.Reach("row 0: 1 | C1 Store", "row lvDeliveries 0", "choose View Stops");
+            await Device.Reach("[txtName] <Pat Doe>", "row lvStops 0", "choose Sign Stop");
+            await Device.Reach("== View Stops ==", "tap btnDone");
+            stop = await StopOne();
+            Assert.True(stop.IsSigned);
+            Assert.NotNull(await DeliveryPlusDB.GetSignature(stop.SignatureID));
         }
 
         [Fact]
@@ -248,6 +289,23 @@ namespace DeliveryPlus.Tests
             Assert.Contains("Delivery Confirmation", receipt);
             Assert.Contains("D11", receipt);
             Assert.Contains("[image 480x160 at 50,0 scaled 400x100]", receipt);
+        }
+
+        [Fact]
+        public async Task AReceiptIsNotSentToAPrinterOutOfReach()
+        {
+            await DeliveringStopOne();
+            await BothLinesScanned();
+            Settings.PrinterConnectionType = PrinterConnTypes.Bluetooth;
+            Settings.PrinterConnectionAddress = "00:11:22:33:44:66";
+            await Device.Reach("== Sign Stop ==", "tap btnDone");
+            await Device.Reach("== Print Receipt ==", "type txtName Pat Doe", "sign spvSignature", "tap btnPrint");
+
+            Device.Do("tap btnPrint");
+
+            await Device.Until(() => Device.Phone.Render() is var screen && screen.Contains("Could not connect to printer 00:11:22:33:44:66") && screen.Contains("[btnPrint]"), 15);
+            Assert.DoesNotContain("Connection Verified", Device.Phone.Render());
+            Assert.False(Device.Dialogs.Saw("Error printing receipt"));
         }
 
         [Fact]

@@ -59,7 +59,28 @@ namespace DeliveryPlus.Tests
             Assert.Equal(2, (await DeliveryPlusDB.GetDetailsForStop("XX", DateTime.Today, "R1", 1)).Count());
             Assert.Single(await DeliveryPlusDB.GetWeightsForDelivery("XX", DateTime.Today, "R1"));
             Assert.Empty(await DeliveryPlusDB.GetStopsForDelivery("XX", DateTime.Today, "R2"));
+            Assert.Equal("Refusé à la livraison", (await DeliveryPlusDB.GetReason("RFS")).Description);
             Assert.True(Device.Dialogs.Saw("Drive safely."));
+        }
+
+        [Fact]
+        public async Task TheRoutesOfTheDayAreAskedForByTheirUSDateOnAPhoneWithAnotherDateSeparator()
+        {
+            var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.GetCultureInfo("en-US").Clone();
+            culture.DateTimeFormat.DateSeparator = "-";
+            var before = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var main = await MainWithTheDaysRoutes();
+                await Device.Until(() => Rows(main).Length == 2);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = before;
+                System.Globalization.CultureInfo.CurrentCulture = before;
+            }
         }
 
         [Fact]
@@ -91,6 +112,10 @@ namespace DeliveryPlus.Tests
                 await Device.StartPointedAt(((IPEndPoint)silent.LocalEndpoint).Port);
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 await Device.Reach("[btnActivityCancel] (Cancel)", "tap ibtnRefresh");
+                // The command's last status stays up while it runs.
+                await Device.Reach("[txtErrMsg] Reading Response");
+                await Task.Delay(2500);
+                Device.Shows("[txtErrMsg] Reading Response", Device.Phone.Render());
                 Device.Do("tap btnActivityCancel");
                 await Device.Until(() => Device.Dialogs.Saw("Delivery Retrieval Error: Command canceled."), 5);
                 Assert.True(clock.Elapsed < TimeSpan.FromSeconds(15), "Cancel is taken while the command hangs");
