@@ -57,7 +57,7 @@ namespace DeliveryPlus.Tests
             Device.Shows("== End of Day Checklist ==", Device.Phone.Render());
             Assert.Null(await DeliveryPlusDB.GetDailyStatus(DateTime.Today));
 
-            await Device.Reach("== Send Deliveries ==", "sign spvSignature", "tap btnDone");
+            await Device.Reach("[lvSendDeliveries] list of 1", "sign spvSignature", "tap btnDone");
             var record = await DeliveryPlusDB.GetDailyStatus(DateTime.Today);
             Assert.False(record.IsPaperworkTurnedIn);
             Assert.True(record.IsVehicleFueled);
@@ -74,7 +74,7 @@ namespace DeliveryPlus.Tests
         {
             await MainWithRouteR1();
             await StopsOfR1Delivered();
-            await Device.Reach("row 0: R1", "tap ibtnUpload");
+            await Device.Reach("[lvSendDeliveries] list of 1", "tap ibtnUpload");
             await Device.Reach("| Yes", "row lvSendDeliveries 0");
 
             await Device.Reach("== Delivery Plus ==", "tap btnSendStop");
