@@ -119,6 +119,16 @@ namespace DeliveryPlus.Tests
                 Device.Do("tap btnActivityCancel");
                 await Device.Until(() => Device.Dialogs.Saw("Delivery Retrieval Error: Command canceled."), 5);
                 Assert.True(clock.Elapsed < TimeSpan.FromSeconds(15), "Cancel is taken while the command hangs");
+
+                // Send Deliveries keeps a hanging send's status up as well.
+                await DeliveryPlusDB.SaveItemAsync(new Delivery { Company = "XX", Route = "R1", ShipDate = DateTime.Today, IsLoaded = true });
+                await DeliveryPlusDB.SaveItemAsync(new Stop { Company = "XX", Route = "R1", ShipDate = DateTime.Today, StopNumber = 1, CurrentStopStatus = StopStatus.DeliveryCompleted });
+                await DeliveryPlusDB.AddRecordToDatabase("Control", "DisableEndOfDayScreen\tB\tYes");
+                await Device.Reach("[lvSendDeliveries] list of 1", "tap ibtnUpload");
+                await Device.Reach("[txtErrMsg] Reading Response", "row lvSendDeliveries 0", "tap btnSendStop");
+                await Task.Delay(2500);
+                Device.Shows("[txtErrMsg] Reading Response", Device.Phone.Render());
+                Device.Do("tap btnActivityCancel");
             }
             finally
             {

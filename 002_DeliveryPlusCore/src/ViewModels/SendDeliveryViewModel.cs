@@ -451,10 +451,11 @@ namespace DeliveryPlus.Core.ViewModels
             {
                 if (commsRunning)
                 {
-                    // Zero display time while comms run keeps each status message on screen until
-                    // the next one arrives.
-                    ErrorMessageDisplayTime = 0;
                     SetErrorMessage(string.Empty, ServerCommandError.NoError);
+                    // Zero display time while comms run keeps each status message on screen until
+                    // the next one arrives. It is set after SetErrorMessage, which gives 2000 ms
+                    // while no activity is running yet.
+                    ErrorMessageDisplayTime = 0;
                     ShowRecordCount = true;
                 }
                 else
