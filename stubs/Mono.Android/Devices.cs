@@ -321,17 +321,6 @@ namespace Android.Provider
     }
 }
 
-namespace Android.Renderscripts
-{
-    public class Sampler
-    {
-    }
-
-    public class ScriptGroup
-    {
-    }
-}
-
 namespace Android.Runtime
 {
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]

@@ -5,8 +5,6 @@ using Android.Views;
 using Symbol.XamarinEMDK;
 using Symbol.XamarinEMDK.Barcode;
 using System.Linq;
-using static Android.Renderscripts.Sampler;
-using static Android.Renderscripts.ScriptGroup;
 using DeliveryPlus.Core.Services;
 using DeliveryPlus.Droid.Views;
 
@@ -459,8 +457,6 @@ namespace DeliveryPlus.Droid.Services
         // Called once when scanner is enabled and re-enabled
         void Scanner_Status(object sender, Scanner.StatusEventArgs e)
         {
-            var status = e.P0;
-
             StatusData.ScannerStates state = e.P0.State;
             // EMDK allows one read at a time, so each time the scanner goes idle a new read is
             // queued, as long as scanning is wanted.
@@ -550,7 +546,6 @@ namespace DeliveryPlus.Droid.Services
 
         void BarcodeManager_Connection(object sender, BarcodeManager.ScannerConnectionEventArgs e)
         {
-            var device = e.P0;
             BarcodeManager.ConnectionState state = e.P1;
             // Connected rebuilds the scanner from scratch; Disconnected only tears it down, and a
             // later Connected rebuilds it.
