@@ -39,25 +39,25 @@ namespace DeliveryPlus.Droid.Services
                 builder.SetTitle(Title)
                     .SetMessage(Message)
                     .SetCancelable(false)
-                    .SetPositiveButton(OKButtonText, (EventHandler<DialogClickEventArgs>)((s, args) =>
+                    .SetPositiveButton(OKButtonText, (s, args) =>
                     {
                         tcs.SetResult(DialogButton.OKButton);
-                    }));
+                    });
 
                 if (!String.IsNullOrEmpty(CancelButtonText))
                 {
-                    builder.SetNegativeButton(CancelButtonText, (EventHandler<DialogClickEventArgs>)((s, args) =>
+                    builder.SetNegativeButton(CancelButtonText, (s, args) =>
                     {
                         tcs.SetResult(DialogButton.CancelButton);
-                    }));
+                    });
                 }
 
                 if (!String.IsNullOrEmpty(Button3Text))
                 {
-                    builder.SetNeutralButton(Button3Text, (EventHandler<DialogClickEventArgs>)((s, args) =>
+                    builder.SetNeutralButton(Button3Text, (s, args) =>
                     {
                         tcs.SetResult(DialogButton.Button3);
-                    }));
+                    });
                 }
 
                 builder.Create().Show();

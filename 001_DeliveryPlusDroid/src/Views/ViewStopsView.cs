@@ -27,8 +27,6 @@ namespace DeliveryPlus.Droid.Views
 			MvxFluentBindingDescriptionSet<ViewStopsView, ViewStopsViewModel> set = this.CreateBindingSet<ViewStopsView, ViewStopsViewModel>();
 			set.Bind(this).For(view => view.GetCommandInteraction).To(viewModel => viewModel.GetCommandInteraction).OneWay();
 			set.Apply();
-
-			ListView viewForContent = FindViewById<ListView>(Resource.Id.lvStops);
         }
 
 		protected override async void OnCommandRequested (object sender, MvxValueEventArgs<GetCommandQuestion> e)
