@@ -161,6 +161,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        JellyBean = 16,
+        M = 23,
         P = 28
     }
 

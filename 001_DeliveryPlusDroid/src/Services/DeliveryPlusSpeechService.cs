@@ -185,7 +185,7 @@ namespace DeliveryPlus.Droid.Services
         {
             if (bMuteSound)
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
                 {
                     if (_audioManager != null)
                     {

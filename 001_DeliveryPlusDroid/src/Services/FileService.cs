@@ -113,7 +113,7 @@ namespace DeliveryPlus.Droid.Services
         /// </summary>
         private async Task<bool> RequestStoragePermission()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.M)
             {
                 // Storage permission access automatically granted for devices < 23
                 return true;

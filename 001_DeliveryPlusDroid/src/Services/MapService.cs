@@ -40,7 +40,7 @@ namespace DeliveryPlus.Droid.Services
         /// </summary>
         public async Task<bool> RequestLocationAccess()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.M)
             {
                 // Location permission access automatically granted for devices < 23
                 return true;
@@ -70,7 +70,7 @@ namespace DeliveryPlus.Droid.Services
         /// </summary>
         public static async Task<bool> IsLocationAccessAvailable()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.M)
             {
                 // Location permission access automatically granted for devices < 23
                 return true;
