@@ -322,8 +322,8 @@ namespace DeliveryPlus.Core
                     if (_scannerService != null)
                     {
                         // The handler is subscribed before InitializeScanner, so no state change
-                        // raised during initialization is missed. Line 298 then republishes the
-                        // current state to listeners.
+                        // raised during initialization is missed. The call below then republishes
+                        // the current state to listeners.
                         _scannerService.ScannerStateChanged += OnScannerStateChanged;
                         _scannerService.InitializeScanner(Settings.ScannerConnectionAddress);
                         EnableScannerDelivery(EnableScanner && ViewSupportsScanner);
@@ -412,18 +412,18 @@ namespace DeliveryPlus.Core
             StretchInterval = 0;
             try
             {
-                var EnableStretchControl = await DeliveryPlusDB.GetControl("EnableStretchWarning");
-                EnableStretch = (EnableStretchControl != null && EnableStretchControl.bValue);
-                EnableStretchControl = await DeliveryPlusDB.GetControl("StretchWarningInterval");
-                StretchInterval = EnableStretchControl == null ? 0 : EnableStretchControl.iValue;
-                EnableStretchControl = await DeliveryPlusDB.GetControl("EnableDetailCommLog");
-                EnableDetailedCommLog = (EnableStretchControl != null && EnableStretchControl.bValue);
+                var control = await DeliveryPlusDB.GetControl("EnableStretchWarning");
+                EnableStretch = (control != null && control.bValue);
+                control = await DeliveryPlusDB.GetControl("StretchWarningInterval");
+                StretchInterval = control == null ? 0 : control.iValue;
+                control = await DeliveryPlusDB.GetControl("EnableDetailCommLog");
+                EnableDetailedCommLog = (control != null && control.bValue);
                 // The stored flag is inverted: a true DisableStartOfDayScreen turns the screen
                 // off, and a missing row also leaves it off.
-                EnableStretchControl = await DeliveryPlusDB.GetControl("DisableStartOfDayScreen");
-                EnableStartOfDayScreen = (EnableStretchControl != null && !EnableStretchControl.bValue);
-                EnableStretchControl = await DeliveryPlusDB.GetControl("EnableEmailToSupport");
-                EnableDiagnostics = (EnableStretchControl != null && EnableStretchControl.bValue);
+                control = await DeliveryPlusDB.GetControl("DisableStartOfDayScreen");
+                EnableStartOfDayScreen = (control != null && !control.bValue);
+                control = await DeliveryPlusDB.GetControl("EnableEmailToSupport");
+                EnableDiagnostics = (control != null && control.bValue);
             }
             catch
             {

@@ -33,7 +33,7 @@ namespace DeliveryPlus.Core
         #region Public functions
 
         // The total count of barcodes not yet processed
-        internal static int UnrpocessedBarcodeCount
+        internal static int UnprocessedBarcodeCount
         {
             get
             {

@@ -1546,18 +1546,18 @@ namespace DeliveryPlus.Core.ViewModels
             // These are the default headers per display column. They are overwritten by configured
             // ship types.
             String[] colHdr = new String[] { "DRY", "CLR", "FRZ", "OTH" };
-            for (int xx = 0; xx < 4; xx++)
+            for (int areaIndex = 0; areaIndex < 4; areaIndex++)
             {
-                var shipType = await DeliveryPlusDB.GetShipTypeForArea(xx + 1);
+                var shipType = await DeliveryPlusDB.GetShipTypeForArea(areaIndex + 1);
                 if (shipType != null)
                 {
-                    // Ship type for area xx+1 may move its totals to another column. Positions
+                    // The area's ship type may move its totals to another column. Positions
                     // outside 1 to 4 keep the defaults. Two areas configured to the same position
                     // share one column.
                     if ((shipType.DisplayPosition > 0) && (shipType.DisplayPosition <= 4))
                     {
                         colHdr[shipType.DisplayPosition - 1] = shipType.ShortDescription;
-                        _colDispPos[xx] = shipType.DisplayPosition - 1;
+                        _colDispPos[areaIndex] = shipType.DisplayPosition - 1;
                     }
                 }
             }
@@ -2050,7 +2050,7 @@ namespace DeliveryPlus.Core.ViewModels
             {
                 // Pending barcodes get up to 20 waits of 100 ms, about 2 seconds. After that the
                 // flow continues with a warning rather than blocking.
-                if (_processingBarcode || (BarcodeList.UnrpocessedBarcodeCount > 0))
+                if (_processingBarcode || (BarcodeList.UnprocessedBarcodeCount > 0))
                 {
                     int iCnt = 0;
                     await App.ShowToast("Processing pending barcodes.");
@@ -2058,13 +2058,13 @@ namespace DeliveryPlus.Core.ViewModels
                     {
                         await System.Threading.Tasks.Task.Delay(100);
                         iCnt += 1;
-                        if (!_processingBarcode && (BarcodeList.UnrpocessedBarcodeCount <= 0))
+                        if (!_processingBarcode && (BarcodeList.UnprocessedBarcodeCount <= 0))
                         {
                             break;
                         }
                     } while (iCnt < 20);
                 }
-                if (_processingBarcode || (BarcodeList.UnrpocessedBarcodeCount > 0))
+                if (_processingBarcode || (BarcodeList.UnprocessedBarcodeCount > 0))
                 {
                     await App.ShowToast("Barcode processing still pending.  Invoice totals may be incorrect.");
                 }

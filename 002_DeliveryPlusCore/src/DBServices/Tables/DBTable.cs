@@ -16,7 +16,7 @@ namespace DeliveryPlus.Core.DBServices.Tables
             return await DeliveryPlusDB.Connection.Table<T>().ToListAsync();
         }
 
-        public virtual async Task<T> GetItemAsyncAsync<T>(int Id) where T : class, IDBModel, new()
+        public virtual async Task<T> GetItemAsync<T>(int Id) where T : class, IDBModel, new()
         {
             // Returns null when no row has the given ID.
             return await DeliveryPlusDB.Connection.Table<T>().Where(x => x.ID == Id).FirstOrDefaultAsync();
