@@ -113,7 +113,6 @@ namespace DeliveryPlus.Core.CommServer
         {
             ConnectionResult connResult = null;
 
-            var currentStatus = ServerCommandStatus.Successfull;
             var currentError = ServerCommandError.NoError;
             var errorMessage = string.Empty;
 
@@ -126,7 +125,6 @@ namespace DeliveryPlus.Core.CommServer
                 if (string.IsNullOrEmpty(Settings.SystemID))
                 {
                     currentError = ServerCommandError.Failed;
-                    currentStatus = ServerCommandStatus.Failed;
                     errorMessage = "You must set the System ID on setup screen.";
                 }
 
@@ -134,7 +132,6 @@ namespace DeliveryPlus.Core.CommServer
                     string.IsNullOrWhiteSpace(Settings.ExternalIP))
                 {
                     currentError = ServerCommandError.Failed;
-                    currentStatus = ServerCommandStatus.Failed;
                     errorMessage = "You must set up at least one IP Address on setup screen.";
                 }
                 else
@@ -142,7 +139,6 @@ namespace DeliveryPlus.Core.CommServer
                     if (!ConnectionsAvailable)
                     {
                         currentError = ServerCommandError.Failed;
-                        currentStatus = ServerCommandStatus.Failed;
                         errorMessage = "No internet connection available now.";
                     }
                 }

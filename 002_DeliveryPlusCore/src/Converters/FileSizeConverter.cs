@@ -18,7 +18,7 @@ namespace DeliveryPlus.Core.Converters
                 if (value < (i * 1024) * 1.1 || counter == 3)
                 {
                     // Rounded to two decimals and formatted with the current culture.
-                    retVal = Math.Round(((double)value) / ((double)i), 2).ToString() + " " + LabelNames[counter];
+                    retVal = Math.Round((double)value / i, 2).ToString() + " " + LabelNames[counter];
                     break;
                 }
                 i *= 1024;

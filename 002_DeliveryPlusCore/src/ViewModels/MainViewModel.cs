@@ -1212,7 +1212,7 @@ namespace DeliveryPlus.Core.ViewModels
 		{
 			if (App.EnableStretch && App.StretchInterval > 0)
 			{
-				_stretchTimer = new Timer (StretchTimer, null, (int)(App.StretchInterval * 1000), Timeout.Infinite);
+				_stretchTimer = new Timer (StretchTimer, null, App.StretchInterval * 1000, Timeout.Infinite);
 			}
 		}
 
@@ -1237,7 +1237,7 @@ namespace DeliveryPlus.Core.ViewModels
 			{
 				if (App.LastStretchTime.AddSeconds (App.StretchInterval) < DateTime.Now) 
 				{
-					recheckTime = (int)(App.StretchInterval * 1000);
+					recheckTime = App.StretchInterval * 1000;
 					_ = _navigationService.Navigate<StretchReminderViewModel, BaseViewParameters, object>(new BaseViewParameters()).Result;
 
 					App.LastStretchTime = DateTime.Now;

@@ -153,7 +153,6 @@ namespace DeliveryPlus.Core.ViewModels
 					farthestDistance = Math.Max(farthestDistance, Math.Abs(DistanceFromLatLonInKm(currentPosition.Latitude, currentPosition.Longitude, location.Position.Latitude, location.Position.Longitude)));
 				}
 				var zoomLevel = MinimumZoomLevel(currentPosition, farthestDistance);
-				var degrees = 360 / Math.Pow(2, zoomLevel);
 
 				ZoomLevel = zoomLevel;
 			}
