@@ -145,7 +145,7 @@ namespace DeliveryPlus.Core.Helpers
         {
             // Both ports default to 1950 until a value has been saved; the two keys are
             // independent, so changing one never moves the other.
-            get => AppSettings.GetValueOrDefault(ExternalPortKey,1950);
+            get => AppSettings.GetValueOrDefault(ExternalPortKey, CommServer.Server.DefaultConnectionPort);
             set => AppSettings.AddOrUpdateValue(ExternalPortKey, value);
         }
 
@@ -157,7 +157,7 @@ namespace DeliveryPlus.Core.Helpers
 
         public static int InternalPort
         {
-            get => AppSettings.GetValueOrDefault(InternalPortKey,1950);
+            get => AppSettings.GetValueOrDefault(InternalPortKey, CommServer.Server.DefaultConnectionPort);
             set => AppSettings.AddOrUpdateValue(InternalPortKey, value);
         }
 
